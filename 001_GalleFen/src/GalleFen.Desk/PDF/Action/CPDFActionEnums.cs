@@ -1,0 +1,29 @@
+using System;
+
+namespace GalleFen.PDFDocument.Action
+{
+    public enum C_ACTION_TYPE
+    {
+        ACTION_TYPE_UNKNOWN = 0,
+        ACTION_TYPE_GOTO = 1,
+        ACTION_TYPE_GOTOR = 2,
+        ACTION_TYPE_GOTOE = 3,
+        ACTION_TYPE_LAUNCH = 4,
+        ACTION_TYPE_THREAD = 5,
+        ACTION_TYPE_URI = 6,
+        ACTION_TYPE_SOUND = 7,
+        ACTION_TYPE_MOVIE = 8,
+        ACTION_TYPE_HIDE = 9,
+        ACTION_TYPE_NAMED = 10,
+        ACTION_TYPE_SUBMITFORM = 11,
+        ACTION_TYPE_RESETFORM = 12,
+        ACTION_TYPE_IMPORTDATA = 13,
+        ACTION_TYPE_JAVASCRIPT = 14,
+        ACTION_TYPE_SETOCGSTATE = 15,
+        ACTION_TYPE_RENDITION = 16,
+        ACTION_TYPE_TRANS = 17,
+        ACTION_TYPE_GOTO3DVIEW = 18,
+        ACTION_TYPE_UOP = 19,
+        ACTION_TYPE_ERROR = 0xFF,
+    }
+}

@@ -1,0 +1,8 @@
+namespace GalleFen.Tool
+{
+    public enum ViewerModel
+    {
+        kViewer,
+        kCreateAnnot
+    }
+}

@@ -1,0 +1,10 @@
+namespace MiveVo.BaseObject
+{
+    public class BaseCustomize : BaseDraw
+    {
+        internal BaseCustomize()
+        {
+
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace RenvoNor.Options
+{
+    public enum ContentOptions
+    {
+        OnlyText,
+        OnlyTable,
+        AllContent
+    }
+}

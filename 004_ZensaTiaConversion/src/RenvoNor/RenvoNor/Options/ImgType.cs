@@ -1,0 +1,8 @@
+namespace RenvoNor.Options
+{
+    public enum ImgType
+    {
+        JPEG,
+        PNG
+    }
+}

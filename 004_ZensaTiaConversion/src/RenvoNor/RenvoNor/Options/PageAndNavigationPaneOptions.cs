@@ -1,0 +1,10 @@
+namespace RenvoNor.Options
+{
+    public enum PageAndNavigationPaneOptions
+    {
+        SinglePage,
+        SinglePageNavigationByBookmarks,
+        MultiplePages,
+        MultiplePagesSplitByBookmarks
+    }
+}

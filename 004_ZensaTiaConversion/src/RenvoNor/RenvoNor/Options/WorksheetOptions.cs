@@ -1,0 +1,11 @@
+namespace RenvoNor.Options
+{
+    using RenvoNor.Options;
+
+    public enum WorksheetOptions
+    {
+        ForEachTable,
+        ForEachPage,
+        ForTheDocument
+    }
+}

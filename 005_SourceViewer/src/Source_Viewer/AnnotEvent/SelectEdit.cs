@@ -1,0 +1,10 @@
+using System.Windows;
+
+namespace MiveVo
+{
+    public interface IHistory
+    {
+        bool Undo();
+        bool Redo();
+    }
+}
