@@ -158,3 +158,28 @@ namespace GalleFen.DigitalSign {
         CPDFSignatureAlgorithmTypeSM3SM2,
     }
 }
+
+namespace GalleFen.DigitalSign
+{
+    /// <summary>
+    /// Subject keys of a certificate, in the order C, ST, L, O, OU, CN, emailAddress.
+    /// </summary>
+    public enum CPDFSignatureKeyType
+    {
+        CPDFSignatureKeyCountryName = 0,
+        CPDFSignatureKeyStateOrProvinceName,
+        CPDFSignatureKeyLocalityName,
+        CPDFSignatureKeyOrganizationName,
+        CPDFSignatureKeyOrganizationalUnitName,
+        CPDFSignatureKeyCommonName,
+        CPDFSignatureKeyEmailAddress
+    }
+
+    /// <summary>
+    /// File format of an exported certificate.
+    /// </summary>
+    public enum CPDFCertTypeEnum
+    {
+        Cert_DER = 0
+    }
+}

@@ -480,7 +480,7 @@ namespace GalleFen.DigitalSign
         {
             if (!IsValid())
             {
-                return (int)CPDFKeyUsageType.CPDFKeyUsageDigitalSignature;
+                return (int)CPDFSignatureKeyUsageType.CPDFSignatureKeyUsageTypeDigitalSignature;
             }
             return CPDFNative.GetKeyUsage(SignCertPtr);
         }

@@ -140,7 +140,7 @@ namespace GalleFen.PDFAnnotation
                 return false;
             }
 
-            if ((GetFlags() & (int)C_ANNOT_FLAG.C_ANNOT_FLAG_HIDDEN) != 0)
+            if ((GetFlags() & (int)CPDFAnnotationFlags.CPDFAnnotationFlagHidden) != 0)
             {
                 return true;
             }
@@ -164,18 +164,18 @@ namespace GalleFen.PDFAnnotation
             {
                 if (isHidden)
                 {
-                    return SetFlags(flags | (int)C_ANNOT_FLAG.C_ANNOT_FLAG_HIDDEN);
+                    return SetFlags(flags | (int)CPDFAnnotationFlags.CPDFAnnotationFlagHidden);
                 }
                 else
                 {
-                    return SetFlags(flags & ~(int)C_ANNOT_FLAG.C_ANNOT_FLAG_HIDDEN);
+                    return SetFlags(flags & ~(int)CPDFAnnotationFlags.CPDFAnnotationFlagHidden);
                 }
             }
             else
             {
                 if (isHidden)
                 {
-                    return SetFlags((int)C_ANNOT_FLAG.C_ANNOT_FLAG_HIDDEN);
+                    return SetFlags((int)CPDFAnnotationFlags.CPDFAnnotationFlagHidden);
                 }
                 return true;
             }
@@ -191,7 +191,7 @@ namespace GalleFen.PDFAnnotation
                 return false;
             }
 
-            if ((GetFlags() & (int)C_ANNOT_FLAG.C_ANNOT_FLAG_READONLY) != 0)
+            if ((GetFlags() & (int)CPDFAnnotationFlags.CPDFAnnotationFlagReadOnly) != 0)
             {
                 return true;
             }
@@ -215,18 +215,18 @@ namespace GalleFen.PDFAnnotation
             {
                 if (isReadOnly)
                 {
-                    return SetFlags(flags | (int)C_ANNOT_FLAG.C_ANNOT_FLAG_READONLY);
+                    return SetFlags(flags | (int)CPDFAnnotationFlags.CPDFAnnotationFlagReadOnly);
                 }
                 else
                 {
-                    return SetFlags(flags & ~(int)C_ANNOT_FLAG.C_ANNOT_FLAG_READONLY);
+                    return SetFlags(flags & ~(int)CPDFAnnotationFlags.CPDFAnnotationFlagReadOnly);
                 }
             }
             else
             {
                 if (isReadOnly)
                 {
-                    return SetFlags((int)C_ANNOT_FLAG.C_ANNOT_FLAG_READONLY);
+                    return SetFlags((int)CPDFAnnotationFlags.CPDFAnnotationFlagReadOnly);
                 }
                 return true;
             }
@@ -242,7 +242,7 @@ namespace GalleFen.PDFAnnotation
                 return false;
             }
 
-            if ((GetFlags() & (int)C_ANNOT_FLAG.C_ANNOT_FLAG_LOCKED) != 0)
+            if ((GetFlags() & (int)CPDFAnnotationFlags.CPDFAnnotationFlagLocked) != 0)
             {
                 return true;
             }
@@ -266,18 +266,18 @@ namespace GalleFen.PDFAnnotation
             {
                 if (isLocked)
                 {
-                    return SetFlags(flags | (int)C_ANNOT_FLAG.C_ANNOT_FLAG_LOCKED);
+                    return SetFlags(flags | (int)CPDFAnnotationFlags.CPDFAnnotationFlagLocked);
                 }
                 else
                 {
-                    return SetFlags(flags & ~(int)C_ANNOT_FLAG.C_ANNOT_FLAG_LOCKED);
+                    return SetFlags(flags & ~(int)CPDFAnnotationFlags.CPDFAnnotationFlagLocked);
                 }
             }
             else
             {
                 if (isLocked)
                 {
-                    return SetFlags((int)C_ANNOT_FLAG.C_ANNOT_FLAG_LOCKED);
+                    return SetFlags((int)CPDFAnnotationFlags.CPDFAnnotationFlagLocked);
                 }
                 return true;
             }

@@ -42,8 +42,8 @@ namespace GalleFen.PDFAnnotation
         /// </summary>
         public float[] Dash { get; private set; }
 
-        internal CPDFCircleAnnotation(CPDFPage page, System.IntPtr annotPtr)
-            : base(page, annotPtr, C_ANNOTATION_TYPE.C_ANNOTATION_CIRCLE)
+        internal CPDFCircleAnnotation(CPDFPage page, System.IntPtr annotPtr, C_ANNOTATION_TYPE type = C_ANNOTATION_TYPE.C_ANNOTATION_CIRCLE)
+            : base(page, annotPtr, type)
         {
             if (!IsValid())
             {

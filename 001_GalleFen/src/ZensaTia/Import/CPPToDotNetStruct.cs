@@ -158,3 +158,82 @@ namespace GalleFen.Import
         public IntPtr strings;
     }
 }
+
+namespace GalleFen.Import
+{
+    /// <summary>
+    /// A rectangle in page space, passed to and from the engine by value.
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential)]
+    public struct CRect
+    {
+        public float left;
+        public float top;
+        public float right;
+        public float bottom;
+
+        public CRect(float left, float top, float right, float bottom)
+        {
+            this.left = left;
+            this.top = top;
+            this.right = right;
+            this.bottom = bottom;
+        }
+
+        public float width()
+        {
+            return Math.Abs(right - left);
+        }
+
+        public float height()
+        {
+            return Math.Abs(bottom - top);
+        }
+    }
+
+    [StructLayout(LayoutKind.Sequential)]
+    public struct CPoint
+    {
+        public float x;
+        public float y;
+
+        public CPoint(float x, float y)
+        {
+            this.x = x;
+            this.y = y;
+        }
+    }
+
+    [StructLayout(LayoutKind.Sequential)]
+    public struct CSize
+    {
+        public float width;
+        public float height;
+    }
+
+    [StructLayout(LayoutKind.Sequential)]
+    internal struct CRange
+    {
+        public int location;
+        public int length;
+    }
+
+    [StructLayout(LayoutKind.Sequential)]
+    internal class FPDF_FILEACCESS
+    {
+        public uint m_FileLen;
+        public IntPtr m_GetBlock;
+        public IntPtr m_Param;
+    }
+
+    [StructLayout(LayoutKind.Sequential)]
+    internal class FPDF_FILEWRITE
+    {
+        public int version;
+        public IntPtr WriteBlock;
+    }
+}
+
+namespace GalleFen.Utils
+{
+}

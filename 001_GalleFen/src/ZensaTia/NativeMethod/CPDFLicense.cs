@@ -133,4 +133,110 @@ namespace GalleFen.NativeMethod
         E_LICENSE_ILLEGAL_ACCESS = -1000,
         E_LICENSE_FILE_READ_FAILED = -1001,
     };
+
+    /// <summary>
+    /// Whether the SDK has been verified with a valid license.
+    /// </summary>
+    public enum LicenseIncorrectState
+    {
+        INCORRECT = 0,
+        CORRECT
+    }
+
+    /// <summary>
+    /// Verifies the license with the engine and holds what it permits.
+    /// </summary>
+    public static class CPDFSDKVerifier
+    {
+        public static LicenseIncorrectState LicenseState { get; private set; }
+
+        public static bool EditOutline { get; private set; }
+        public static bool EditBookmark { get; private set; }
+        public static bool RenderMode { get; private set; }
+        public static bool TextSearch { get; private set; }
+        public static bool AddNoteAnnot { get; private set; }
+        public static bool AddLinkAnnot { get; private set; }
+        public static bool AddFreeTextAnnot { get; private set; }
+        public static bool AddShapeAnnot { get; private set; }
+        public static bool AddMarkUpAnnot { get; private set; }
+        public static bool AddStandardStampAnnot { get; private set; }
+        public static bool AddCustomStampAnnot { get; private set; }
+        public static bool AddInkAnnot { get; private set; }
+        public static bool AddSoundAnnot { get; private set; }
+        public static bool DeleteAnnot { get; private set; }
+        public static bool FlattenAnnot { get; private set; }
+        public static bool XFDFAnnot { get; private set; }
+        public static bool EditForm { get; private set; }
+        public static bool FillForm { get; private set; }
+        public static bool EditorPage { get; private set; }
+        public static bool EditorExtract { get; private set; }
+        public static bool EditorInfo { get; private set; }
+        public static bool EditorConvert { get; private set; }
+        public static bool Encrypt { get; private set; }
+        public static bool Decrypt { get; private set; }
+        public static bool Watermark { get; private set; }
+        public static bool Redaction { get; private set; }
+        public static bool HeaderFooter { get; private set; }
+        public static bool Bates { get; private set; }
+        public static bool Background { get; private set; }
+        public static bool EditText { get; private set; }
+        public static bool EditImage { get; private set; }
+        public static bool PDFA { get; private set; }
+        public static bool Compare { get; private set; }
+        public static bool Signature { get; private set; }
+
+        private static readonly DeviceFeatureCallback deviceFeatureCallback = () => System.Environment.MachineName;
+        private static readonly AppIDCallback appIDCallback = () => System.Diagnostics.Process.GetCurrentProcess().ProcessName;
+
+        /// <summary>
+        /// Verify the license key (or the license file when isFile is true) and load the permissions it grants.
+        /// </summary>
+        public static LicenseErrorCode LicenseVerify(string license, bool isFile = false)
+        {
+            LicenseErrorCode result = (LicenseErrorCode)CPDFNative.SDKInitialize(license, isFile,
+                Marshal.GetFunctionPointerForDelegate(deviceFeatureCallback), Marshal.GetFunctionPointerForDelegate(appIDCallback));
+            LicenseState = result == LicenseErrorCode.E_LICENSE_SUCCESS ? LicenseIncorrectState.CORRECT : LicenseIncorrectState.INCORRECT;
+
+            EditOutline = Permit((int)ViewerPermission.LICENSE_VIEWER_OUTLINE);
+            EditBookmark = Permit((int)ViewerPermission.LICENSE_VIEWER_BOOKMARK);
+            RenderMode = Permit((int)ViewerPermission.LICENSE_VIEWER_RENDER);
+            TextSearch = Permit((int)ViewerPermission.LICENSE_VIEWER_SEARCH);
+            AddNoteAnnot = Permit((int)AnnotationPermission.LICENSE_ANNOT_NOTE);
+            AddLinkAnnot = Permit((int)AnnotationPermission.LICENSE_ANNOT_LINK);
+            AddFreeTextAnnot = Permit((int)AnnotationPermission.LICENSE_ANNOT_FREETEXT);
+            AddShapeAnnot = Permit((int)AnnotationPermission.LICENSE_ANNOT_SHAPE);
+            AddMarkUpAnnot = Permit((int)AnnotationPermission.LICENSE_ANNOT_MARKUP);
+            AddStandardStampAnnot = Permit((int)AnnotationPermission.LICENSE_ANNOT_STAMP_S);
+            AddCustomStampAnnot = Permit((int)AnnotationPermission.LICENSE_ANNOT_STAMP_C);
+            AddInkAnnot = Permit((int)AnnotationPermission.LICENSE_ANNOT_INK);
+            AddSoundAnnot = Permit((int)AnnotationPermission.LICENSE_ANNOT_SOUND);
+            DeleteAnnot = Permit((int)AnnotationPermission.LICENSE_ANNOT_DELETE);
+            FlattenAnnot = Permit((int)AnnotationPermission.LICENSE_ANNOT_FLATTEN);
+            XFDFAnnot = Permit((int)AnnotationPermission.LICENSE_ANNOT_XFDF);
+            EditForm = Permit((int)FormPermission.LICENSE_FORM);
+            FillForm = Permit((int)FormPermission.LICENSE_FORM_FILL);
+            EditorPage = Permit((int)EditorPersmission.LICENSE_EDITOR_PAGE);
+            EditorExtract = Permit((int)EditorPersmission.LICENSE_EDITOR_EXTRACT);
+            EditorInfo = Permit((int)EditorPersmission.LICENSE_EDITOR_INFO);
+            EditorConvert = Permit((int)EditorPersmission.LICENSE_EDITOR_CONVERT);
+            Encrypt = Permit((int)SecurityPermission.LICENSE_SECURITY_ENCRYPT);
+            Decrypt = Permit((int)SecurityPermission.LICENSE_SECURITY_DECRYPT);
+            Watermark = Permit((int)SecurityPermission.LICENSE_SECURITY_WATERMARK);
+            Redaction = Permit((int)SecurityPermission.LICENSE_SECURITY_REDACTION);
+            HeaderFooter = Permit((int)SecurityPermission.LICENSE_SECURITY_HEADERFOOTER);
+            Bates = Permit((int)SecurityPermission.LICENSE_SECURITY_BATES);
+            Background = Permit((int)SecurityPermission.LICENSE_SECURITY_BACKGROUND);
+            EditText = Permit((int)EditPermission.LICENSE_EDIT_TEXT);
+            EditImage = Permit((int)EditPermission.LICENSE_EDIT_IMAGE);
+            PDFA = Permit((int)PDFAPermission.LICENSE_CONVERSION_PDFA);
+            Compare = Permit((int)ComparePermission.LICENSE_COMPARE);
+            Signature = Permit((int)SignaturePermission.LICENSE_SIGNATURE);
+            return result;
+        }
+
+        private static bool Permit(int permission)
+        {
+            return LicenseState == LicenseIncorrectState.CORRECT && CPDFNative.SDKCheckPermission(permission) == 0;
+        }
+    }
 }

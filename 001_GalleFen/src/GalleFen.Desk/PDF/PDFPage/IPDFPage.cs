@@ -23,6 +23,7 @@ namespace GalleFen.PDFPage
     {
         None,
         EditText,
-        EditImage
+        EditImage,
+        EditTextAndImage = EditText | EditImage
     }
 }
