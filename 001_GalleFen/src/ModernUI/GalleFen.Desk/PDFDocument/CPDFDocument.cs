@@ -123,8 +123,7 @@ namespace GalleFen.PDFDocument
                 document.IsLocked = CPDFNative.IsLocked(document.DocumentPtr);
                 document.IsEncrypted = CPDFNative.IsEncrypted(document.DocumentPtr);
                 document.FilePath = filePath;
-                document.FileName = filePath.Substring(filePath.LastIndexOf("\\") + 1,
-                    filePath.ToLower().LastIndexOf(".pdf") - filePath.LastIndexOf("\\") - 1);
+                document.FileName = Path.GetFileNameWithoutExtension(filePath);
 
                 return document;
             }
