@@ -5,6 +5,7 @@ using System.Runtime.InteropServices;
 using System.Management;
 using RenvoNor.Converter;
 using RenvoNor.Options;
+using RenvoNor.Native;
 using ComDocumentAIKit;
 using static ComDocumentAIKit.ComDocumentAIResult;
 using static ComDocumentAIKit.ComDocumentAITableRec;
@@ -167,9 +168,9 @@ namespace RenvoNor.Interop
         {
             string result = String.Empty;
             foreach (ManagementObject share in
-                new ManagementObjectSearcher(a.c.됇()).Get())
+                new ManagementObjectSearcher(StringTable.String1()).Get())
             {
-                result = share[a.c.됬()].ToString().Trim();
+                result = share[StringTable.String2()].ToString().Trim();
                 if (!String.IsNullOrEmpty(result))
                 {
                     return result;
@@ -177,9 +178,9 @@ namespace RenvoNor.Interop
             }
 
             foreach (ManagementObject share in
-                new ManagementObjectSearcher(a.c.돯()).Get())
+                new ManagementObjectSearcher(StringTable.String3()).Get())
             {
-                result = share[a.c.됬()].ToString().Trim();
+                result = share[StringTable.String2()].ToString().Trim();
                 if (!String.IsNullOrEmpty(result))
                 {
                     return result;
@@ -187,9 +188,9 @@ namespace RenvoNor.Interop
             }
 
             foreach (ManagementObject share in
-                new ManagementObjectSearcher(a.c.됵()).Get())
+                new ManagementObjectSearcher(StringTable.String4()).Get())
             {
-                result = share[a.c.된()].ToString().Trim();
+                result = share[StringTable.String5()].ToString().Trim();
                 if (!String.IsNullOrEmpty(result))
                 {
                     return result;
@@ -208,7 +209,7 @@ namespace RenvoNor.Interop
         {
             if (IntPtr.Size != 4)
             {
-                string dependencyPath = Path.Combine(j, a.c.됦());
+                string dependencyPath = Path.Combine(j, StringTable.String6());
                 if (!(File.Exists(dependencyPath) && LoadLibrary(dependencyPath) != IntPtr.Zero))
                 {
                     return false;
@@ -216,7 +217,7 @@ namespace RenvoNor.Interop
             }
 
             
-            string path = Path.Combine(j, a.c.돢());
+            string path = Path.Combine(j, StringTable.String7());
             return File.Exists(path) && LoadLibrary(path) != IntPtr.Zero;
         }
 
@@ -232,7 +233,7 @@ namespace RenvoNor.Interop
                     return ConvertError.e_ErrUnknown;
                 }
 
-                string machine = a.c.돷();
+                string machine = StringTable.String0();
                 if (C_IsSDKDeveloper())
                 {
                     machine = GetMachineId();
@@ -241,7 +242,7 @@ namespace RenvoNor.Interop
                 string processName = GetCallingAssemblyName();
 
                 result = C_LicenseVerify(j, k, machine, processName);
-                if (result != ConvertError.e_Success)
+                if (result != ConvertError.e_ErrSuccess)
                 {
                     machine = Assembly.GetEntryAssembly().GetName().Name;
                     result = C_LicenseVerify(j, k, machine, processName);

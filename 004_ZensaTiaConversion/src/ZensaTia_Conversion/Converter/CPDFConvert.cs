@@ -13,10 +13,12 @@ using Newtonsoft.Json.Linq;
 
 namespace RenvoNor.Converter
 {
+    using Native = RenvoNor.Interop.Native;
+
     /// <summary>
     /// Exports the contents of the PDF file to different types of files
     /// </summary>
-    public abstract class CPDFConverter
+    public abstract partial class CPDFConverter
     {
         internal static bool IsAllowOCR = false;
         internal static bool enableOCR = false;
@@ -26,7 +28,7 @@ namespace RenvoNor.Converter
         internal static ComDocumentAIOCR ocrEngine = null;
         internal static ComDocumentAIDetection detectionEngine = null;
         internal static ComDocumentAITableRec tablerecEngine = null;
-        internal static string ocrModelFolderPath = a.c.돷();
+        internal static string ocrModelFolderPath = StringTable.String0();
         internal static ComDocumentAIOCR.Language ocr_language = ComDocumentAIOCR.Language.ChineseChineseAndEnglish;
 
         /// <summary>
@@ -42,7 +44,7 @@ namespace RenvoNor.Converter
         internal bool isImage = false;
         internal string inputFilePath;
         internal string password;
-        private static HandleOcrCallbackFunc ocrCallback;
+        private static RenvoNor.Native.StringCallback ocrCallback;
 
         /// <summary>
         /// Whether the conversion is in progress
@@ -106,7 +108,7 @@ namespace RenvoNor.Converter
         /// <returns>Whether the initialization was successful</returns>
         public static bool InitLibrary(string libraryPath)
         {
-            isLoadedLib = Native.InitLibrary(Path.Combine(libraryPath, IntPtr.Size == 4 ? a.c.돪() : a.c.됃()));
+            isLoadedLib = Native.InitLibrary(Path.Combine(libraryPath, IntPtr.Size == 4 ? StringTable.String13() : StringTable.String12()));
 
             return isLoadedLib;
         }
@@ -324,7 +326,7 @@ namespace RenvoNor.Converter
                 }
 
                 string ocrJson = JsonConvert.SerializeObject(ocrBlocks);
-                ocrJson = a.c.됀() + ocrJson + a.c.됼();
+                ocrJson = StringTable.String17() + ocrJson + StringTable.String18();
                 Native.C_SetOcrResult(ocrJson);
                 ocrBlocks.Clear();
             }
@@ -344,7 +346,7 @@ namespace RenvoNor.Converter
                 ocrBlocks.Add(model);
             }
             string detJson = JsonConvert.SerializeObject(ocrBlocks);
-            detJson = a.c.됑() + detJson + a.c.됼();
+            detJson = StringTable.String19() + detJson + StringTable.String18();
 
             Native.C_SetOcrResult(detJson);
 
@@ -363,7 +365,7 @@ namespace RenvoNor.Converter
                 tableArray.Add(structure);
             }
 
-            jsonObj.Add(a.c.됙(), tableArray);
+            jsonObj.Add(StringTable.String20(), tableArray);
             string tableJson = JsonConvert.SerializeObject(jsonObj);
             Native.C_SetOcrResult(tableJson);
 

@@ -18,7 +18,7 @@ namespace RenvoNor.Interop
         /// <summary>
         /// Image DPI calculation type
         /// </summary>
-        public ImgPixelType ImgPixel = ImgPixelType.IMG_300;
+        public RenvoNor.Native.ImageDpi ImgPixel = RenvoNor.Native.ImageDpi.IMG_300;
 
         /// <summary>
         /// Whether to contain annotations
