@@ -108,11 +108,13 @@ EXPORT bool CheckOwnerPassword(Doc* d, const char* ownerPw) {
     }
 }
 
-EXPORT void SetPassword(Doc* d, const char* userPw, const char* ownerPw, const BOOL32* permission) {
+// Permission_Cpp comes by value, as the C# declaration passes it
+struct Permission_Cpp { BOOL32 allows[7]; };
+EXPORT void SetPassword(Doc* d, const char* userPw, const char* ownerPw, Permission_Cpp permission) {
     d->setPassword = true;
     d->userPw = str8(userPw);
     d->ownerPw = str8(ownerPw);
-    for (int i = 0; i < 7; ++i) d->permissions[i] = permission[i];
+    for (int i = 0; i < 7; ++i) d->permissions[i] = permission.allows[i];
 }
 
 EXPORT void SetEncryptAlgorithm(Doc* d, int level) { d->encryptLevel = level; }
@@ -132,6 +134,7 @@ enum { SaveIncremental = 1, SaveNoIncremental = 2, SaveRemoveSecurity = 3 };
 EXPORT bool SaveDocument(Doc* d, const char16_t* path, int type, int64_t) {
     if (!d->pdf) return false;
     std::string p = utf8(path), tmp = p + ".saving";
+    if (type == SaveIncremental && save_incremental(d, p)) return true;
     try {
         {
             QPDFWriter w(*d->pdf, tmp.c_str());

@@ -335,7 +335,7 @@ namespace GalleFen.PDFDocument
                 var value = property.GetValue(info);
                 if (value != null)
                 {
-                    if (CPDFNative.SetInfo(DocumentPtr, property.Name, value.ToString()))
+                    if (property.Name == "Version" || CPDFNative.SetInfo(DocumentPtr, property.Name == "ModificationDate" ? "ModDate" : property.Name, value.ToString()))
                     {
                         property.SetValue(pdfInfo, value, null);
                     }
@@ -872,7 +872,7 @@ namespace GalleFen.PDFDocument
                 return false;
 
             CPDFNative.RotatePage(page.PagePtr, rotation);
-            page.Rotation = rotation;
+            page.Rotation = CPDFNative.GetPageRotation(page.PagePtr);
             return true;
         }
 
