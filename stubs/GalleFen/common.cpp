@@ -98,7 +98,7 @@ std::vector<QPDFObjectHandle> doc_pages(Doc* d) {
 
 QPDFObjectHandle doc_page(Doc* d, int index) {
     auto pages = doc_pages(d);
-    if (index < 0 || index >= (int)pages.size()) return QPDFObjectHandle();
+    if (index < 0 || index >= (int)pages.size()) return QPDFObjectHandle::newNull();
     return pages[index];
 }
 

@@ -25,7 +25,6 @@ namespace GalleFen.PDFPage.Edit
 
         private void GetRectList(CRect rect)
         {
-            RectList.Clear();
             RectList.Add(rect);
         }
 
