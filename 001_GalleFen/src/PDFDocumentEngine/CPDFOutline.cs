@@ -317,7 +317,15 @@ namespace GalleFen.PDFDocument
             {
                 return false;
             }
-            return CPDFNative.MoveChildAtIndex(document.DocumentPtr, OutlinePtr, child.OutlinePtr, index);
+            if (!CPDFNative.MoveChildAtIndex(document.DocumentPtr, OutlinePtr, child.OutlinePtr, index))
+            {
+                return false;
+            }
+            child.parent?.ChildList.Remove(child);
+            ChildList.Insert(Math.Min(index, ChildList.Count), child);
+            child.parent = this;
+            child.Level = Level + 1;
+            return true;
         }
 
         /// <summary>
@@ -336,7 +344,12 @@ namespace GalleFen.PDFDocument
             {
                 return false;
             }
-            return CPDFNative.RemoveFromParent(document.DocumentPtr, OutlinePtr);
+            if (!CPDFNative.RemoveFromParent(document.DocumentPtr, OutlinePtr))
+            {
+                return false;
+            }
+            parent?.ChildList.Remove(this);
+            return true;
         }
     }
 }
