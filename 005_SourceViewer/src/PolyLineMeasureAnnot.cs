@@ -448,7 +448,7 @@ namespace MiveVo
 
                     if (polyLineArgs.IsNeedSave)
                     {
-                        polylneAnnot.SetBorderStyle(C_BORDER_STYLE.BS_DASHED, lineDashPattern.ToArray());
+                        polylneAnnot.SetBorderStyle(C_BORDER_STYLE.BS_DASHDED, lineDashPattern.ToArray());
                     }
                 }
             }

@@ -96,7 +96,7 @@ namespace MiveVo
         {
             CPDFFreeTextAnnotation freeTextAnnotcore = AnnotCore as CPDFFreeTextAnnotation;
 
-            if (isShowPop && StatueActive == AnnotVisualStatue.None)
+            if (isShowPop && StatueActive == ActiveStatue.NoActive)
             {
                 RemoveClean();
             }
@@ -123,13 +123,13 @@ namespace MiveVo
                 textInput.FontFamily = new FontFamily("Arial,Microsoft YaHei");
                 switch (CTextAttribute.CFontNameHelper.GetFontType(freeTextAnnotcore.FreeTextDa.FontName))
                 {
-                    case CTextAttribute.CFontNameHelper.FontType.Mono:
+                    case CTextAttribute.CFontNameHelper.FontType.Courier:
                         textInput.FontFamily = new FontFamily("Courier New,Microsoft YaHei");
                         break;
-                    case CTextAttribute.CFontNameHelper.FontType.Sans:
+                    case CTextAttribute.CFontNameHelper.FontType.Helvetica:
                         textInput.FontFamily = new FontFamily("Arial,Microsoft YaHei");
                         break;
-                    case CTextAttribute.CFontNameHelper.FontType.Serif:
+                    case CTextAttribute.CFontNameHelper.FontType.Times_Roman:
                         textInput.FontFamily = new FontFamily("Times New Roman,Microsoft YaHei");
                         break;
                     default:
@@ -140,10 +140,10 @@ namespace MiveVo
                 TextAlignment txtAlign = TextAlignment.Left;
                 switch (freeTextAnnotcore.Alignment)
                 {
-                    case C_TEXT_ALIGNMENT.C_TEXT_ALIGNMENT_CENTER:
+                    case C_TEXT_ALIGNMENT.ALIGNMENT_CENTER:
                         txtAlign = TextAlignment.Center;
                         break;
-                    case C_TEXT_ALIGNMENT.C_TEXT_ALIGNMENT_RIGHT:
+                    case C_TEXT_ALIGNMENT.ALIGNMENT_RIGHT:
                         txtAlign = TextAlignment.Right;
                         break;
                     default:
@@ -413,13 +413,13 @@ namespace MiveVo
             txtArgs.IsItalic = CTextAttribute.CFontNameHelper.IsItalic(fModel.FreeTextDa.FontName);
             switch (CTextAttribute.CFontNameHelper.GetFontType(fModel.FreeTextDa.FontName))
             {
-                case CTextAttribute.CFontNameHelper.FontType.Mono:
+                case CTextAttribute.CFontNameHelper.FontType.Courier:
                     txtArgs.FontName = "Courier New";
                     break;
-                case CTextAttribute.CFontNameHelper.FontType.Sans:
+                case CTextAttribute.CFontNameHelper.FontType.Helvetica:
                     txtArgs.FontName = "Arial";
                     break;
-                case CTextAttribute.CFontNameHelper.FontType.Serif:
+                case CTextAttribute.CFontNameHelper.FontType.Times_Roman:
                     txtArgs.FontName = "Times New Roman";
                     break;
                 default:
@@ -429,10 +429,10 @@ namespace MiveVo
 
             switch (fModel.Alignment)
             {
-                case C_TEXT_ALIGNMENT.C_TEXT_ALIGNMENT_CENTER:
+                case C_TEXT_ALIGNMENT.ALIGNMENT_CENTER:
                     txtArgs.Align = TextAlignment.Center;
                     break;
-                case C_TEXT_ALIGNMENT.C_TEXT_ALIGNMENT_RIGHT:
+                case C_TEXT_ALIGNMENT.ALIGNMENT_RIGHT:
                     txtArgs.Align = TextAlignment.Right;
                     break;
                 default:
@@ -564,16 +564,16 @@ namespace MiveVo
                 switch (txtArgs.Align)
                 {
                     case TextAlignment.Left:
-                        fModel.SetFreetextAlignment(C_TEXT_ALIGNMENT.C_TEXT_ALIGNMENT_LEFT);
+                        fModel.SetFreetextAlignment(C_TEXT_ALIGNMENT.ALIGNMENT_LEFT);
                         break;
                     case TextAlignment.Center:
-                        fModel.SetFreetextAlignment(C_TEXT_ALIGNMENT.C_TEXT_ALIGNMENT_CENTER);
+                        fModel.SetFreetextAlignment(C_TEXT_ALIGNMENT.ALIGNMENT_CENTER);
                         break;
                     case TextAlignment.Right:
-                        fModel.SetFreetextAlignment(C_TEXT_ALIGNMENT.C_TEXT_ALIGNMENT_RIGHT);
+                        fModel.SetFreetextAlignment(C_TEXT_ALIGNMENT.ALIGNMENT_RIGHT);
                         break;
                     default:
-                        fModel.SetFreetextAlignment(C_TEXT_ALIGNMENT.C_TEXT_ALIGNMENT_LEFT);
+                        fModel.SetFreetextAlignment(C_TEXT_ALIGNMENT.ALIGNMENT_LEFT);
                         break;
                 }
             }
@@ -638,13 +638,13 @@ namespace MiveVo
             rt[AnnotAttrib.FontSize] = fModel.FreeTextDa.FontSize;
             switch (CTextAttribute.CFontNameHelper.GetFontType(fModel.FreeTextDa.FontName))
             {
-                case CTextAttribute.CFontNameHelper.FontType.Mono:
+                case CTextAttribute.CFontNameHelper.FontType.Courier:
                     rt[AnnotAttrib.FontName] = "Courier New";
                     break;
-                case CTextAttribute.CFontNameHelper.FontType.Sans:
+                case CTextAttribute.CFontNameHelper.FontType.Helvetica:
                     rt[AnnotAttrib.FontName] = "Arial";
                     break;
-                case CTextAttribute.CFontNameHelper.FontType.Serif:
+                case CTextAttribute.CFontNameHelper.FontType.Times_Roman:
                     rt[AnnotAttrib.FontName] = "Times New Roman";
                     break;
                 default:
@@ -656,10 +656,10 @@ namespace MiveVo
             rt[AnnotAttrib.IsBold] = CTextAttribute.CFontNameHelper.IsBold(fModel.FreeTextDa.FontName);
             switch (fModel.Alignment)
             {
-                case C_TEXT_ALIGNMENT.C_TEXT_ALIGNMENT_CENTER:
+                case C_TEXT_ALIGNMENT.ALIGNMENT_CENTER:
                     rt[AnnotAttrib.TextAlign] = TextAlignment.Center;
                     break;
-                case C_TEXT_ALIGNMENT.C_TEXT_ALIGNMENT_RIGHT:
+                case C_TEXT_ALIGNMENT.ALIGNMENT_RIGHT:
                     rt[AnnotAttrib.TextAlign] = TextAlignment.Right;
                     break;
                 default:

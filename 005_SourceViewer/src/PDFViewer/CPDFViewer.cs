@@ -695,7 +695,7 @@ namespace MiveVo.PdfViewer
         {
             StampAnnotArgs args = new StampAnnotArgs();
             args.ImagePath = imagePath;
-            DrawingGroup newDrawingGroup = args.GetStampDrawing();
+            System.Windows.Media.Imaging.WriteableBitmap newDrawingGroup = args.GetStampDrawing();
             if (null == newDrawingGroup)
                 return;
             if (this.ToolManager != null)

@@ -39,13 +39,13 @@ namespace MiveVo
             {
                 return;
             }
-            if(WidgetAnnot.AnnotType != AnnotEvent.AnnotArgsType.WidgetViewForm)
+            if(WidgetAnnot.GetAnnotEventArgs().EventType != AnnotEvent.AnnotArgsType.WidgetViewForm)
             {
                 return;
             }
-            List<GalleFen.PDFAnnotation.Form.C_WIDGET_TYPE> cwidgets = new List<GalleFen.PDFAnnotation.Form.C_WIDGET_TYPE>{GalleFen.PDFAnnotation.Form.C_WIDGET_TYPE.C_WIDGET_BUTTON_TYPE_CHECKBOX
-        , GalleFen.PDFAnnotation.Form.C_WIDGET_TYPE.C_WIDGET_BUTTON_TYPE_RADIOBUTTON
-        , GalleFen.PDFAnnotation.Form.C_WIDGET_TYPE.C_WIDGET_CHOICE_TYPE_COMBOBOX};
+            List<GalleFen.PDFAnnotation.Form.C_WIDGET_TYPE> cwidgets = new List<GalleFen.PDFAnnotation.Form.C_WIDGET_TYPE>{GalleFen.PDFAnnotation.Form.C_WIDGET_TYPE.WIDGET_CHECKBOX
+        , GalleFen.PDFAnnotation.Form.C_WIDGET_TYPE.WIDGET_RADIOBUTTON
+        , GalleFen.PDFAnnotation.Form.C_WIDGET_TYPE.WIDGET_COMBOBOX};
             var widge = WidgetAnnot as AnnotEvent.WidgetView;
             if (cwidgets.Contains(widge.WidgeType))
             {

@@ -237,12 +237,12 @@ namespace MiveVo
             EditCount = EditAreaList.Count;
             if (EditAreaList.Count == 0)
             {
-                if (editType == CPDFEditType.Text) 
+                if (editType == CPDFEditType.EditText) 
                 {
                     CurrentTask.TextEditCoreList.Clear();
                     TextBlockList.Clear();
                 }
-                if (editType == CPDFEditType.Image) 
+                if (editType == CPDFEditType.EditImage) 
                 {
                     CurrentTask.ImageEditCoreList.Clear();
                     ImageBlockList.Clear();
@@ -256,7 +256,7 @@ namespace MiveVo
                 if (Item.Type == editType)
                 {
                     var ibound = Item.GetFrame();
-                    if (editType == CPDFEditType.Image)
+                    if (editType == CPDFEditType.EditImage)
                     {
                         ibound = (Item as CPDFEditImageArea).GetClipRect();
                     }
@@ -274,14 +274,14 @@ namespace MiveVo
                 }
             }
 
-            if (editType == CPDFEditType.Text) 
+            if (editType == CPDFEditType.EditText) 
             {
                 TextBlockList = RenderEditTexts;
                 CurrentTask.TextEditCoreList.Clear();
             }
                 
             
-            if (editType == CPDFEditType.Image) 
+            if (editType == CPDFEditType.EditImage) 
             {
                 ImageBlockList = RenderEditTexts;
                 CurrentTask.ImageEditCoreList.Clear();
@@ -301,12 +301,12 @@ namespace MiveVo
                     editBlockItemTemp.VisualRect = new Rect(clientRect.Left - CurrentTask.RectRange.Left, clientRect.Top - CurrentTask.RectRange.Top, clientRect.Width, clientRect.Height);
                     editBlockItemTemp.PaintOffset = CurrentTask.PaintBorder;
                     editBlockItemTemp.CurrentZoom = CurrentZoom;
-                    if (editType == CPDFEditType.Text) 
+                    if (editType == CPDFEditType.EditText) 
                     {
                         CurrentTask.TextEditCoreList.Add(editBlockItemTemp);
                     }
                     
-                    if (editType == CPDFEditType.Image) 
+                    if (editType == CPDFEditType.EditImage) 
                     {
                         CurrentTask.ImageEditCoreList.Add(editBlockItemTemp);
                     }
@@ -322,12 +322,12 @@ namespace MiveVo
                     editBlockItemTemp.PaintOffset = CurrentTask.PaintBorder;
                     editBlockItemTemp.CurrentZoom = CurrentZoom;
                     
-                    if (editType == CPDFEditType.Text) 
+                    if (editType == CPDFEditType.EditText) 
                     {
                         CurrentTask.TextEditCoreList.Add(editBlockItemTemp);
                     }
                     
-                    if (editType == CPDFEditType.Image) 
+                    if (editType == CPDFEditType.EditImage) 
                     {
                         CurrentTask.ImageEditCoreList.Add(editBlockItemTemp);
                     }
@@ -355,17 +355,17 @@ namespace MiveVo
                     if (EditPage == null)
                     {
                         EditPage = DocPage.GetEditPage();
-                        EditPage.BeginEdit(CPDFEditType.ALL);
+                        EditPage.BeginEdit(CPDFEditType.EditTextAndImage);
                     }
 
-                    if (CurrentTask.PageViewer != null && (CurrentTask.PageViewer.TextEditMode & TextEditMode.TextEdit) == TextEditMode.TextEdit)
+                    if (CurrentTask.PageViewer != null && (CurrentTask.PageViewer.TextEditMode & CPDFEditType.EditText) == CPDFEditType.EditText)
                     {
-                        BindEditData(Document, CurrentZoom, CurrentTask, CPDFEditType.Text);
+                        BindEditData(Document, CurrentZoom, CurrentTask, CPDFEditType.EditText);
                     }
 
-                    if (CurrentTask.PageViewer != null && (CurrentTask.PageViewer.TextEditMode & TextEditMode.ImageResizeEdit) == TextEditMode.ImageResizeEdit)
+                    if (CurrentTask.PageViewer != null && (CurrentTask.PageViewer.TextEditMode & CPDFEditType.EditImage) == CPDFEditType.EditImage)
                     {
-                        BindEditData(Document, CurrentZoom, CurrentTask, CPDFEditType.Image);
+                        BindEditData(Document, CurrentZoom, CurrentTask, CPDFEditType.EditImage);
                     }
                     
                 }

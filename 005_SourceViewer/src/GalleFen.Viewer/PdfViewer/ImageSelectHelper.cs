@@ -1,12 +1,9 @@
 using GalleFen.PDFAnnotation;
-using GalleFen.PDFAnnotation.ComboBox;
 using GalleFen.PDFDocument;
 using GalleFen.PDFPage;
 using GalleFen.PDFPage.Edit;
 using MiveVo.AnnotEvent;
 using MiveVo.PdfViewer;
-using MiveVo.Resources;
-using MiveVo.Widget;
 using System;
 using System.Collections.Generic;
 using Bitmap = System.Drawing.Bitmap;
@@ -420,7 +417,7 @@ namespace MiveVo
 
                 foreach (BaseEditVisual item in PageViewer.MultiSelectEditList)
                 {
-                    if (item.EditType == CPDFEditType.EditTypeImage)
+                    if (item.EditType == CPDFEditType.EditImage)
                     {
                         ImageEditVisual imgEdit = item as ImageEditVisual;
                         CPDFEditImageArea ImgArea = null;

@@ -20,7 +20,7 @@ namespace MiveVo.PdfViewer
             /// Handle widget's fill event
             foreach (var item in AnnotControlList)
             {
-                if (item.AnnotCore.Type == GalleFen.PDFAnnotation.C_ANNOTATION_TYPE.PDFANNOT_WIDGET)
+                if (item.AnnotCore.Type == GalleFen.PDFAnnotation.C_ANNOTATION_TYPE.C_ANNOTATION_WIDGET)
                 {
                     var widget = item as AnnotEvent.WidgetView;
                     if (widget.IsFormFill)
@@ -53,10 +53,10 @@ namespace MiveVo.PdfViewer
                     IsWidgetOrLink = 4;
                 }
 
-                if (hitVE.AnnotCore.Type == GalleFen.PDFAnnotation.C_ANNOTATION_TYPE.PDFANNOT_WIDGET)
+                if (hitVE.AnnotCore.Type == GalleFen.PDFAnnotation.C_ANNOTATION_TYPE.C_ANNOTATION_WIDGET)
                 {
                     var widgetView = hitVE as AnnotEvent.WidgetView;
-                    if (!(Mouse.RightButton == MouseButtonState.Pressed && widgetView.WidgeType == GalleFen.PDFAnnotation.Form.C_WIDGET_TYPE.WIDGET_BUTTON))
+                    if (!(Mouse.RightButton == MouseButtonState.Pressed && widgetView.WidgeType == GalleFen.PDFAnnotation.Form.C_WIDGET_TYPE.WIDGET_PUSHBUTTON))
                     {
                         widgetView.IsFormFill = MouseMode == MouseModes.FormEditTool ? false : true;
                         hitVE.HandleAnnotPress(clickPoint);
@@ -66,7 +66,7 @@ namespace MiveVo.PdfViewer
                     return false;
                 }
 
-                if (hitVE.AnnotCore.Type == GalleFen.PDFAnnotation.C_ANNOTATION_TYPE.PDFANNOT_LINK)
+                if (hitVE.AnnotCore.Type == GalleFen.PDFAnnotation.C_ANNOTATION_TYPE.C_ANNOTATION_LINK)
                 {
                     IsWidgetOrLink = 2;
                     return false;
@@ -146,7 +146,7 @@ namespace MiveVo.PdfViewer
                 if (triggerEvent)
                 {
                     InvokeAnnotActiveHandler();
-                    InvokeAnnotSyncChanged();
+                    InvokeAnnotSyncChanged(null);
                 }
             }
         }
@@ -220,12 +220,12 @@ namespace MiveVo.PdfViewer
             if (hit != null && hit.VisualHit is VisualElement)
             {
                 var hitVE = (hit.VisualHit as VisualElement);
-                if (isCheckPress && hitVE.AnnotCore.Type == GalleFen.PDFAnnotation.C_ANNOTATION_TYPE.PDFANNOT_WIDGET)
+                if (isCheckPress && hitVE.AnnotCore.Type == GalleFen.PDFAnnotation.C_ANNOTATION_TYPE.C_ANNOTATION_WIDGET)
                 {
                     return true;
                 }
 
-                if (hitVE.AnnotCore.Type != GalleFen.PDFAnnotation.C_ANNOTATION_TYPE.PDFANNOT_WIDGET)
+                if (hitVE.AnnotCore.Type != GalleFen.PDFAnnotation.C_ANNOTATION_TYPE.C_ANNOTATION_WIDGET)
                 {
                     if (!isCheckPress)
                     {
@@ -459,7 +459,7 @@ namespace MiveVo.PdfViewer
                             if (TextCreateMode != 2)
                             {
                                 PressedInPDFEditRect(mousePressPoint);
-                                if (HitEditVisual != null && HitEditVisual.EditType == GalleFen.PDFPage.CPDFEditType.PDFEDIT_AREA_TEXT)
+                                if (HitEditVisual != null && HitEditVisual.EditType == GalleFen.PDFPage.CPDFEditType.EditText)
                                 {
                                     TextEditVisual hitHeader = HitEditVisual as TextEditVisual;
                                     switch (e.ClickCount)
@@ -607,7 +607,7 @@ namespace MiveVo.PdfViewer
                         {
                             /// When HitEditVisual is in controlpoint 0 and single click will enter block
                             bool hasSelectedEditingArea = false;
-                            if (HitEditVisual != null && HitEditVisual.EditType == GalleFen.PDFPage.CPDFEditType.PDFEDIT_AREA_TEXT)
+                            if (HitEditVisual != null && HitEditVisual.EditType == GalleFen.PDFPage.CPDFEditType.EditText)
                             {
                                 TextEditVisual hitHeader = HitEditVisual as TextEditVisual;
                                 if (hitHeader.ControlPointIndex == 0 && pageIndex >= 0)

@@ -575,7 +575,7 @@ namespace MiveVo
 
                 foreach (BaseEditVisual editVisual in pageView.MultiSelectEditList)
                 {
-                    if (editVisual.EditType == GalleFen.PDFPage.CPDFEditType.Text)
+                    if (editVisual.EditType == GalleFen.PDFPage.CPDFEditType.EditText)
                     {
                         TextEditVisual textEditVisual = editVisual as TextEditVisual;
                         (editVisual as TextEditVisual).DrawTextCaret?.StopTimer();

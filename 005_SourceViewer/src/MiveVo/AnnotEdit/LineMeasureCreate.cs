@@ -15,7 +15,7 @@ using System.Windows.Media;
 
 namespace MiveVo.AnnotEdit
 {
-    internal class LineMeasureCreate : Tool
+    internal class LineMeasureCreate : MiveVo.Tool
     {
         /// <summary>
         /// Distance between measurement text and the end of the line
@@ -233,7 +233,7 @@ namespace MiveVo.AnnotEdit
                     {
                         if (MeasureArgs.LineDash.Dashes.Count == 0)
                         {
-                            lineAnnot.SetBorderStyle(C_BORDER_STYLE.STYLE_SOLID, new float[0]);
+                            lineAnnot.SetBorderStyle(C_BORDER_STYLE.BS_SOLID, new float[0]);
                         }
                         else
                         {
@@ -242,7 +242,7 @@ namespace MiveVo.AnnotEdit
                             {
                                 dashs.Add((float)iDash);
                             }
-                            lineAnnot.SetBorderStyle(C_BORDER_STYLE.STYLE_DASHED, dashs.ToArray());
+                            lineAnnot.SetBorderStyle(C_BORDER_STYLE.BS_DASHDED, dashs.ToArray());
                         }
                     }
                     lineAnnot.SetCreationDate(Helpers.GetCurrentPdfTime());
@@ -269,7 +269,7 @@ namespace MiveVo.AnnotEdit
                         measureInfo.RulerBaseUnit = MeasureSetting.RulerBaseUnit;
                         measureInfo.RulerTranslate = (float)MeasureSetting.RulerTranslate;
                         measureInfo.RulerTranslateUnit = MeasureSetting.RulerTranslateUnit;
-                        measureInfo.CaptionType = CPDFCaptionType.Distance;
+                        measureInfo.CaptionType = CPDFCaptionType.CPDF_CAPTION_LENGTH;
 
                         distance.SetLeadLength((float)MeasureArgs.LeadLength);
                         distance.SetLeadExtension((float)MeasureArgs.LeadExtension);

@@ -14,7 +14,7 @@ using System.Windows.Media;
 
 namespace MiveVo.AnnotEdit
 {
-    internal class PolyLineMeasureCreate : Tool
+    internal class PolyLineMeasureCreate : MiveVo.Tool
     {
         internal PolyLineMeasureArgs MeasureArgs { get; set; }
 
@@ -289,7 +289,7 @@ namespace MiveVo.AnnotEdit
                     {
                         if (MeasureArgs.LineDash.Dashes.Count == 0)
                         {
-                            annot.SetBorderStyle(C_BORDER_STYLE.C_BORDER_STYLE_SOLID, new float[0]);
+                            annot.SetBorderStyle(C_BORDER_STYLE.BS_SOLID, new float[0]);
                         }
                         else
                         {
@@ -298,7 +298,7 @@ namespace MiveVo.AnnotEdit
                             {
                                 dashes.Add((float)item);
                             }
-                            annot.SetBorderStyle(C_BORDER_STYLE.C_BORDER_STYLE_DASH, dashes.ToArray());
+                            annot.SetBorderStyle(C_BORDER_STYLE.BS_DASHDED, dashes.ToArray());
                         }
                     }
 
@@ -327,7 +327,7 @@ namespace MiveVo.AnnotEdit
                         cPDFMeasureInfo.RulerBaseUnit = MeasureSetting.RulerBaseUnit;
                         cPDFMeasureInfo.RulerTranslate = (float)MeasureSetting.RulerTranslate;
                         cPDFMeasureInfo.RulerTranslateUnit = MeasureSetting.RulerTranslateUnit;
-                        cPDFMeasureInfo.CaptionType = CPDFCaptionType.INSIDE;
+                        cPDFMeasureInfo.CaptionType = CPDFCaptionType.CPDF_CAPTION_LENGTH;
                         m.SetMeasureInfo(cPDFMeasureInfo);
                         CTextAttribute arg = new CTextAttribute();
                         var fontColor = new byte[]

@@ -16,7 +16,7 @@ namespace MiveVo.AnnotEdit
     /// <summary>
     /// 多段线量取工具。
     /// </summary>
-    internal class PolygonMeasureCreate : Tool
+    internal class PolygonMeasureCreate : MiveVo.Tool
     {
         /// <summary>
         /// 提供用于绘制所有度量注释的属性定义。
@@ -283,7 +283,7 @@ namespace MiveVo.AnnotEdit
                 data.RulerBase = MeasureSetting.RulerBase;
                 data.RulerBaseUnit = MeasureSetting.RulerBaseUnit;
                 data.Precision = MeasureSetting.Precision;
-                data.Type = GalleFen.Measure.CPDFMeasureType.MeasureTypeArea;
+                data.Type = GalleFen.Measure.CPDFMeasureType.CPDF_AREA_MEASURE;
 
                 data.Distance = textArea.Text;
                 data.Area = $"{MeasureSetting.GetPrecisionData(mAreaDetail)} sq {MeasureSetting.RulerTranslateUnit}";
@@ -418,11 +418,11 @@ namespace MiveVo.AnnotEdit
 
                         if (MeasureSetting.IsShowArea)
                         {
-                            measureInfo.CaptionType |= GalleFen.Measure.CPDFCaptionType.MeasureCaptionValue;
+                            measureInfo.CaptionType |= GalleFen.Measure.CPDFCaptionType.CPDF_CAPTION_AREA;
                         }
                         if (MeasureSetting.IsShowLength)
                         {
-                            measureInfo.CaptionType |= GalleFen.Measure.CPDFCaptionType.MeasureCaptionPosition;
+                            measureInfo.CaptionType |= GalleFen.Measure.CPDFCaptionType.CPDF_CAPTION_LENGTH;
                         }
 
                         mAreaMeasure.SetMeasureInfo(measureInfo);

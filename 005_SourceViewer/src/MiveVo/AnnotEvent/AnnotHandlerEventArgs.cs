@@ -1,5 +1,4 @@
 using GalleFen.PDFAnnotation;
-using GalleFen.Text;
 using MiveVo;
 using MiveVo.AnnotView;
 using MiveVo.PdfViewer;

@@ -210,16 +210,16 @@ namespace MiveVo
                 switch (baseArgs.Align)
                 {
                     case TextAlignment.Left:
-                        aFreeText.SetFreetextAlignment(C_TEXT_ALIGNMENT.C_TEXT_ALIGNMENT_LEFT);
+                        aFreeText.SetFreetextAlignment(C_TEXT_ALIGNMENT.ALIGNMENT_LEFT);
                         break;
                     case TextAlignment.Center:
-                        aFreeText.SetFreetextAlignment(C_TEXT_ALIGNMENT.C_TEXT_ALIGNMENT_CENTER);
+                        aFreeText.SetFreetextAlignment(C_TEXT_ALIGNMENT.ALIGNMENT_CENTER);
                         break;
                     case TextAlignment.Right:
-                        aFreeText.SetFreetextAlignment(C_TEXT_ALIGNMENT.C_TEXT_ALIGNMENT_RIGHT);
+                        aFreeText.SetFreetextAlignment(C_TEXT_ALIGNMENT.ALIGNMENT_RIGHT);
                         break;
                     default:
-                        aFreeText.SetFreetextAlignment(C_TEXT_ALIGNMENT.C_TEXT_ALIGNMENT_LEFT);
+                        aFreeText.SetFreetextAlignment(C_TEXT_ALIGNMENT.ALIGNMENT_LEFT);
                         break;
                 }
 

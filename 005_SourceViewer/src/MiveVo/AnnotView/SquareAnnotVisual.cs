@@ -166,7 +166,7 @@ namespace MiveVo
                     {
                         if (squareArgs.IsNeedSave)
                         {
-                            annotCore.SetBorderStyle(C_BORDER_STYLE.C_BORDER_SOLID, new float[0]);
+                            annotCore.SetBorderStyle(C_BORDER_STYLE.BS_SOLID, new float[0]);
                         }
                         DrawPen.DashStyle = DashStyles.Solid;
                     }
@@ -183,7 +183,7 @@ namespace MiveVo
                         DrawPen.DashCap = PenLineCap.Flat;
                         if (squareArgs.IsNeedSave)
                         {
-                            annotCore.SetBorderStyle(C_BORDER_STYLE.C_BORDER_DASH, dash.ToArray());
+                            annotCore.SetBorderStyle(C_BORDER_STYLE.BS_DASHDED, dash.ToArray());
                         }
                     }
                 }

@@ -51,8 +51,8 @@ namespace MiveVo
                 PageIndex = annot.Page.PageIndex;
                 AnnotLocked = annot.GetIsLocked();
                 int annotFlags = annot.GetFlags();
-                bool noView = (annotFlags & (int)CAnnotFlags.C_INVISIBLE) != 0;
-                bool hidden = (annotFlags & (int)CAnnotFlags.C_NOVIEW) != 0;
+                bool noView = (annotFlags & (int)CPDFAnnotationFlags.CPDFAnnotationFlagInvisible) != 0;
+                bool hidden = (annotFlags & (int)CPDFAnnotationFlags.CPDFAnnotationFlagNoView) != 0;
                 AnnotVisible = !annot.GetIsHidden() && !noView && !hidden;
                 AnnotReadOnly = annot.GetIsReadOnly();
             }
@@ -171,13 +171,13 @@ namespace MiveVo
             VisualElement visualElement = null;
             switch (annot.Type)
             {
-                case C_ANNOTATION_TYPE.C_ANNOT_SQUARE:
+                case C_ANNOTATION_TYPE.C_ANNOTATION_SQUARE:
                     visualElement = new SquareAnnotVisual(annot, annotIndex);
                     break;
-                case C_ANNOTATION_TYPE.C_ANNOT_CIRCLE:
+                case C_ANNOTATION_TYPE.C_ANNOTATION_CIRCLE:
                     visualElement = new CircleAnnotVisual(annot, annotIndex);
                     break;
-                case C_ANNOTATION_TYPE.C_ANNOT_LINE:
+                case C_ANNOTATION_TYPE.C_ANNOTATION_LINE:
                     {
                         CPDFLineAnnotation lineAnnot = annot as CPDFLineAnnotation;
                         if (!lineAnnot.IsMersured())
@@ -190,47 +190,47 @@ namespace MiveVo
                         }
                         break;
                     }
-                case C_ANNOTATION_TYPE.C_ANNOT_HIGHLIGHT:
+                case C_ANNOTATION_TYPE.C_ANNOTATION_HIGHLIGHT:
                     visualElement = new TextHightlightAnnot(annot, annotIndex);
                     break;
-                case C_ANNOTATION_TYPE.C_ANNOT_UNDERLINE:
+                case C_ANNOTATION_TYPE.C_ANNOTATION_UNDERLINE:
                     visualElement = new TextUnderlineAnnot(annot, annotIndex);
                     break;
-                case C_ANNOTATION_TYPE.C_ANNOT_STRIKEOUT:
+                case C_ANNOTATION_TYPE.C_ANNOTATION_STRIKEOUT:
                     visualElement = new TextStrikeoutAnnot(annot, annotIndex);
                     break;
-                case C_ANNOTATION_TYPE.C_ANNOT_SQUIGGLY:
+                case C_ANNOTATION_TYPE.C_ANNOTATION_SQUIGGLY:
                     visualElement = new TextSquigglyAnnot(annot, annotIndex);
                     break;
-                case C_ANNOTATION_TYPE.C_ANNOT_STAMP:
+                case C_ANNOTATION_TYPE.C_ANNOTATION_STAMP:
                     visualElement = new StampAnnot(annot, annotIndex);
                     break;
-                case C_ANNOTATION_TYPE.C_ANNOT_INK:
+                case C_ANNOTATION_TYPE.C_ANNOTATION_INK:
                     visualElement = new FreehandAnnot(annot, annotIndex);
                     break;
-                case C_ANNOTATION_TYPE.C_ANNOT_WIDGET:
+                case C_ANNOTATION_TYPE.C_ANNOTATION_WIDGET:
                     visualElement = new WidgetView(annot, annotIndex);
                     break;
-                case C_ANNOTATION_TYPE.C_ANNOT_TEXT:
+                case C_ANNOTATION_TYPE.C_ANNOTATION_TEXT:
                     visualElement = new StickyNoteAnnot(annot, annotIndex);
                     break;
-                case C_ANNOTATION_TYPE.C_ANNOT_FREETEXT:
+                case C_ANNOTATION_TYPE.C_ANNOTATION_FREETEXT:
                     visualElement = new FreeTextAnnot(annot, annotIndex);
                     break;
-                case C_ANNOTATION_TYPE.C_ANNOT_LINK:
+                case C_ANNOTATION_TYPE.C_ANNOTATION_LINK:
                     visualElement = new LinkAnnotView(annot, annotIndex);
                     break;
-                case C_ANNOTATION_TYPE.C_ANNOT_SOUND:
+                case C_ANNOTATION_TYPE.C_ANNOTATION_SOUND:
                     visualElement = new SoundAnnotView(annot, annotIndex);
                     break;
-                case C_ANNOTATION_TYPE.C_ANNOT_MOVIE:
-                case C_ANNOTATION_TYPE.C_ANNOT_SCREEN:
+                case C_ANNOTATION_TYPE.C_ANNOTATION_MOVIE:
+                case C_ANNOTATION_TYPE.C_ANNOTATION_SCREEN:
                     visualElement = new MovieAnnotView(annot, annotIndex);
                     break;
-                case C_ANNOTATION_TYPE.C_ANNOT_REDACT:
+                case C_ANNOTATION_TYPE.C_ANNOTATION_REDACT:
                     visualElement = new RedactionAnnot(annot, annotIndex);
                     break;
-                case C_ANNOTATION_TYPE.C_ANNOT_POLYLINE:
+                case C_ANNOTATION_TYPE.C_ANNOTATION_POLYLINE:
                     {
                         CPDFPolylineAnnotation polylineAnnot = annot as CPDFPolylineAnnotation;
                         if (polylineAnnot.IsMersured())
@@ -243,7 +243,7 @@ namespace MiveVo
                         }
                         break;
                     }                   
-                case C_ANNOTATION_TYPE.C_ANNOT_POLYGON:
+                case C_ANNOTATION_TYPE.C_ANNOTATION_POLYGON:
                     {
                         CPDFPolygonAnnotation polylineAnnot = annot as CPDFPolygonAnnotation;
                         if (polylineAnnot.IsMersured())
@@ -256,7 +256,7 @@ namespace MiveVo
                         }
                         break;
                     }
-                case C_ANNOTATION_TYPE.C_ANNOT_UNKNOWN:
+                case C_ANNOTATION_TYPE.C_ANNOTATION_UNKOWN:
                     visualElement = new UnknowAnnot(annot, annotIndex);
                     break;
                 default:

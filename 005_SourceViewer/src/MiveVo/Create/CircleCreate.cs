@@ -88,7 +88,7 @@ namespace MiveVo
                     this.ClientRect.Height > 0)
                 {
                     CPDFPage page = this.Document.PageAtIndex(PageIndex, true);
-                    CPDFCircleAnnotation annot = page.CreateAnnot(C_ANNOTATION_TYPE.ANNOTATION_TYPE_CIRCLE) as CPDFCircleAnnotation;
+                    CPDFCircleAnnotation annot = page.CreateAnnot(C_ANNOTATION_TYPE.C_ANNOTATION_CIRCLE) as CPDFCircleAnnotation;
                     if (annot == null)
                     {
                         return false;
@@ -135,7 +135,7 @@ namespace MiveVo
                                 fs.Add((float)item);
                             }
 
-                            annot.SetBorderStyle(C_BORDER_STYLE.BS_DASHED, fs.ToArray());
+                            annot.SetBorderStyle(C_BORDER_STYLE.BS_DASHDED, fs.ToArray());
                         }
                     }
                     if (stampAnnotArgs.Content != null && stampAnnotArgs.Content != string.Empty)

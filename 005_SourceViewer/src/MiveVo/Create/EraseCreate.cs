@@ -46,7 +46,7 @@ namespace MiveVo
                     {
                         AnnotHandlerEventArgs curArgs = annot.GetAnnotEventArgs();
 
-                        AnnotAttribEvent changeAttrib = annot.GetAnnotAttrib();
+                        Dictionary<AnnotAttrib, object> changeAttrib = annot.GetAnnotAttrib();
                         AnnotEditEvent annotEdit = new AnnotEditEvent();
                         annotEdit.ChangedAttribs = changeAttrib; ;
                         annotEdit.EditAction = ActionType.Del;

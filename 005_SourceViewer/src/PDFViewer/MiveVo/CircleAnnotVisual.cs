@@ -183,7 +183,7 @@ namespace MiveVo
                         DrawPen.DashStyle = dashStyle;
                         DrawPen.DashCap = PenLineCap.Flat;
                         if(args.IsNeedSave)
-                            circleAnnot.SetBorderStyle(C_BORDER_STYLE.BS_DASH, dashList.ToArray());
+                            circleAnnot.SetBorderStyle(C_BORDER_STYLE.BS_DASHDED, dashList.ToArray());
                     }
                 }
             }

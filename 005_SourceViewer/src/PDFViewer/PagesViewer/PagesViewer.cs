@@ -4,9 +4,9 @@ using GalleFen.PDFDocument;
 using GalleFen.PDFPage;
 using GalleFen.PDFPage.Edit;
 using MiveVo.AnnotEvent;
-using MiveVo.Helpers;
+using MiveVo.AnnotView;
+using static MiveVo.Helpers;
 using MiveVo.PdfViewer;
-using MiveVo.Tool;
 using Drawing = System.Drawing;
 using System;
 using System.Collections.Generic;
@@ -290,7 +290,7 @@ namespace MiveVo.PdfViewer
             }
         }
 
-        internal CPDFEditType TextEditMode { get; set; } = CPDFEditType.Text | CPDFEditType.Path;
+        internal CPDFEditType TextEditMode { get; set; } = CPDFEditType.EditText | CPDFEditType.EditImage;
 
         protected override int VisualChildrenCount
         {
@@ -682,7 +682,7 @@ namespace MiveVo.PdfViewer
                     TextCompositionManager.AddTextInputHandler(this, TextInputEventHandler);
                     InputMethod.SetIsInputMethodEnabled(this, true);
                     selectTextInfo = null;
-                    this.LastPDFEditArgsList?.Clear();
+                    LastPDFEditArgsList?.Clear();
                     foreach (var element in visualControlList.ToArray())
                     {
                         if (element is VisualElement)
@@ -698,7 +698,7 @@ namespace MiveVo.PdfViewer
                     ClearTextEditElement(new List<TextEditVisual>());
                     ClearImageEditElement(new List<ImageEditVisual>());
                     ClearSelectPDFEdit(false);
-                    this.LastPDFEditArgsList?.Clear();
+                    LastPDFEditArgsList?.Clear();
                     if (this.MouseMode == MouseModes.PDFEdit && value != MouseModes.PDFEdit)
                     {
                         Document?.ReleasePages(-1);
@@ -834,7 +834,7 @@ namespace MiveVo.PdfViewer
                 }
                 Rect clientRect = AddPasteOffset(commandArgs.ClientRect, offsetX, offsetY, pageElement.PageSize);
                 commandArgs.ClientRect = clientRect;
-                if (commandArgs.EditType == CPDFEditType.Text)
+                if (commandArgs.EditType == CPDFEditType.EditText)
                 {
                     if (pasteMatchStyle && commandArgs.EditAreaCopied)
                     {
@@ -849,7 +849,7 @@ namespace MiveVo.PdfViewer
                             item.PageIndex = hitPageElement.PageIndex;
                             undoGroup.HistoryItemList.Add(item);
                             sameEditIndex[pageIndex] = sameEditIndex[pageIndex] + 1;
-                            selectionList.Add(new PDFEditSelectionData() { EditIndex = sameEditIndex[pageIndex], PageIndex = hitPageElement.PageIndex, Action = ActionType.Add, EditType = CPDFEditType.Text });
+                            selectionList.Add(new PDFEditSelectionData() { EditIndex = sameEditIndex[pageIndex], PageIndex = hitPageElement.PageIndex, Action = ActionType.Add, EditType = CPDFEditType.EditText });
                         }
                     }
                     else if (!string.IsNullOrEmpty(commandArgs.TextContent))
@@ -891,13 +891,13 @@ namespace MiveVo.PdfViewer
                                 undoGroup.HistoryItemList.Add(item1);
                             }
 
-                            selectionList.Add(new PDFEditSelectionData() { EditIndex = textEditVisual.EditIndex, PageIndex = textEditVisual.PageIndex, Action = ActionType.Modify, EditType = CPDFEditType.Text });
+                            selectionList.Add(new PDFEditSelectionData() { EditIndex = textEditVisual.EditIndex, PageIndex = textEditVisual.PageIndex, Action = ActionType.Modify, EditType = CPDFEditType.EditText });
                         }
                         else
                         {
                             var editpage = this.Document.PageAtIndex(pageIndex, true).GetEditPage();
                             var rect = new Rect(clientRect.Left * Helpers.InvertScaleFactor, clientRect.Top * Helpers.InvertScaleFactor, clientRect.Width * Helpers.InvertScaleFactor, clientRect.Height * Helpers.InvertScaleFactor);
-                            var textArea = editpage.CreateNewTextArea(rect, "Helvetica", 14.0f, new byte[] { 0, 0, 0 }, 0xff, false, false, TextAlignType.Left);
+                            var textArea = editpage.CreateNewTextArea(rect, "Helvetica", 14.0f, new byte[] { 0, 0, 0 }, 0xff, false, false, TextAlignType.AlignLeft);
                             if (textArea != null)
                             {
                                 UndoHistoryItem item = new UndoHistoryItem();
@@ -913,14 +913,14 @@ namespace MiveVo.PdfViewer
                                     item1.PageIndex = hitPageElement.PageIndex;
                                     undoGroup.HistoryItemList.Add(item1);
                                     sameEditIndex[pageIndex] = sameEditIndex[pageIndex] + 1;
-                                    selectionList.Add(new PDFEditSelectionData() { EditIndex = sameEditIndex[pageIndex], PageIndex = pageIndex, Action = ActionType.Add, EditType = CPDFEditType.Text });
+                                    selectionList.Add(new PDFEditSelectionData() { EditIndex = sameEditIndex[pageIndex], PageIndex = pageIndex, Action = ActionType.Add, EditType = CPDFEditType.EditText });
                                 }
                                 editpage.EndEdit();
                             }
                         }
                     }
                 }
-                if (commandArgs.EditType == CPDFEditType.Path && commandArgs.EditAreaCopied)
+                if (commandArgs.EditType == CPDFEditType.EditImage && commandArgs.EditAreaCopied)
                 {
                     var editpage = this.Document.PageAtIndex(pageIndex, true).GetEditPage();
                     var rect = new Rect(clientRect.Left * Helpers.InvertScaleFactor, clientRect.Top * Helpers.InvertScaleFactor, clientRect.Width * Helpers.InvertScaleFactor, clientRect.Height * Helpers.InvertScaleFactor);
@@ -931,7 +931,7 @@ namespace MiveVo.PdfViewer
                     item.PageIndex = hitPageElement.PageIndex;
                     undoGroup.HistoryItemList.Add(item);
                     sameEditIndex[pageIndex] = sameEditIndex[pageIndex] + 1;
-                    selectionList.Add(new PDFEditSelectionData() { EditIndex = sameEditIndex[pageIndex], PageIndex = pageIndex, Action = ActionType.Add, EditType = CPDFEditType.Path });
+                    selectionList.Add(new PDFEditSelectionData() { EditIndex = sameEditIndex[pageIndex], PageIndex = pageIndex, Action = ActionType.Add, EditType = CPDFEditType.EditImage });
                 }
             }
             if (undoGroup.HistoryItemList.Count > 0)

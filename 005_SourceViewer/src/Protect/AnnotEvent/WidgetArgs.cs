@@ -537,6 +537,7 @@ namespace MiveVo.AnnotEvent
         internal override AnnotHandlerEventArgs Clone()
         {
             WidgetCheckBoxArgs args = new WidgetCheckBoxArgs();
+            args.FieldName = this.FieldName;
             args.AnnotIndex = this.AnnotIndex;
             args.Author = this.Author;
             args.Content = this.Content;
@@ -644,8 +645,8 @@ namespace MiveVo.AnnotEvent
         {
             this.EventType = AnnotArgsType.WidgetViewForm;
             this.WidgetType = C_WIDGET_TYPE.WIDGET_RADIOBUTTON;
-            this.BorderStyle = C_BORDER_STYLE.SOLID;
-            this.CheckStyle = C_CHECK_STYLE.CIRCLE;
+            this.BorderStyle = C_BORDER_STYLE.BS_SOLID;
+            this.CheckStyle = C_CHECK_STYLE.CK_CIRCLE;
             this.FontColor = Colors.Black;
             this.LineWidth = 1;
             this.IsChecked = false;

@@ -82,9 +82,9 @@ namespace MiveVo
                     this.ClientRect = new Rect((adjust.Left - PageBound.Left) / ZoomFactor + CropLeft, (adjust.Top - PageBound.Top) / ZoomFactor + CropTop, adjust.Width / ZoomFactor, adjust.Height / ZoomFactor);
                     Rect PdfRect = new Rect(ClientRect.Left * Helpers.InvertScaleFactor, ClientRect.Top * Helpers.InvertScaleFactor, ClientRect.Width * Helpers.InvertScaleFactor, ClientRect.Height * Helpers.InvertScaleFactor);
                    
-                    if (page.ErasureRedaction(PdfRect) && PageView != null)
+                    if (page.ErasureRedaction(page.PagePtr, PdfRect) && PageView != null)
                     {
-                        ImageSelectHelper.Reload = true;
+                        PageView.ImagePickHelper?.ClearImageItem();
                         PageView.RefreshPagesView();
                     }
                 }

@@ -120,7 +120,7 @@ namespace MiveVo.AnnotView
                 matrix.RotateAt(-90 * _pageRotation, w / 2, h / 2);
                 imageRect.Transform(matrix);
                 byte[] bitmap = new byte[(int)imageRect.Width * (int)imageRect.Height * 4];
-                annot.RenderAnnot((int)imageRect.Width, (int)imageRect.Height, bitmap, CPDFAppearanceType.CPDF_APPEARANCE_NORMAL);
+                annot.RenderAnnot((int)imageRect.Width, (int)imageRect.Height, bitmap, CPDFAppearanceType.Normal);
                 WriteableBitmap writeableBitmap = new WriteableBitmap((int)imageRect.Width, (int)imageRect.Height, Helpers.Dpi, Helpers.Dpi, System.Windows.Media.PixelFormats.Bgra32, null);
                 writeableBitmap.WritePixels(new System.Windows.Int32Rect(0, 0, (int)imageRect.Width, (int)imageRect.Height), bitmap, (int)imageRect.Width * 4, 0);
 
@@ -356,8 +356,8 @@ namespace MiveVo.AnnotView
                             polygonAnnotation.SetRect(new CRect((float)xmin, (float)ymax, (float)xmax, (float)ymin));
                             polygonAnnotation.UpdateAp();
 
-                            var measurementResults = areaMeasure.GetMeasurementResults(CPDFCaptionType.CPDF_Caption_Area);
-                            var lengthResults = areaMeasure.GetMeasurementResults(CPDFCaptionType.CPDF_Caption_Parameter);
+                            var measurementResults = areaMeasure.GetMeasurementResults(CPDFCaptionType.CPDF_CAPTION_AREA);
+                            var lengthResults = areaMeasure.GetMeasurementResults(CPDFCaptionType.CPDF_CAPTION_LENGTH);
 
                             var measureEventArgs = new MeasureEventArgs();
                             measureEventArgs.RulerTranslateUnit = MeasureInfo.RulerTranslateUnit;
@@ -365,7 +365,7 @@ namespace MiveVo.AnnotView
                             measureEventArgs.RulerBase = MeasureInfo.RulerBase;
                             measureEventArgs.RulerBaseUnit = MeasureInfo.RulerBaseUnit;
                             measureEventArgs.Precision = MeasureSetting.GetMeasureShowPrecision(MeasureInfo.Precision);
-                            measureEventArgs.Type = CPDFMeasureType.CPDF_MeasurementPolygon;
+                            measureEventArgs.Type = CPDFMeasureType.CPDF_AREA_MEASURE;
                             NumberFormatInfo format = new NumberFormatInfo();
                             format.NumberDecimalDigits = Math.Abs(MeasureInfo.Precision).ToString().Length - 1;
                             measureEventArgs.Distance = lengthResults.ToString("N", format) + " " + MeasureInfo.RulerTranslateUnit;

@@ -1,5 +1,3 @@
-using GalleFen.PDFAttachment;
-using GalleFen.PDFContent.Edit;
 using GalleFen.PDFDocument;
 using GalleFen.PDFPage;
 using System;
@@ -12,6 +10,7 @@ using System.Windows.Media;
 using System.Windows.Controls.Primitives;
 using GalleFen.PDFAnnotation;
 using GalleFen.Import;
+using MiveVo.AnnotView;
 using Point = System.Windows.Point;
 
 namespace MiveVo.PdfViewer
@@ -418,7 +417,7 @@ namespace MiveVo.PdfViewer
                 PDFEditCommand command = new PDFEditCommand();
                 command.CommandType = CommandType.Context;
                 command.EditType = HitEditVisual.EditType;
-                if (HitEditVisual.EditType == CPDFEditType.CPDF_EDITTYPE_TEXT)
+                if (HitEditVisual.EditType == CPDFEditType.EditText)
                 {
                     TextEditVisual textEdit = HitEditVisual as TextEditVisual;
                     command.SelectText = textEdit.GetSelectText();
@@ -445,7 +444,7 @@ namespace MiveVo.PdfViewer
             {
                 PDFEditCommand command = new PDFEditCommand();
                 command.CommandType = CommandType.Context;
-                command.EditType = CPDFEditType.CPDF_EDITTYPE_GLOBAL;
+                command.EditType = CPDFEditType.EditTextAndImage;
                 if (LastPDFEditArgsList != null && LastPDFEditArgsList.Count > 0)
                 {
                     command.TextAreaCopied = true;
@@ -455,12 +454,12 @@ namespace MiveVo.PdfViewer
             ClearSelectPDFEdit(true);
             if (LastPDFEditArgsList != null && LastPDFEditArgsList.Count > 0)
             {
-                return new PDFEditCommand() { CommandType = CommandType.Context, EditType = CPDFEditType.CPDF_EDITTYPE_GLOBAL, TextAreaCopied = true };
+                return new PDFEditCommand() { CommandType = CommandType.Context, EditType = CPDFEditType.EditTextAndImage, TextAreaCopied = true };
             }
             else if (Clipboard.ContainsText())
             {
                 //如果剪切板不为空
-                return new PDFEditCommand() { CommandType = CommandType.Context, EditType = CPDFEditType.CPDF_EDITTYPE_TEXT, SelectText = Clipboard.GetText() };
+                return new PDFEditCommand() { CommandType = CommandType.Context, EditType = CPDFEditType.EditText, SelectText = Clipboard.GetText() };
             }
             return null;
         }
@@ -1009,7 +1008,7 @@ namespace MiveVo.PdfViewer
                         string clipContent = Clipboard.GetText();
                         foreach (PDFEditCommandData commandData in LastPDFEditArgsList)
                         {
-                            if (commandData.EditAreaCopied && commandData.EditType == CPDFEditType.CPDF_EDITTYPE_TEXT && clipContent == commandData.TextContent)
+                            if (commandData.EditAreaCopied && commandData.EditType == CPDFEditType.EditText && clipContent == commandData.TextContent)
                             {
                                 e.CanExecute = true;
                                 return;

@@ -492,7 +492,7 @@ namespace MiveVo.PdfViewer
                     return false;
                 }
                 var type = adpAnnot.Type;
-                if (type == GalleFen.PDFAnnotation.C_ANNOTATION_TYPE.C_ANNOTATION_WIDGET || type == GalleFen.PDFAnnotation.C_ANNOTATION_TYPE.C_ANNOTATION_SIGNATURE_WIDGET || type == GalleFen.PDFAnnotation.C_ANNOTATION_TYPE.C_ANNOTATION_LINK || type == GalleFen.PDFAnnotation.C_ANNOTATION_TYPE.C_ANNOTATION_POPUP || type == GalleFen.PDFAnnotation.C_ANNOTATION_TYPE.C_ANNOTATION_UNKNOWN)
+                if (type == GalleFen.PDFAnnotation.C_ANNOTATION_TYPE.C_ANNOTATION_WIDGET || type == GalleFen.PDFAnnotation.C_ANNOTATION_TYPE.C_ANNOTATION_WIDGET || type == GalleFen.PDFAnnotation.C_ANNOTATION_TYPE.C_ANNOTATION_LINK || type == GalleFen.PDFAnnotation.C_ANNOTATION_TYPE.C_ANNOTATION_POPUP || type == GalleFen.PDFAnnotation.C_ANNOTATION_TYPE.C_ANNOTATION_UNKOWN)
                 {
                     return false;
                 }

@@ -16,7 +16,6 @@ using GalleFen.PDFDocument;
 using GalleFen.PDFDocument.Action;
 using System.Windows.Controls.Primitives;
 using System.Windows.Threading;
-using GalleFen.PDFAnnotation.TextMarkup;
 using GalleFen.PDFPage;
 using GalleFen.PDFPage.Edit;
  
@@ -83,7 +82,7 @@ namespace MiveVo.PdfViewer
                                         currentCursor = CursorTypes.VBeam;
                                     }
                                     break;
-                                case C_WIDGET_TYPE.WIDGET_SIGNATUREFIELD:
+                                case C_WIDGET_TYPE.WIDGET_SIGNATUREFIELDS:
                                     {
                                         currentCursor = CursorTypes.Hand;
                                     }
@@ -100,7 +99,7 @@ namespace MiveVo.PdfViewer
                 else
                 {
                     var annot = CPDFWrapper.GetAnnotAtPos(Document, pageIndex, pagePoint);
-                    if (annot != null && annot.Type == C_ANNOTATION_TYPE.ANNOTATION_LINK)
+                    if (annot != null && annot.Type == C_ANNOTATION_TYPE.C_ANNOTATION_LINK)
                     {
                         currentCursor = CursorTypes.Hand;
                     }
@@ -153,12 +152,12 @@ namespace MiveVo.PdfViewer
                 var annot = CPDFWrapper.GetAnnotAtPos(Document, pageIndex, pdfPoint);
                 if (annot != null)
                 {
-                    if (annot.Type == C_ANNOTATION_TYPE.ANNOTATION_LINK && this.mouseLBtnPresssedInLink)
+                    if (annot.Type == C_ANNOTATION_TYPE.C_ANNOTATION_LINK && this.mouseLBtnPresssedInLink)
                     {
                         this.ProcessLinkClicked(annot as CPDFLinkAnnotation);
                         return;
                     }
-                    else if (annot.Type == C_ANNOTATION_TYPE.ANNOTATION_WIDGET && this.mouseLBtnPressedInWidget)
+                    else if (annot.Type == C_ANNOTATION_TYPE.C_ANNOTATION_WIDGET && this.mouseLBtnPressedInWidget)
                     {
                         if (!annot.GetIsReadOnly())
                             this.ProcessWidgetClicked(annot as CPDFWidget);
@@ -236,7 +235,7 @@ namespace MiveVo.PdfViewer
             {
                 var pdfPoint = new Point(pagePoint.X / ZoomFactor / Helpers.Dpi * 72, pagePoint.Y / ZoomFactor / Helpers.Dpi * 72);
                 var annot = CPDFWrapper.GetAnnotAtPos(Document, pageIndex, pdfPoint);
-                if(annot != null && annot.Type == C_ANNOTATION_TYPE.ANNOTATION_WIDGET)
+                if(annot != null && annot.Type == C_ANNOTATION_TYPE.C_ANNOTATION_WIDGET)
                 {
                     currentCursor = CursorTypes.AnnotEdit;
                 }
@@ -520,17 +519,17 @@ namespace MiveVo.PdfViewer
 
             C_ACTION_TYPE actType = action.ActionType;
 
-            if (actType == C_ACTION_TYPE.ACTION_GOTO)
+            if (actType == C_ACTION_TYPE.ACTION_TYPE_GOTO)
             {
                 CPDFDestination pD = (action as CPDFGoToAction).GetDestination(Document);
                 GoToDestination(pD);
             }
-            else if (actType == C_ACTION_TYPE.ACTION_GOTOR)
+            else if (actType == C_ACTION_TYPE.ACTION_TYPE_GOTOR)
             {
                 CPDFDestination pD = (action as CPDFGoToRAction).GetDestination(Document);
                 GoToDestination(pD);
             }
-            else if (actType == C_ACTION_TYPE.ACTION_URI)
+            else if (actType == C_ACTION_TYPE.ACTION_TYPE_URI)
             {
                 string uri = (action as CPDFUriAction).GetUri();
                 try
@@ -546,7 +545,7 @@ namespace MiveVo.PdfViewer
                 catch (Exception)
                 { }
             }
-            else if (actType == C_ACTION_TYPE.ACTION_NAMED)
+            else if (actType == C_ACTION_TYPE.ACTION_TYPE_NAMED)
             {
                 string name = (action as CPDFNamedAction).GetName();
                 switch (name)
@@ -660,10 +659,10 @@ namespace MiveVo.PdfViewer
             foreach (var item in list)
             {
                 C_ANNOTATION_TYPE type = item.AnnotCore.Type;
-                if (type == C_ANNOTATION_TYPE.ANNOTATION_HIGHLIGHT
-                    || type == C_ANNOTATION_TYPE.ANNOTATION_UNDERLINE
-                    || type == C_ANNOTATION_TYPE.ANNOTATION_SQUIGGLY
-                    || type == C_ANNOTATION_TYPE.ANNOTATION_STRIKEOUT)
+                if (type == C_ANNOTATION_TYPE.C_ANNOTATION_HIGHLIGHT
+                    || type == C_ANNOTATION_TYPE.C_ANNOTATION_UNDERLINE
+                    || type == C_ANNOTATION_TYPE.C_ANNOTATION_SQUIGGLY
+                    || type == C_ANNOTATION_TYPE.C_ANNOTATION_STRIKEOUT)
                 {
                     isCanMove = false;
                 }

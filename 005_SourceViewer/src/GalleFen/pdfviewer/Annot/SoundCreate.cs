@@ -50,7 +50,7 @@ namespace MiveVo
                 if (ClientRect.Width > 1 && ClientRect.Height > 1)
                 {
                     GalleFen.PDFPage.CPDFPage PdfPage = Document.PageAtIndex(PageIndex, true);
-                    GalleFen.PDFAnnotation.CPDFSoundAnnotation newAnnot = PdfPage.CreateAnnot(GalleFen.PDFAnnotation.C_ANNOTATION_TYPE.ANNOTATION_TYPE_SOUND) as GalleFen.PDFAnnotation.CPDFSoundAnnotation;
+                    GalleFen.PDFAnnotation.CPDFSoundAnnotation newAnnot = PdfPage.CreateAnnot(GalleFen.PDFAnnotation.C_ANNOTATION_TYPE.C_ANNOTATION_SOUND) as GalleFen.PDFAnnotation.CPDFSoundAnnotation;
 
                     if (newAnnot == null)
                     {

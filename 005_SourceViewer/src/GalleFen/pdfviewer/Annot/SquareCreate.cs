@@ -82,7 +82,7 @@ namespace MiveVo
                 if (ClientRect.Width > 1 && ClientRect.Height > 1)
                 {
                     GalleFen.PDFPage.CPDFPage PdfPage = Document.PageAtIndex(PageIndex, true);
-                    GalleFen.PDFAnnotation.CPDFSquareAnnotation newAnnot = PdfPage.CreateAnnot(GalleFen.PDFAnnotation.C_ANNOTATION_TYPE.ANNOTATION_TYPE_SQUARE) as GalleFen.PDFAnnotation.CPDFSquareAnnotation;
+                    GalleFen.PDFAnnotation.CPDFSquareAnnotation newAnnot = PdfPage.CreateAnnot(GalleFen.PDFAnnotation.C_ANNOTATION_TYPE.C_ANNOTATION_SQUARE) as GalleFen.PDFAnnotation.CPDFSquareAnnotation;
 
                     if (newAnnot == null)
                     {
@@ -115,7 +115,7 @@ namespace MiveVo
                     {
                         if (SqArgs.LineDash.Dashes.Count == 0)
                         {
-                            newAnnot.SetBorderStyle(GalleFen.PDFAnnotation.C_BORDER_STYLE.BORDER_STYLE_SOLID, new float[0]);
+                            newAnnot.SetBorderStyle(GalleFen.PDFAnnotation.C_BORDER_STYLE.BS_SOLID, new float[0]);
                         }
                         else
                         {
@@ -125,7 +125,7 @@ namespace MiveVo
                                 dashs.Add((float)dashPattern);
                             }
 
-                            newAnnot.SetBorderStyle(GalleFen.PDFAnnotation.C_BORDER_STYLE.BORDER_STYLE_DASH, dashs.ToArray());
+                            newAnnot.SetBorderStyle(GalleFen.PDFAnnotation.C_BORDER_STYLE.BS_DASHDED, dashs.ToArray());
                         }
                     }
 

@@ -3,9 +3,6 @@ using GalleFen.PDFDocument;
 using GalleFen.PDFPage;
 using MiveVo;
 using MiveVo.AnnotEvent;
-using MiveVo.Tool;
-using MiveVo.UndoProvider;
-using MiveVo.Widget;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -404,7 +401,7 @@ namespace MiveVo.PdfViewer
                 PageElement pageElement = renderViewer.PageElementList.Where(x => x.PageIndex == pageIndex).FirstOrDefault();
                 if (pageElement != null)
                 {
-                    Tool.Tool tool = new Tool.Tool(args);
+                    Tool tool = new Tool(args);
                     switch (args.EventType)
                     {
                         case AnnotArgsType.AnnotCircle:

@@ -22,7 +22,7 @@ namespace MiveVo.AnnotEvent
         public WidgetSignArgs()
         {
             EventType = AnnotArgsType.WidgetViewForm;
-            WidgetType = C_WIDGET_TYPE.WG_TYPE_SIGNATURE;
+            WidgetType = C_WIDGET_TYPE.WIDGET_SIGNATUREFIELDS;
         }
 
         internal override AnnotHandlerEventArgs Clone()
@@ -221,7 +221,7 @@ namespace MiveVo.AnnotEvent
         public WidgetTextBoxArgs()
         {
             EventType = AnnotArgsType.WidgetViewForm;
-            WidgetType = C_WIDGET_TYPE.WG_TYPE_TEXTFIELD;
+            WidgetType = C_WIDGET_TYPE.WIDGET_TEXTFIELD;
         }
 
         internal override AnnotHandlerEventArgs Clone()

@@ -90,7 +90,7 @@ namespace MiveVo
                 cRect.Transform(m);
 
                 byte[] buffer = new byte[(int)cRect.Width * (int)cRect.Height * 4];
-                annot.RenderAnnot((int)cRect.Width, (int)cRect.Height, buffer, CPDFAppearanceType.CPDF_APPEARANCE_NORMAL);
+                annot.RenderAnnot((int)cRect.Width, (int)cRect.Height, buffer, CPDFAppearanceType.Normal);
 
                 WriteableBitmap writeableBitmap = new WriteableBitmap((int)cRect.Width, (int)cRect.Height, Helpers.Dpi, Helpers.Dpi, System.Windows.Media.PixelFormats.Bgra32, null);
                 writeableBitmap.WritePixels(new Int32Rect(0, 0, (int)cRect.Width, (int)cRect.Height), buffer, (int)cRect.Width * 4, 0);

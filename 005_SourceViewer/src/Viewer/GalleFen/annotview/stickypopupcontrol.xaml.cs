@@ -245,7 +245,7 @@ namespace MiveVo
         protected override void OnMouseMove(MouseEventArgs e)
         {
             e.Handled = true;
-            if (e.LeftButton == MouseButtonState.Pressed && e.Source.GetType() != typeof(TextBox) && e.Source.GetType() != typeof(GripThumb))
+            if (e.LeftButton == MouseButtonState.Pressed && e.Source.GetType() != typeof(TextBox) && e.Source.GetType() != typeof(ResizeGrip))
             {
                 if (!this.CanMove || (PressPoint.X == 0 && PressPoint.Y == 0))
                 {

@@ -236,7 +236,7 @@ namespace MiveVo
                             if (item != null && item is WidgetView)
                             {
                                 WidgetView widget = (WidgetView)item;
-                                if (widget.WidgeType == C_WIDGET_TYPE.ENUM_WIDGET_RADIOBUTTON)
+                                if (widget.WidgeType == C_WIDGET_TYPE.WIDGET_RADIOBUTTON)
                                 {
                                     widget.widgetImage = null;
                                     widget.IsFormFill = false;
@@ -249,7 +249,7 @@ namespace MiveVo
                     }
                 }
 
-                CPDFRadioButtonWidget radioButtonWidget = (CPDFRadioButtonWidget)pdfPage.CreateWidget(C_WIDGET_TYPE.ENUM_WIDGET_RADIOBUTTON);
+                CPDFRadioButtonWidget radioButtonWidget = (CPDFRadioButtonWidget)pdfPage.CreateWidget(C_WIDGET_TYPE.WIDGET_RADIOBUTTON);
 
                 Rect rect = new Rect(ClientRect.Left * Helpers.InvertScaleFactor, ClientRect.Top * Helpers.InvertScaleFactor, ClientRect.Width * Helpers.InvertScaleFactor,
                     ClientRect.Height * Helpers.InvertScaleFactor);
@@ -312,7 +312,7 @@ namespace MiveVo
 
             if (pdfPage != null && eventArgs != null)
             {
-                CPDFCheckBoxWidget checkBoxWidget = (CPDFCheckBoxWidget)pdfPage.CreateWidget(C_WIDGET_TYPE.ENUM_WIDGET_CHECKBOX);
+                CPDFCheckBoxWidget checkBoxWidget = (CPDFCheckBoxWidget)pdfPage.CreateWidget(C_WIDGET_TYPE.WIDGET_CHECKBOX);
 
                 Rect rect = new Rect(ClientRect.Left * Helpers.InvertScaleFactor, ClientRect.Top * Helpers.InvertScaleFactor, ClientRect.Width * Helpers.InvertScaleFactor,
                         ClientRect.Height * Helpers.InvertScaleFactor);
@@ -376,7 +376,7 @@ namespace MiveVo
             CPDFPage pdfPage = Document.PageAtIndex(PageIndex);
             if (pdfPage != null && eventArgs != null)
             {
-                CPDFTextWidget textWidget = (CPDFTextWidget)pdfPage.CreateWidget(C_WIDGET_TYPE.ENUM_WIDGET_TEXT);
+                CPDFTextWidget textWidget = (CPDFTextWidget)pdfPage.CreateWidget(C_WIDGET_TYPE.WIDGET_TEXTFIELD);
 
                 Rect rect = new Rect(ClientRect.Left * Helpers.InvertScaleFactor, ClientRect.Top * Helpers.InvertScaleFactor, ClientRect.Width * Helpers.InvertScaleFactor,
                         ClientRect.Height * Helpers.InvertScaleFactor);
@@ -458,7 +458,7 @@ namespace MiveVo
             CPDFPage pdfPage = Document.PageAtIndex(PageIndex);
             if (pdfPage != null && eventArgs != null)
             {
-                CPDFComboBoxWidget comboBoxWidget = (CPDFComboBoxWidget)pdfPage.CreateWidget(C_WIDGET_TYPE.ENUM_WIDGET_COMBOBOX);
+                CPDFComboBoxWidget comboBoxWidget = (CPDFComboBoxWidget)pdfPage.CreateWidget(C_WIDGET_TYPE.WIDGET_COMBOBOX);
 
                 Rect rect = new Rect(ClientRect.Left * Helpers.InvertScaleFactor, ClientRect.Top * Helpers.InvertScaleFactor, ClientRect.Width * Helpers.InvertScaleFactor,
                        ClientRect.Height * Helpers.InvertScaleFactor);
@@ -544,7 +544,7 @@ namespace MiveVo
             CPDFPage pdfPage = Document.PageAtIndex(PageIndex);
             if (pdfPage != null && eventArgs != null)
             {
-                CPDFListBoxWidget comboBoxWidget = (CPDFListBoxWidget)pdfPage.CreateWidget(C_WIDGET_TYPE.ENUM_WIDGET_LISTBOX);
+                CPDFListBoxWidget comboBoxWidget = (CPDFListBoxWidget)pdfPage.CreateWidget(C_WIDGET_TYPE.WIDGET_LISTBOX);
 
                 Rect rect = new Rect(ClientRect.Left * Helpers.InvertScaleFactor, ClientRect.Top * Helpers.InvertScaleFactor, ClientRect.Width * Helpers.InvertScaleFactor,
                        ClientRect.Height * Helpers.InvertScaleFactor);
@@ -630,7 +630,7 @@ namespace MiveVo
             CPDFPage pdfPage = Document.PageAtIndex(PageIndex);
             if (pdfPage != null && eventArgs != null)
             {
-                CPDFPushButtonWidget pushButtonWidget = (CPDFPushButtonWidget)pdfPage.CreateWidget(C_WIDGET_TYPE.ENUM_WIDGET_PUSHBUTTON);
+                CPDFPushButtonWidget pushButtonWidget = (CPDFPushButtonWidget)pdfPage.CreateWidget(C_WIDGET_TYPE.WIDGET_PUSHBUTTON);
 
                 Rect rect = new Rect(ClientRect.Left * Helpers.InvertScaleFactor, ClientRect.Top * Helpers.InvertScaleFactor, ClientRect.Width * Helpers.InvertScaleFactor,
                        ClientRect.Height * Helpers.InvertScaleFactor);
@@ -679,7 +679,7 @@ namespace MiveVo
                     C_ACTION_TYPE key = eventArgs.ActionDict.ElementAt(0).Key;
                     switch (key)
                     {
-                        case C_ACTION_TYPE.ENUM_ACTION_GOTO:
+                        case C_ACTION_TYPE.ACTION_TYPE_GOTO:
                             {
                                 if (Document == null)
                                 {
@@ -700,7 +700,7 @@ namespace MiveVo
                                 }
                                 break;
                             }
-                        case C_ACTION_TYPE.ENUM_ACTION_URL:
+                        case C_ACTION_TYPE.ACTION_TYPE_URI:
                             CPDFUriAction cPDFUriAction = new CPDFUriAction();
                             cPDFUriAction.SetUri(eventArgs.ActionDict[key]);
                             pushButtonWidget.SetButtonAction(cPDFUriAction);
@@ -736,7 +736,7 @@ namespace MiveVo
             CPDFPage pdfPage = Document.PageAtIndex(PageIndex);
             if (pdfPage != null && eventArgs != null)
             {
-                CPDFSignatureWidget signatureWidget = (CPDFSignatureWidget)pdfPage.CreateWidget(C_WIDGET_TYPE.ENUM_WIDGET_SIGNATURE);
+                CPDFSignatureWidget signatureWidget = (CPDFSignatureWidget)pdfPage.CreateWidget(C_WIDGET_TYPE.WIDGET_SIGNATUREFIELDS);
 
                 Rect rect = new Rect(ClientRect.Left * Helpers.InvertScaleFactor, ClientRect.Top * Helpers.InvertScaleFactor, ClientRect.Width * Helpers.InvertScaleFactor,
                        ClientRect.Height * Helpers.InvertScaleFactor);

@@ -56,7 +56,7 @@ namespace MiveVo
                     if (SquigglyRectList.Count > 0)
                     {
                         CPDFPage page = Document.PageAtIndex(index, true);
-                        CPDFSquigglyAnnotation squigglyAnnot = page.CreateAnnot(C_ANNOTATION_TYPE.CPDF_ANNO_SQUIGGLY) as CPDFSquigglyAnnotation;
+                        CPDFSquigglyAnnotation squigglyAnnot = page.CreateAnnot(C_ANNOTATION_TYPE.C_ANNOTATION_SQUIGGLY) as CPDFSquigglyAnnotation;
 
                         if (squigglyAnnot == null)
                         {
@@ -105,7 +105,7 @@ namespace MiveVo
                         squigglyAnnot.ReleaseAnnot();
                         value_flag = true;
 
-                        textSquigglyArgs.PageIndex = PageIndex;
+                        textSquigglyArgs.PageIndex = index;
                         textSquigglyArgs.AnnotIndex = page.GetAnnotCount() - 1;
                         TextSquigglyAnnotArgs TextSquigglyArgs = new TextSquigglyAnnotArgs();
                         TextSquigglyArgs.PageIndex = index;

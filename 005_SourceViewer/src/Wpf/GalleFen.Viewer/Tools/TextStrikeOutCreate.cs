@@ -57,7 +57,7 @@ namespace MiveVo
                     if (StrikeoutRectList.Count > 0)
                     {
                         CPDFPage page = Document.PageAtIndex(index, true);
-                        CPDFStrikeoutAnnotation strikeoutAnnot = page.CreateAnnot(C_ANNOTATION_TYPE.CPDF_ANNO_STRIKEOUT) as CPDFStrikeoutAnnotation;
+                        CPDFStrikeoutAnnotation strikeoutAnnot = page.CreateAnnot(C_ANNOTATION_TYPE.C_ANNOTATION_STRIKEOUT) as CPDFStrikeoutAnnotation;
 
                         if (strikeoutAnnot == null)
                         {
@@ -103,7 +103,7 @@ namespace MiveVo
                         }
                         strikeoutAnnot.UpdateAp();
                         strikeoutAnnot.ReleaseAnnot();
-                        textStrikeoutArgs.PageIndex = PageIndex;
+                        textStrikeoutArgs.PageIndex = index;
                         textStrikeoutArgs.AnnotIndex = page.GetAnnotCount() - 1;
 
                         TextStrikeoutAnnotArgs TextStrikeoutArgs = new TextStrikeoutAnnotArgs();

@@ -57,7 +57,7 @@ namespace MiveVo
                     if (UnderlineRectList.Count > 0)
                     {
                         CPDFPage page = Document.PageAtIndex(index, true);
-                        CPDFUnderlineAnnotation underlineAnnot = page.CreateAnnot(C_ANNOTATION_TYPE.CPDF_ANNO_UNDERLINE) as CPDFUnderlineAnnotation;
+                        CPDFUnderlineAnnotation underlineAnnot = page.CreateAnnot(C_ANNOTATION_TYPE.C_ANNOTATION_UNDERLINE) as CPDFUnderlineAnnotation;
 
                         if (underlineAnnot == null)
                         {
@@ -104,7 +104,7 @@ namespace MiveVo
                         }
                         underlineAnnot.UpdateAp();
                         underlineAnnot.ReleaseAnnot();
-                        textUnderlineArgs.PageIndex = PageIndex;
+                        textUnderlineArgs.PageIndex = index;
                         textUnderlineArgs.AnnotIndex = page.GetAnnotCount() - 1;
 
                         TextUnderlineAnnotArgs TextUnderlineArgs = new TextUnderlineAnnotArgs();

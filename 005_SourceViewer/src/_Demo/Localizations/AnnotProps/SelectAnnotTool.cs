@@ -46,7 +46,7 @@ namespace MiveVo
         public SelectAnnotTool(AnnotHandlerEventArgs Args)
             : base(Args)
         {
-            var _args = (Args as SelectAnnotToolArgs);
+            var _args = (Args as SelectToolArgs);
             _args.LineColor.A = (byte)(_args.Transparency * 255);
             if (_args.HasBgColor)
             {

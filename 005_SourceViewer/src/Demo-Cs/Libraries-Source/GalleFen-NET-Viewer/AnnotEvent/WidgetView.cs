@@ -169,7 +169,7 @@ namespace MiveVo.AnnotEvent
                                 if (element != null && element is WidgetView)
                                 {
                                     WidgetView widgetView = (WidgetView)element;
-                                    if (widgetView.WidgeType == C_WIDGET_TYPE.CPDF_WIDGET_TYPE_RADIOBUTTON)
+                                    if (widgetView.WidgeType == C_WIDGET_TYPE.WIDGET_RADIOBUTTON)
                                     {
                                         widgetView.widgetImage = null;
                                         widgetView.IsFormFill = false;
@@ -715,7 +715,7 @@ namespace MiveVo.AnnotEvent
                 {
                     switch (btnAction.ActionType)
                     {
-                        case C_ACTION_TYPE.ACTION_GOTO_INTERNAL:
+                        case C_ACTION_TYPE.ACTION_TYPE_GOTO:
                             CPDFGoToAction gotoAction = btnAction as CPDFGoToAction;
                             PagesViewer viewer = this.VisualParent as PagesViewer;
                             if (viewer != null)
@@ -727,7 +727,7 @@ namespace MiveVo.AnnotEvent
                                 }
                             }
                             break;
-                        case C_ACTION_TYPE.ACTION_URI:
+                        case C_ACTION_TYPE.ACTION_TYPE_URI:
                             CPDFUriAction uriAction = btnAction as CPDFUriAction;
                             eventArgs.ActionDict[btnAction.ActionType] = uriAction.GetUri();
                             break;
@@ -837,7 +837,7 @@ namespace MiveVo.AnnotEvent
                     C_ACTION_TYPE type = newArgs.ActionDict.ElementAt(0).Key;
                     switch (type)
                     {
-                        case C_ACTION_TYPE.ACTION_GOTO_INTERNAL:
+                        case C_ACTION_TYPE.ACTION_TYPE_GOTO:
                             PagesViewer viewer = this.VisualParent as PagesViewer;
                             if (viewer == null) viewer = this.CurrentPageView;
                             if (viewer != null)
@@ -850,7 +850,7 @@ namespace MiveVo.AnnotEvent
                                 pushButton.SetButtonAction(goAction);
                             }
                             break;
-                        case C_ACTION_TYPE.ACTION_URI:
+                        case C_ACTION_TYPE.ACTION_TYPE_URI:
                             CPDFUriAction uriAction = new CPDFUriAction();
                             uriAction.SetUri(newArgs.ActionDict[type]);
                             pushButton.SetButtonAction(uriAction);
@@ -938,7 +938,7 @@ namespace MiveVo.AnnotEvent
                     C_ACTION_TYPE actionType = btnAction.ActionType;
                     switch (actionType)
                     {
-                        case C_ACTION_TYPE.ACTION_GOTO_INTERNAL:
+                        case C_ACTION_TYPE.ACTION_TYPE_GOTO:
                             CPDFGoToAction gotoAction = btnAction as CPDFGoToAction;
                             PagesViewer viewer = this.VisualParent as PagesViewer;
                             if (viewer == null) viewer = this.CurrentPageView;
@@ -951,7 +951,7 @@ namespace MiveVo.AnnotEvent
                                 }
                             }
                             break;
-                        case C_ACTION_TYPE.ACTION_URI:
+                        case C_ACTION_TYPE.ACTION_TYPE_URI:
                             CPDFUriAction uriAction = btnAction as CPDFUriAction;
 
                             actionDict[btnAction.ActionType] = uriAction.GetUri();
@@ -1756,11 +1756,11 @@ namespace MiveVo.AnnotEvent
             }
 
             DrawContext?.DrawImage(widgetImage, Helpers.GetDpiUnrelatedRect(PaintRect));
-            if (IsFormFieldHighlight && WidgeType != C_WIDGET_TYPE.CPDF_WIDGET_TYPE_PUSHBUTTON)
+            if (IsFormFieldHighlight && WidgeType != C_WIDGET_TYPE.WIDGET_PUSHBUTTON)
             {
                 DrawContext?.DrawRectangle(new SolidColorBrush(Color.FromArgb(0x28, 0x00, 0x00, 0xff)), null, Helpers.GetDpiUnrelatedRect(PaintRect));
             }
-            if (WidgeType == C_WIDGET_TYPE.CPDF_WIDGET_TYPE_PUSHBUTTON && AnnotCore is CPDFPushButtonWidget)
+            if (WidgeType == C_WIDGET_TYPE.WIDGET_PUSHBUTTON && AnnotCore is CPDFPushButtonWidget)
             {
                 FormField field = GetWidgetFormField(AnnotCore as CPDFPushButtonWidget);
                 PagesViewer viewer = this.VisualParent as PagesViewer;
@@ -1793,7 +1793,7 @@ namespace MiveVo.AnnotEvent
                 (this.PaintRect.Top + this.PaintRect.Bottom) / 2);
             imageRect.Transform(matrix);
             byte[] numArray = new byte[(int)imageRect.Width * (int)imageRect.Height * 4];
-            (this.AnnotCore as CPDFWidget)?.RenderAnnot((int)imageRect.Width, (int)imageRect.Height, numArray, CPDFAppearanceType.CPDF_ANNOT_APPEARANCE_NORMAL);
+            (this.AnnotCore as CPDFWidget)?.RenderAnnot((int)imageRect.Width, (int)imageRect.Height, numArray, CPDFAppearanceType.Normal);
             WriteableBitmap bit = new WriteableBitmap((int)imageRect.Width, (int)imageRect.Height, Helpers.Dpi, Helpers.Dpi, PixelFormats.Bgra32, null);
             bit.WritePixels(new Int32Rect(0, 0, (int)imageRect.Width, (int)imageRect.Height), numArray, (int)imageRect.Width * 4, 0);
             this.widgetImage = CommonTools.RotateImage(bit, (System.Windows.Media.Imaging.Rotation)this.AnnotCore.Page.Rotation);
@@ -1813,7 +1813,7 @@ namespace MiveVo.AnnotEvent
             if (result)
             {
                 CPDFWidget widget = AnnotCore as CPDFWidget;
-                if (widget != null && widget.WidgeType != C_WIDGET_TYPE.CPDF_WIDGET_TYPE_SIGNATURE)
+                if (widget != null && widget.WidgeType != C_WIDGET_TYPE.WIDGET_SIGNATUREFIELDS)
                 {
                     widget.UpdateFormAp();
                 }
@@ -1899,30 +1899,30 @@ namespace MiveVo.AnnotEvent
             AnnotHandlerEventArgs prevArgs = GetAnnotEventArgs();
             switch (WidgeType)
             {
-                case C_WIDGET_TYPE.CPDF_WIDGET_TYPE_PUSHBUTTON:
+                case C_WIDGET_TYPE.WIDGET_PUSHBUTTON:
                     saveChange = false;
                     break;
-                case C_WIDGET_TYPE.CPDF_WIDGET_TYPE_RADIOBUTTON:
+                case C_WIDGET_TYPE.WIDGET_RADIOBUTTON:
                     HandleRadioButton();
                     prevArgs.ChangedAttribList = new List<AnnotAttrib>() { AnnotAttrib.IsChecked };
                     break;
-                case C_WIDGET_TYPE.CPDF_WIDGET_TYPE_CHECKBOX:
+                case C_WIDGET_TYPE.WIDGET_CHECKBOX:
                     HandleCheckBox();
                     prevArgs.ChangedAttribList = new List<AnnotAttrib>() { AnnotAttrib.IsChecked };
                     break;
-                case C_WIDGET_TYPE.CPDF_WIDGET_TYPE_TEXTFIELD:
+                case C_WIDGET_TYPE.WIDGET_TEXTFIELD:
                     saveChange = false;
                     HandleTextField();
                     break;
-                case C_WIDGET_TYPE.CPDF_WIDGET_TYPE_COMBOBOX:
+                case C_WIDGET_TYPE.WIDGET_COMBOBOX:
                     saveChange = false;
                     HandleComboBox();
                     break;
-                case C_WIDGET_TYPE.CPDF_WIDGET_TYPE_LISTBOX:
+                case C_WIDGET_TYPE.WIDGET_LISTBOX:
                     saveChange = false;
                     HandleListBox();
                     break;
-                case C_WIDGET_TYPE.CPDF_WIDGET_TYPE_SIGNATURE:
+                case C_WIDGET_TYPE.WIDGET_SIGNATUREFIELDS:
                     saveChange = false;
                     HandleSignClick();
                     break;
@@ -2129,13 +2129,13 @@ namespace MiveVo.AnnotEvent
             }
             switch (textBox.Alignment)
             {
-                case C_TEXT_ALIGNMENT.C_TEXT_ALIGNMENT_LEFT:
+                case C_TEXT_ALIGNMENT.ALIGNMENT_LEFT:
                     textFieldBox.TextAlignment = TextAlignment.Left;
                     break;
-                case C_TEXT_ALIGNMENT.C_TEXT_ALIGNMENT_RIGHT:
+                case C_TEXT_ALIGNMENT.ALIGNMENT_RIGHT:
                     textFieldBox.TextAlignment = TextAlignment.Right;
                     break;
-                case C_TEXT_ALIGNMENT.C_TEXT_ALIGNMENT_CENTER:
+                case C_TEXT_ALIGNMENT.ALIGNMENT_CENTER:
                     textFieldBox.TextAlignment = TextAlignment.Center;
                     break;
                 default:
@@ -2185,7 +2185,7 @@ namespace MiveVo.AnnotEvent
                     if (element != null && element is WidgetView)
                     {
                         WidgetView widgetView = (WidgetView)element;
-                        if (widgetView.WidgeType == C_WIDGET_TYPE.CPDF_WIDGET_TYPE_RADIOBUTTON)
+                        if (widgetView.WidgeType == C_WIDGET_TYPE.WIDGET_RADIOBUTTON)
                         {
                             widgetView.widgetImage = null;
                             widgetView.IsFormFill = false;
@@ -2233,7 +2233,7 @@ namespace MiveVo.AnnotEvent
                     if (element != null && element is WidgetView)
                     {
                         WidgetView widgetView = (WidgetView)element;
-                        if (widgetView.WidgeType == C_WIDGET_TYPE.CPDF_WIDGET_TYPE_CHECKBOX)
+                        if (widgetView.WidgeType == C_WIDGET_TYPE.WIDGET_CHECKBOX)
                         {
                             widgetView.widgetImage = null;
                             widgetView.IsFormFill = false;
@@ -2350,19 +2350,19 @@ namespace MiveVo.AnnotEvent
         {
             switch (WidgeType)
             {
-                case C_WIDGET_TYPE.CPDF_WIDGET_TYPE_RADIOBUTTON:
+                case C_WIDGET_TYPE.WIDGET_RADIOBUTTON:
                     return GetRadioButtonEventArgs();
-                case C_WIDGET_TYPE.CPDF_WIDGET_TYPE_CHECKBOX:
+                case C_WIDGET_TYPE.WIDGET_CHECKBOX:
                     return GetCheckBoxEventArgs();
-                case C_WIDGET_TYPE.CPDF_WIDGET_TYPE_TEXTFIELD:
+                case C_WIDGET_TYPE.WIDGET_TEXTFIELD:
                     return GetTextFieldEventArgs();
-                case C_WIDGET_TYPE.CPDF_WIDGET_TYPE_PUSHBUTTON:
+                case C_WIDGET_TYPE.WIDGET_PUSHBUTTON:
                     return GetPushButtonEventArgs();
-                case C_WIDGET_TYPE.CPDF_WIDGET_TYPE_LISTBOX:
+                case C_WIDGET_TYPE.WIDGET_LISTBOX:
                     return GetListBoxEventArgs();
-                case C_WIDGET_TYPE.CPDF_WIDGET_TYPE_COMBOBOX:
+                case C_WIDGET_TYPE.WIDGET_COMBOBOX:
                     return GetComboBoxEventArgs();
-                case C_WIDGET_TYPE.CPDF_WIDGET_TYPE_SIGNATURE:
+                case C_WIDGET_TYPE.WIDGET_SIGNATUREFIELDS:
                     return GetSignEventArgs();
                 default:
                     break;
@@ -2374,25 +2374,25 @@ namespace MiveVo.AnnotEvent
         {
             switch (WidgeType)
             {
-                case C_WIDGET_TYPE.CPDF_WIDGET_TYPE_RADIOBUTTON:
+                case C_WIDGET_TYPE.WIDGET_RADIOBUTTON:
                     UpdateWidgetRadioButtonInternal(Args);
                     break;
-                case C_WIDGET_TYPE.CPDF_WIDGET_TYPE_CHECKBOX:
+                case C_WIDGET_TYPE.WIDGET_CHECKBOX:
                     UpdateWidgetCheckBoxInternal(Args);
                     break;
-                case C_WIDGET_TYPE.CPDF_WIDGET_TYPE_TEXTFIELD:
+                case C_WIDGET_TYPE.WIDGET_TEXTFIELD:
                     UpdateWidgetTextFieldInternal(Args);
                     break;
-                case C_WIDGET_TYPE.CPDF_WIDGET_TYPE_PUSHBUTTON:
+                case C_WIDGET_TYPE.WIDGET_PUSHBUTTON:
                     UpdateWidgetPushButtonInternal(Args);
                     break;
-                case C_WIDGET_TYPE.CPDF_WIDGET_TYPE_LISTBOX:
+                case C_WIDGET_TYPE.WIDGET_LISTBOX:
                     UpdateWidgetListBoxInternal(Args);
                     break;
-                case C_WIDGET_TYPE.CPDF_WIDGET_TYPE_COMBOBOX:
+                case C_WIDGET_TYPE.WIDGET_COMBOBOX:
                     UpdateWidgetComboBoxInternal(Args);
                     break;
-                case C_WIDGET_TYPE.CPDF_WIDGET_TYPE_SIGNATURE:
+                case C_WIDGET_TYPE.WIDGET_SIGNATUREFIELDS:
                     UpdateWidgetSignInternal(Args);
                     break;
                 default:
@@ -2403,19 +2403,19 @@ namespace MiveVo.AnnotEvent
         {
             switch (WidgeType)
             {
-                case C_WIDGET_TYPE.CPDF_WIDGET_TYPE_RADIOBUTTON:
+                case C_WIDGET_TYPE.WIDGET_RADIOBUTTON:
                     return GetWidgetRadioButtonAttrib();
-                case C_WIDGET_TYPE.CPDF_WIDGET_TYPE_CHECKBOX:
+                case C_WIDGET_TYPE.WIDGET_CHECKBOX:
                     return GetWidgetCheckBoxAttrib();
-                case C_WIDGET_TYPE.CPDF_WIDGET_TYPE_TEXTFIELD:
+                case C_WIDGET_TYPE.WIDGET_TEXTFIELD:
                     return GetWidgetTextFieldAttrib();
-                case C_WIDGET_TYPE.CPDF_WIDGET_TYPE_PUSHBUTTON:
+                case C_WIDGET_TYPE.WIDGET_PUSHBUTTON:
                     return GetWidgetPushButtonAttrib();
-                case C_WIDGET_TYPE.CPDF_WIDGET_TYPE_LISTBOX:
+                case C_WIDGET_TYPE.WIDGET_LISTBOX:
                     return GetWidgetListBoxAttrib();
-                case C_WIDGET_TYPE.CPDF_WIDGET_TYPE_COMBOBOX:
+                case C_WIDGET_TYPE.WIDGET_COMBOBOX:
                     return GetWidgetComboBoxAttrib();
-                case C_WIDGET_TYPE.CPDF_WIDGET_TYPE_SIGNATURE:
+                case C_WIDGET_TYPE.WIDGET_SIGNATUREFIELDS:
                     return GetWidgetSignAttrib();
                 default:
                     break;

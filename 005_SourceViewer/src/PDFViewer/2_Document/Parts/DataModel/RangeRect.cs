@@ -95,6 +95,8 @@ namespace MiveVo
             PaintRect = copyItem.PaintRect;
             PaintOffset = copyItem.PaintOffset;
             VisualRect = copyItem.VisualRect;
+            CropLeft = copyItem.CropLeft;
+            CropTop = copyItem.CropTop;
             CurrentZoom = copyItem.CurrentZoom;
             AnnotIndex = copyItem.AnnotIndex;
             PageIndex = copyItem.PageIndex;

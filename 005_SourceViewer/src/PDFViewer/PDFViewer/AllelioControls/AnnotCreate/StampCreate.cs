@@ -133,7 +133,7 @@ namespace MiveVo
 
             stampAnnot.SetTextStamp(this.stampArgs.StampText,
                                     this.stampArgs.StampTextDate == null ? string.Empty : this.stampArgs.StampTextDate,
-                                    this.stampArgs.TextSharp, this.stampArgs.TextColor, page.Rotation);
+                                    (C_TEXTSTAMP_SHAPE)this.stampArgs.TextSharp, (C_TEXTSTAMP_COLOR)this.stampArgs.TextColor, page.Rotation);
 
             stampAnnot.UpdateAp();
 

@@ -25,7 +25,7 @@ namespace MiveVo
         private const double pdfScale = 96.0 / 72.0;
         private Color textClickColor = Colors.Transparent;
         private double textClickSize = 0.0;
-        private TextAlignType textAlign = TextAlignType.TEXT_ALIGN_LEFT;
+        private TextAlignType textAlign = TextAlignType.AlignLeft;
         private bool isItalic, isBold = false;
         private string fontName = string.Empty;
         private byte transparency = 255;
@@ -39,7 +39,7 @@ namespace MiveVo
             this.notifyData.RawPageTop = CaretPos.Y * Helpers.ScaleFactor;
             this.notifyData.RawWidth = (Helpers.ScaleFactor);
             this.notifyData.RawHeight = 20.0 * Helpers.ScaleFactor;
-            this.EditType = CPDFEditType.PDFEdit_TextBlock;
+            this.EditType = CPDFEditType.EditText;
         }
 
         public override void Draw()
@@ -918,7 +918,7 @@ namespace MiveVo
             }
         }
 
-        public void RemoveCaret()
+        public override void RemoveCaret()
         {
             if (this.DrawTextCaret != null)
             {
@@ -945,7 +945,7 @@ namespace MiveVo
             PDFEditEvent editEvent = new PDFEditEvent
             {
                 EditVisual = this,
-                EditType = CPDFEditType.PDFEdit_TextBlock,
+                EditType = CPDFEditType.EditText,
                 FontSize = Math.Round(this.textClickSize, 2),
                 FontColor = this.textClickColor,
                 TextAlign = this.textAlign,

@@ -15,8 +15,8 @@ using MiveVo.PdfViewer;
 using MiveVo;
 using System.Windows.Interop;
 using System.Windows.Ink;
-using GalleFen.NativeWrapper;
 using MiveVo.AnnotEvent;
+using MiveVo.AnnotView;
 using System.Windows.Threading;
 using System.Windows.Markup;
 using System.Windows.Documents;
@@ -656,7 +656,7 @@ namespace MiveVo.PdfViewer
 
                     if (IsMouseMoved)
                     {
-                        if (HitEditVisual.EditType == CPDFEditType.CPDFEditTypeImageObj && (HitEditVisual.OffsetPos.X == 0 && HitEditVisual.OffsetPos.Y == 0))
+                        if (HitEditVisual.EditType == CPDFEditType.EditImage && (HitEditVisual.OffsetPos.X == 0 && HitEditVisual.OffsetPos.Y == 0))
                         {
                             ClearSelectPDFEdit(true);
                             MultiSelectEditList.Add(HitEditVisual);

@@ -16,12 +16,8 @@ using GalleFen.PDFDocument;
 using GalleFen.PDFAnnotation;
 using GalleFen.Import;
 using GalleFen.PDFAnnotation.Form;
-using MiveVo.ToolManage;
-using GalleFen.PDFAnnotation.Edit;
 using System.Windows.Documents;
 using static GalleFen.PDFAnnotation.CPDFAnnotation;
-using GalleFen.Error;
-using GalleFen.PDFPage.Edit.Select;
 using GalleFen.PDFPage.Edit;
 
 
@@ -463,9 +459,9 @@ namespace MiveVo.PdfViewer
             {
                 foreach (CPDFAnnotation annot in annotList)
                 {
-                    if (annot != null && annot.Type != C_ANNOTATION_TYPE.CPDF_ANNOTATION_UNKNOWN && annot.Type != C_ANNOTATION_TYPE.CPDF_ANNOTATION_LINK
-                          && annot.Type != C_ANNOTATION_TYPE.CPDF_ANNOTATION_WIDGET && annot.Type != C_ANNOTATION_TYPE.CPDF_ANNOTATION_MOVIE
-                          && annot.Type != C_ANNOTATION_TYPE.CPDF_ANNOTATION_SOUND && annot.Type != C_ANNOTATION_TYPE.CPDF_ANNOTATION_RICHMEDIA)
+                    if (annot != null && annot.Type != C_ANNOTATION_TYPE.C_ANNOTATION_UNKOWN && annot.Type != C_ANNOTATION_TYPE.C_ANNOTATION_LINK
+                          && annot.Type != C_ANNOTATION_TYPE.C_ANNOTATION_WIDGET && annot.Type != C_ANNOTATION_TYPE.C_ANNOTATION_MOVIE
+                          && annot.Type != C_ANNOTATION_TYPE.C_ANNOTATION_SOUND && annot.Type != C_ANNOTATION_TYPE.C_ANNOTATION_RICHMEDIA)
                     {
                         var annotEvent = new AnnotHandlerEventArgs();
                         int annotIndex = annotList.IndexOf(annot);
@@ -482,8 +478,8 @@ namespace MiveVo.PdfViewer
                             {
                                 annotEvent.CreateTime = annot.GetModifyDate();
                             }
-                            if (visual.AnnotCore.Type == C_ANNOTATION_TYPE.CPDF_ANNOTATION_HIGHLIGHT || visual.AnnotCore.Type == C_ANNOTATION_TYPE.CPDF_ANNOTATION_STRIKEOUT
-                                || visual.AnnotCore.Type == C_ANNOTATION_TYPE.CPDF_ANNOTATION_SQUIGGLY || visual.AnnotCore.Type == C_ANNOTATION_TYPE.CPDF_ANNOTATION_UNDERLINE)
+                            if (visual.AnnotCore.Type == C_ANNOTATION_TYPE.C_ANNOTATION_HIGHLIGHT || visual.AnnotCore.Type == C_ANNOTATION_TYPE.C_ANNOTATION_STRIKEOUT
+                                || visual.AnnotCore.Type == C_ANNOTATION_TYPE.C_ANNOTATION_SQUIGGLY || visual.AnnotCore.Type == C_ANNOTATION_TYPE.C_ANNOTATION_UNDERLINE)
                             {
                                 annotEvent.MarkupContent = (visual as AnnotVisualText).GetMarkupContent(currentDoc);
                             }
@@ -511,16 +507,16 @@ namespace MiveVo.PdfViewer
             {
                 foreach (CPDFAnnotation annot in annotList)
                 {
-                    if (annot != null && annot.Type == C_ANNOTATION_TYPE.CPDF_ANNOTATION_WIDGET)
+                    if (annot != null && annot.Type == C_ANNOTATION_TYPE.C_ANNOTATION_WIDGET)
                     {
                         CPDFWidget widget = (CPDFWidget)annot;
                         if (widget != null)
                         {
-                            if (widget.WidgeType == C_WIDGET_TYPE.CPDF_FORM_FIELD_RADIO && widget.GetFieldName() == fieldName)
+                            if (widget.WidgeType == C_WIDGET_TYPE.WIDGET_RADIOBUTTON && widget.GetFieldName() == fieldName)
                             {
                                 widget.ResetForm();
                             }
-                            if (widget.WidgeType == C_WIDGET_TYPE.CPDF_FORM_FIELD_CHECKBOX && widget.GetFieldName() == fieldName)
+                            if (widget.WidgeType == C_WIDGET_TYPE.WIDGET_CHECKBOX && widget.GetFieldName() == fieldName)
                             {
                                 ((CPDFCheckBoxWidget)widget)?.SetChecked(isCheck);
                                 widget.UpdateFormAp();
@@ -776,7 +772,7 @@ namespace MiveVo.PdfViewer
                     {
                         foreach (CPDFAnnotation annot in annotList)
                         {
-                            if (annot != null && annot.Type == C_ANNOTATION_TYPE.CPDF_ANNOTATION_WIDGET)
+                            if (annot != null && annot.Type == C_ANNOTATION_TYPE.C_ANNOTATION_WIDGET)
                             {
                                 CPDFWidget widget = (CPDFWidget)annot;
                                 if (widget != null)
@@ -800,7 +796,7 @@ namespace MiveVo.PdfViewer
         {
             if(this.MultiSelectEditList != null && this.MultiSelectEditList.Count> 0) {
                 var editVisual = this.MultiSelectEditList[0];
-                if(editVisual != null && editVisual.EditType == CPDFEditType.CPDF_EDIT_TEXT) {
+                if(editVisual != null && editVisual.EditType == CPDFEditType.EditText) {
                     (editVisual as TextEditVisual)?.JumpEditingLoction(editingLocation,isSelectRanage);
                 }
             }

@@ -47,7 +47,7 @@ namespace MiveVo
         switch (pDFAction.ActionType)
         {
           // Go to
-          case C_ACTION_TYPE.GOTO:
+          case C_ACTION_TYPE.ACTION_TYPE_GOTO:
             CPDFGoToAction gotoAction = (pDFAction as CPDFGoToAction);
             PagesViewer page = VisualParent as PagesViewer;
             if (page == null && CurrentPageView != null)
@@ -67,7 +67,7 @@ namespace MiveVo
             }
             break;
           // Uri
-          case C_ACTION_TYPE.URI:
+          case C_ACTION_TYPE.ACTION_TYPE_URI:
             CPDFUriAction pDFUriAction = (pDFAction as CPDFUriAction);
             args.URI = pDFUriAction.GetUri();
             args.LinkType = LINK_TYPE.URI;
@@ -167,7 +167,7 @@ namespace MiveVo
         switch (pDFAction.ActionType)
         {
           // Go to
-          case C_ACTION_TYPE.GOTO:
+          case C_ACTION_TYPE.ACTION_TYPE_GOTO:
             CPDFGoToAction gotoAction = (pDFAction as CPDFGoToAction);
             PagesViewer page = VisualParent as PagesViewer;
             if (page == null && CurrentPageView != null)
@@ -189,7 +189,7 @@ namespace MiveVo
             attib[AnnotAttrib.LinkDestIndx] = pDFDestination.PageIndex;
             break;
           // Uri
-          case C_ACTION_TYPE.URI:
+          case C_ACTION_TYPE.ACTION_TYPE_URI:
             attib[AnnotAttrib.LinkType] = LINK_TYPE.URI;
             CPDFUriAction pDFUriAction = (pDFAction as CPDFUriAction);
             attib[AnnotAttrib.LinkUri] = pDFUriAction.GetUri();

@@ -74,10 +74,10 @@ namespace MiveVo
         {
           switch (mediaType)
           {
-            case C_MEDIASOURCE_TYPE.RM_MEDIA_LINK:
+            case C_MEDIASOURCE_TYPE.MEDIA_SRC_TYPE_URL:
               videoPath = (AnnotCore as CPDFMovieAnnotation).GetRichMediaUrl();
               break;
-            case C_MEDIASOURCE_TYPE.RM_MEDIA_FILE:
+            case C_MEDIASOURCE_TYPE.MEDIA_SRC_TYPE_STREAM:
               string sTempPath = System.IO.Path.GetTempPath();
               sTempPath = sTempPath.Substring(0, sTempPath.LastIndexOf("\\"));
               string fileName = Guid.NewGuid().ToString("N");
@@ -90,10 +90,10 @@ namespace MiveVo
         }
         switch (mediaType)
         {
-          case C_MEDIASOURCE_TYPE.RM_MEDIA_LINK:
+          case C_MEDIASOURCE_TYPE.MEDIA_SRC_TYPE_URL:
             System.Diagnostics.Process.Start(videoPath);
             break;
-          case C_MEDIASOURCE_TYPE.RM_MEDIA_FILE:
+          case C_MEDIASOURCE_TYPE.MEDIA_SRC_TYPE_STREAM:
             if (File.Exists(videoPath))
             {
               System.Diagnostics.Process.Start(videoPath);

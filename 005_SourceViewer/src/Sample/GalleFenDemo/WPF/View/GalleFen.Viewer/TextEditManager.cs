@@ -8,6 +8,7 @@ using GalleFen.PDFAnnotation;
 using GalleFen.PDFPage;
 using GalleFen.PDFPage.Edit;
 using MiveVo.AnnotEvent;
+using MiveVo.AnnotView;
 using MiveVo.PdfViewer;
 
 namespace MiveVo

@@ -33,7 +33,7 @@ namespace MiveVo
 
         internal int Transparency { get; set; } = 255;
 
-        internal TextAlignType Align { get; set; } = TextAlignType.Left;
+        internal TextAlignType Align { get; set; } = TextAlignType.AlignLeft;
 
         internal UndoHistoryItemGroup HistoryItemGroup { get; set; }
 
@@ -142,7 +142,7 @@ namespace MiveVo
                     }
                     else
                     {
-                        EditArea = EditPage.CreateNewTextArea(rect, FontName, FontSize, fontColor, (byte)Transparency, false, false, TextAlignType.Left);
+                        EditArea = EditPage.CreateNewTextArea(rect, FontName, FontSize, fontColor, (byte)Transparency, false, false, TextAlignType.AlignLeft);
 
                         var textAreaItem = new UndoHistoryItem
                         {

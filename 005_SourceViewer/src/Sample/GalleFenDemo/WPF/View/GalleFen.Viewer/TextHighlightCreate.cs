@@ -60,7 +60,7 @@ namespace MiveVo
                         {
                             #region GalleFen.Reader
                             var page = Document.PageAtIndex(PageIndex, true);
-                            CPDFHighlightAnnotation highlightAnnot = page.CreateAnnot(GalleFen.PDFAnnotation.C_ANNOTATION_TYPE.ANNOT_HIGHLIGHT) as CPDFHighlightAnnotation;
+                            CPDFHighlightAnnotation highlightAnnot = page.CreateAnnot(GalleFen.PDFAnnotation.C_ANNOTATION_TYPE.C_ANNOTATION_HIGHLIGHT) as CPDFHighlightAnnotation;
                             if (highlightAnnot == null) return false;
                             List<CRect> QuardPointList = new List<CRect>();
                             foreach (var rect in QuardRectList)

@@ -1,6 +1,6 @@
 using GalleFen.Import;
 using GalleFen.PDFAnnotation;
-using GalleFen.PDFAnnotation.CTextAttribute;
+using static GalleFen.PDFAnnotation.CTextAttribute;
 using MiveVo.AnnotEvent;
 using MiveVo.PdfViewer;
 using System;
@@ -68,7 +68,7 @@ namespace MiveVo
                 if (ImageAteaRect.Width > 1 && ImageAteaRect.Height>1)
                 {
                     byte[] buf = new byte[((int)ImageAteaRect.Width) * ((int)ImageAteaRect.Height) * 4];
-                    AnnotCoreRedact.RenderAnnot((int)ImageAteaRect.Width, (int)ImageAteaRect.Height, buf, CPDFAppearanceType.Flatten);
+                    AnnotCoreRedact.RenderAnnot((int)ImageAteaRect.Width, (int)ImageAteaRect.Height, buf, CPDFAppearanceType.Normal);
 
 
                     var bitmap = new WriteableBitmap((int)ImageAteaRect.Width, (int)ImageAteaRect.Height, Helpers.Dpi, Helpers.Dpi, PixelFormats.Bgra32, null);
@@ -122,13 +122,13 @@ namespace MiveVo
 
             switch (CFontNameHelper.GetFontType(fontName))
             {
-                case CFontNameHelper.FontType.Type_Courier:
+                case CFontNameHelper.FontType.Courier:
                     fontFamily = new FontFamily("Courier New");
                     break;
-                case CFontNameHelper.FontType.Type_Helvetica:
+                case CFontNameHelper.FontType.Helvetica:
                     fontFamily = new FontFamily("Arial");
                     break;
-                case CFontNameHelper.FontType.Type_Times:
+                case CFontNameHelper.FontType.Times_Roman:
                     fontFamily = new FontFamily("Times New Roman");
                     break;
                 default:
@@ -153,10 +153,10 @@ namespace MiveVo
             TextAlignment textAlignment;
             switch (textAlign)
             {
-                case C_TEXT_ALIGNMENT.C_TEXT_ALIGNMENT_CENTER:
+                case C_TEXT_ALIGNMENT.ALIGNMENT_CENTER:
                     textAlignment = TextAlignment.Center;
                     break;
-                case C_TEXT_ALIGNMENT.C_TEXT_ALIGNMENT_RIGHT:
+                case C_TEXT_ALIGNMENT.ALIGNMENT_RIGHT:
                     textAlignment = TextAlignment.Right;
                     break;
                 default:
@@ -274,13 +274,13 @@ namespace MiveVo
 
             switch (CFontNameHelper.GetFontType(AnnotCoreRedact.TextDa.FontName))
             {
-                case CFontNameHelper.FontType.Type_Courier:
+                case CFontNameHelper.FontType.Courier:
                     args.FontName = "Courier New";
                     break;
-                case CFontNameHelper.FontType.Type_Helvetica:
+                case CFontNameHelper.FontType.Helvetica:
                     args.FontName = "Arial";
                     break;
-                case CFontNameHelper.FontType.Type_Times:
+                case CFontNameHelper.FontType.Times_Roman:
                     args.FontName = "Times New Roman";
                     break;
                 default:
@@ -289,10 +289,10 @@ namespace MiveVo
             }
             switch (AnnotCoreRedact.TextAlignment)
             {
-                case C_TEXT_ALIGNMENT.C_TEXT_ALIGNMENT_CENTER:
+                case C_TEXT_ALIGNMENT.ALIGNMENT_CENTER:
                     args.Align = TextAlignment.Center;
                     break;
-                case C_TEXT_ALIGNMENT.C_TEXT_ALIGNMENT_RIGHT:
+                case C_TEXT_ALIGNMENT.ALIGNMENT_RIGHT:
                     args.Align = TextAlignment.Right;
                     break;
                 default:
@@ -386,16 +386,16 @@ namespace MiveVo
                 switch (annotArgs.Align)
                 {
                     case TextAlignment.Left:
-                        AnnotCoreRedact.SetTextAlignment(C_TEXT_ALIGNMENT.C_TEXT_ALIGNMENT_LEFT);
+                        AnnotCoreRedact.SetTextAlignment(C_TEXT_ALIGNMENT.ALIGNMENT_LEFT);
                         break;
                     case TextAlignment.Center:
-                        AnnotCoreRedact.SetTextAlignment(C_TEXT_ALIGNMENT.C_TEXT_ALIGNMENT_CENTER);
+                        AnnotCoreRedact.SetTextAlignment(C_TEXT_ALIGNMENT.ALIGNMENT_CENTER);
                         break;
                     case TextAlignment.Right:
-                        AnnotCoreRedact.SetTextAlignment(C_TEXT_ALIGNMENT.C_TEXT_ALIGNMENT_RIGHT);
+                        AnnotCoreRedact.SetTextAlignment(C_TEXT_ALIGNMENT.ALIGNMENT_RIGHT);
                         break;
                     default:
-                        AnnotCoreRedact.SetTextAlignment(C_TEXT_ALIGNMENT.C_TEXT_ALIGNMENT_LEFT);
+                        AnnotCoreRedact.SetTextAlignment(C_TEXT_ALIGNMENT.ALIGNMENT_LEFT);
                         break;
                 }
             }
@@ -456,13 +456,13 @@ namespace MiveVo
 
             switch (CFontNameHelper.GetFontType(AnnotCoreRedact.TextDa.FontName))
             {
-                case CFontNameHelper.FontType.Type_Courier:
+                case CFontNameHelper.FontType.Courier:
                     Ret[AnnotAttrib.FontName] = "Courier New";
                     break;
-                case CFontNameHelper.FontType.Type_Helvetica:
+                case CFontNameHelper.FontType.Helvetica:
                     Ret[AnnotAttrib.FontName] = "Arial";
                     break;
-                case CFontNameHelper.FontType.Type_Times:
+                case CFontNameHelper.FontType.Times_Roman:
                     Ret[AnnotAttrib.FontName] = "Times New Roman";
                     break;
                 default:
@@ -471,10 +471,10 @@ namespace MiveVo
             }
             switch (AnnotCoreRedact.TextAlignment)
             {
-                case C_TEXT_ALIGNMENT.C_TEXT_ALIGNMENT_CENTER:
+                case C_TEXT_ALIGNMENT.ALIGNMENT_CENTER:
                     Ret[AnnotAttrib.TextAlign] = TextAlignment.Center;
                     break;
-                case C_TEXT_ALIGNMENT.C_TEXT_ALIGNMENT_RIGHT:
+                case C_TEXT_ALIGNMENT.ALIGNMENT_RIGHT:
                     Ret[AnnotAttrib.TextAlign] = TextAlignment.Right;
                     break;
                 default:

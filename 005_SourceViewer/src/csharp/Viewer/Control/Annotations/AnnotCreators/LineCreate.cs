@@ -210,7 +210,7 @@ namespace MiveVo
                     {
                         if (lineSubject.LineDash.Dashes.Count == 0)
                         {
-                            line.SetBorderStyle(C_BORDER_STYLE.C_BORDER_SOLID, new float[0]);
+                            line.SetBorderStyle(C_BORDER_STYLE.BS_SOLID, new float[0]);
                         }
                         else
                         {
@@ -220,7 +220,7 @@ namespace MiveVo
                                 dashList.Add((float)dash);
                             }
 
-                            line.SetBorderStyle(C_BORDER_STYLE.C_BORDER_DASH, dashList.ToArray());
+                            line.SetBorderStyle(C_BORDER_STYLE.BS_DASHDED, dashList.ToArray());
                         }
                     }
 

@@ -134,16 +134,16 @@ namespace MiveVo
                     switch (redactionSubject.Align)
                     {
                         case System.Windows.TextAlignment.Left:
-                            redaction.SetTextAlignment(C_TEXT_ALIGNMENT.C_TEXT_ALIGNMENT_LEFT);
+                            redaction.SetTextAlignment(C_TEXT_ALIGNMENT.ALIGNMENT_LEFT);
                             break;
                         case System.Windows.TextAlignment.Center:
-                            redaction.SetTextAlignment(C_TEXT_ALIGNMENT.C_TEXT_ALIGNMENT_CENTER);
+                            redaction.SetTextAlignment(C_TEXT_ALIGNMENT.ALIGNMENT_CENTER);
                             break;
                         case System.Windows.TextAlignment.Right:
-                            redaction.SetTextAlignment(C_TEXT_ALIGNMENT.C_TEXT_ALIGNMENT_RIGHT);
+                            redaction.SetTextAlignment(C_TEXT_ALIGNMENT.ALIGNMENT_RIGHT);
                             break;
                         default:
-                            redaction.SetTextAlignment(C_TEXT_ALIGNMENT.C_TEXT_ALIGNMENT_LEFT);
+                            redaction.SetTextAlignment(C_TEXT_ALIGNMENT.ALIGNMENT_LEFT);
                             break;
                     }
 
