@@ -1375,7 +1375,7 @@ namespace GalleFen.PDFDocument
             }
 
             string path = Path.GetDirectoryName(typeof(CPDFDocument).Assembly.Location);
-            path = Path.Combine(path, "PDFA\\sRGB2014.icc");
+            path = Path.Combine(path, "PDFA", "sRGB2014.icc");
             if (!CPDFNative.ConvertType(DocumentPtr, type, path))
             {
                 return false;
