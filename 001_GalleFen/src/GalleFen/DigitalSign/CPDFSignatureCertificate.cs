@@ -457,6 +457,10 @@ namespace GalleFen.DigitalSign
             AuthorityInfoAccess = new List<Dictionary<string, string>>();
             mapCallback = new StringMapCallback(GetStrMap);
             CPDFNative.GetAuthorityInfoAccess(SignCertPtr, Marshal.GetFunctionPointerForDelegate(mapCallback));
+            if (strMap.Count > 0)
+            {
+                AuthorityInfoAccess.Add(strMap);
+            }
         }
 
         /// <summary>
