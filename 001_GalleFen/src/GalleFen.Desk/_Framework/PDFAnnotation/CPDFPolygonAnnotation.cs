@@ -116,7 +116,7 @@ namespace GalleFen.PDFAnnotation
         public bool SetBgColor(byte[] bgColor)
         {
             if (!base.SetFilledRGBColor(bgColor)) return false;
-            if (!this.HasBgColor && !CPDFNative.SetPolygonFilledTransparency(base.AnnotPtr, this.Transparency)) return false;
+            if (!this.HasBgColor && !CPDFNative.SetPolygonFilledTransparency(base.AnnotPtr, this.Transparency / 255.0f)) return false;
             this.BgColor = bgColor;
             this.HasBgColor = true;
             return true;
@@ -126,7 +126,7 @@ namespace GalleFen.PDFAnnotation
         {
             if (!base.SetTransparency(transparency)) return false;
 
-            if (this.HasBgColor && !CPDFNative.SetPolygonFilledTransparency(base.AnnotPtr, transparency)) return false;
+            if (this.HasBgColor && !CPDFNative.SetPolygonFilledTransparency(base.AnnotPtr, transparency / 255.0f)) return false;
 
             this.Transparency = transparency;
             return true;
