@@ -4,7 +4,6 @@
 #include "pagemark.h"
 #include <cmath>
 #include <fstream>
-#include <iterator>
 #include <sstream>
 
 // ---- shared helpers ----
@@ -496,10 +495,10 @@ static bool image_ap(Annot* a, QPDFObjectHandle img, int rotation) {
 }
 
 EXPORT bool UpdateAnnotApWithImage(Annot* a, const char16_t* path, const char16_t*, int rotation) {
-    return image_ap(a, mark_image_file(*a->doc->pdf, utf8(path)), rotation);
+    return image_ap(a, image_from_file(*a->doc->pdf, utf8(path)), rotation);
 }
 EXPORT bool UpdateAnnotApWithBitmap(Annot* a, const unsigned char* data, int w, int h, int rotation) {
-    return data && w > 0 && h > 0 && image_ap(a, mark_image_bgra(*a->doc->pdf, data, w, h), rotation);
+    return data && w > 0 && h > 0 && image_ap(a, image_from_bgra(*a->doc->pdf, data, w, h), rotation);
 }
 
 // No renderer: the annotation's bitmap is left transparent.
@@ -716,10 +715,10 @@ static bool image_stamp(Annot* a, QPDFObjectHandle img, int rotation) {
     return true;
 }
 EXPORT bool SetImageStamp(Annot* a, const char16_t* path, const char16_t*, int rotation) {
-    return image_stamp(a, mark_image_file(*a->doc->pdf, utf8(path)), rotation);
+    return image_stamp(a, image_from_file(*a->doc->pdf, utf8(path)), rotation);
 }
 EXPORT bool SetImageStampWithPixel(Annot* a, const unsigned char* data, int w, int h, int rotation) {
-    return data && w > 0 && h > 0 && image_stamp(a, mark_image_bgra(*a->doc->pdf, data, w, h), rotation);
+    return data && w > 0 && h > 0 && image_stamp(a, image_from_bgra(*a->doc->pdf, data, w, h), rotation);
 }
 
 EXPORT int GetStampType(Annot* a) {
@@ -797,10 +796,6 @@ EXPORT bool SetMarkedAnnotState(Page* p, Annot* a, int state, const char16_t* ti
 EXPORT bool SetReviewAnnotState(Page* p, Annot* a, int state, const char16_t* title) { return state_reply(p, a, state, title, false); }
 
 // ---- sound: samples of a WAV file (PCM) in the annotation's /Sound stream ----
-static std::string read_file(const std::string& path) {
-    std::ifstream f(path, std::ios::binary);
-    return std::string((std::istreambuf_iterator<char>(f)), std::istreambuf_iterator<char>());
-}
 static uint32_t le(const std::string& s, size_t i, int bytes) {
     uint32_t v = 0;
     for (int k = bytes - 1; k >= 0; --k) v = v << 8 | (unsigned char)s[i + k];

@@ -36,10 +36,6 @@ bool widget_make_ap(QPDFObjectHandle annot);
 std::string ap_text(const std::string& fontRes, const DA& da, double x, double y, const std::string& utf8text);
 double text_width(const std::string& utf8text, double size);
 
-// Images (JPEG/PNG file, or 32-bit BGRA pixels) as image XObjects.
-QPDFObjectHandle image_from_file(QPDF& q, const std::string& path);
-QPDFObjectHandle image_from_bgra(QPDF& q, const unsigned char* bgra, int width, int height);
-
 // A key of a dictionary that may be missing (null, without qpdf's warning for a key of a non-dictionary).
 inline QPDFObjectHandle sub(QPDFObjectHandle dict, const std::string& key) {
     return dict.isDictionary() ? dict.getKey(key) : QPDFObjectHandle::newNull();

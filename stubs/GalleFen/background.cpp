@@ -63,16 +63,16 @@ EXPORT void GetBackgroundImageSize(Background* b, int* width, int* height) {
 EXPORT void GetBackgroundImage(Background* b, unsigned char* bmp) {
     int w, h;
     std::string bgra;
-    if (bmp && mark_image_pixels(b->s.getKey("/Image"), w, h, bgra)) memcpy(bmp, bgra.data(), bgra.size());
+    if (bmp && image_pixels(b->s.getKey("/Image"), w, h, bgra)) memcpy(bmp, bgra.data(), bgra.size());
 }
 EXPORT bool SetBackgroundBitmap(Background* b, const unsigned char* data, int width, int height, int scaleType) {
     if (!data || width <= 0 || height <= 0) return false;
-    b->s.replaceKey("/Image", mark_image_bgra(*b->doc->pdf, data, width, height));
+    b->s.replaceKey("/Image", image_from_bgra(*b->doc->pdf, data, width, height));
     set(b, "/ScaleType", scaleType);
     return true;
 }
 EXPORT bool SetBackgroundImage(Background* b, const char16_t* path, const char16_t* smaskPath, int scaleType) {
-    QPDFObjectHandle image = mark_image_file(*b->doc->pdf, utf8(path));
+    QPDFObjectHandle image = image_from_file(*b->doc->pdf, utf8(path));
     if (image.isNull()) return false;
     b->s.replaceKey("/Image", image);
     set(b, "/ScaleType", scaleType);

@@ -27,7 +27,7 @@ struct Quality : Pl_DCT::CompressConfig {
 }  // namespace
 
 static void recompress(QPDFObjectHandle image, int quality) {
-    int n = mark_image_components(image);
+    int n = image_components(image);
     QPDFObjectHandle d = image.getDict();
     if (n != 1 && n != 3) return;
     std::shared_ptr<Buffer> samples;

@@ -1,8 +1,7 @@
 // Stand-in for the native PDF engine GalleFen.dll: image areas of page content editing (ImageEdit, ImageClip and
 // ImageReplace regions, image selection): placed image XObjects, images read from PNG/JPEG files or BGRA pixels.
 #include "edit.h"
-#include <qpdf/Pl_Flate.hh>
-#include <qpdf/Pl_String.hh>
+#include "image.h"
 #include <algorithm>
 #include <cmath>
 #include <cstdio>
@@ -26,134 +25,21 @@ std::string edit_image_content(EditPage* ep, const EditArea* a) {
 }
 
 // ---- images in: BGRA pixels (as the SDK hands them), PNG and JPEG files ----
-static std::string read_file(const std::string& path) {
-    std::string data;
-    FILE* f = fopen(path.c_str(), "rb");
-    if (!f) return data;
-    char buf[65536];
-    for (size_t n; (n = fread(buf, 1, sizeof buf, f)) > 0;) data.append(buf, n);
-    fclose(f);
-    return data;
+static QPDFObjectHandle image_from_pixels(QPDF& q, const unsigned char* bgra, int w, int h) {
+    return bgra && w > 0 && h > 0 ? image_from_bgra(q, bgra, w, h) : QPDFObjectHandle();
 }
 
-static QPDFObjectHandle image_stream(QPDF& q, int w, int h, const char* cs, const std::string& data) {
-    QPDFObjectHandle img = q.newStream(data);
-    img.getDict().replaceKey("/Type", QPDFObjectHandle::newName("/XObject"));
-    img.getDict().replaceKey("/Subtype", QPDFObjectHandle::newName("/Image"));
-    img.getDict().replaceKey("/Width", QPDFObjectHandle::newInteger(w));
-    img.getDict().replaceKey("/Height", QPDFObjectHandle::newInteger(h));
-    img.getDict().replaceKey("/ColorSpace", QPDFObjectHandle::newName(cs));
-    img.getDict().replaceKey("/BitsPerComponent", QPDFObjectHandle::newInteger(8));
-    return img;
-}
-
-// pixels: 4 bytes each, in the order given by `order` (indexes of R, G, B, A)
-static QPDFObjectHandle image_from_pixels(QPDF& q, const unsigned char* px, int w, int h, const int order[4]) {
-    if (!px || w <= 0 || h <= 0) return QPDFObjectHandle();
-    std::string rgb, alpha;
-    bool opaque = true;
-    for (size_t i = 0; i < size_t(w) * h; ++i, px += 4) {
-        for (int c = 0; c < 3; ++c) rgb += char(px[order[c]]);
-        alpha += char(px[order[3]]);
-        opaque = opaque && px[order[3]] == 255;
-    }
-    QPDFObjectHandle img = image_stream(q, w, h, "/DeviceRGB", rgb);
-    if (!opaque) img.getDict().replaceKey("/SMask", image_stream(q, w, h, "/DeviceGray", alpha));
-    return img;
-}
-
-static uint32_t be32(const std::string& s, size_t i) {
-    return uint32_t((unsigned char)s[i]) << 24 | uint32_t((unsigned char)s[i + 1]) << 16 |
-           uint32_t((unsigned char)s[i + 2]) << 8 | (unsigned char)s[i + 3];
-}
-
-// 8-bit, non-interlaced PNG (grey, RGB, palette, grey+alpha, RGBA) to RGBA pixels
-static bool decode_png(const std::string& f, int& w, int& h, std::string& rgba) {
-    if (f.size() < 33 || f.compare(1, 3, "PNG") != 0) return false;
-    w = be32(f, 16); h = be32(f, 20);
-    int depth = (unsigned char)f[24], type = (unsigned char)f[25], interlace = (unsigned char)f[28];
-    static const int channels[] = {1, 0, 3, 1, 2, 0, 4};
-    if (depth != 8 || interlace || type > 6 || !channels[type] || w <= 0 || h <= 0) return false;
-    std::string idat, palette, raw;
-    for (size_t i = 8; i + 8 <= f.size();) {
-        uint32_t len = be32(f, i);
-        std::string kind = f.substr(i + 4, 4);
-        if (i + 12 + len > f.size()) break;
-        if (kind == "IDAT") idat += f.substr(i + 8, len);
-        else if (kind == "PLTE") palette = f.substr(i + 8, len);
-        i += 12 + len;
-    }
-    try {
-        Pl_String sink("png", nullptr, raw);
-        Pl_Flate inflate("png", &sink, Pl_Flate::a_inflate);
-        inflate.write((unsigned char*)idat.data(), idat.size());
-        inflate.finish();
-    } catch (std::exception&) {
-        return false;
-    }
-    int bpp = channels[type];
-    size_t stride = size_t(w) * bpp;
-    if (raw.size() < (stride + 1) * h) return false;
-    std::vector<unsigned char> prev(stride, 0), row(stride);
-    rgba.clear();
-    for (int y = 0; y < h; ++y) {
-        const unsigned char* src = (const unsigned char*)raw.data() + y * (stride + 1);
-        for (size_t x = 0; x < stride; ++x) {
-            int a = x >= size_t(bpp) ? row[x - bpp] : 0, b = prev[x], c = x >= size_t(bpp) ? prev[x - bpp] : 0;
-            int p = a + b - c, pa = std::abs(p - a), pb = std::abs(p - b), pc = std::abs(p - c);
-            int pred[] = {0, a, b, (a + b) / 2, pa <= pb && pa <= pc ? a : pb <= pc ? b : c};
-            row[x] = (unsigned char)(src[1 + x] + (src[0] < 5 ? pred[src[0]] : 0));
-        }
-        for (int x = 0; x < w; ++x) {
-            const unsigned char* s = &row[size_t(x) * bpp];
-            unsigned char px[4] = {s[0], s[0], s[0], 255};
-            if (type == 2 || type == 6) { px[1] = s[1]; px[2] = s[2]; }
-            if (type == 6) px[3] = s[3];
-            if (type == 4) px[3] = s[1];
-            if (type == 3) {
-                if (size_t(s[0]) * 3 + 2 >= palette.size()) return false;
-                for (int c = 0; c < 3; ++c) px[c] = palette[s[0] * 3 + c];
-            }
-            rgba.append((char*)px, 4);
-        }
-        prev = row;
-    }
-    return true;
-}
-
-// An image file as an image XObject: JPEG data kept as it is (DCTDecode), PNG decoded; smask: a PNG whose grey is the alpha.
-static QPDFObjectHandle image_from_file(QPDF& q, const std::string& path, const std::string& smaskPath) {
-    std::string f = read_file(path), rgba;
-    int w = 0, h = 0;
-    QPDFObjectHandle img;
-    if (f.size() > 4 && (unsigned char)f[0] == 0xFF && (unsigned char)f[1] == 0xD8) {
-        for (size_t i = 2; i + 9 < f.size() && (unsigned char)f[i] == 0xFF;) {
-            int marker = (unsigned char)f[i + 1];
-            size_t len = ((unsigned char)f[i + 2] << 8) | (unsigned char)f[i + 3];
-            if (marker >= 0xC0 && marker <= 0xCF && marker != 0xC4 && marker != 0xC8 && marker != 0xCC) {
-                h = ((unsigned char)f[i + 5] << 8) | (unsigned char)f[i + 6];
-                w = ((unsigned char)f[i + 7] << 8) | (unsigned char)f[i + 8];
-                int n = (unsigned char)f[i + 9];
-                img = image_stream(q, w, h, n == 1 ? "/DeviceGray" : n == 4 ? "/DeviceCMYK" : "/DeviceRGB", "");
-                img.replaceStreamData(f, QPDFObjectHandle::newName("/DCTDecode"), QPDFObjectHandle::newNull());
-                break;
-            }
-            i += 2 + len;
-        }
-    } else if (decode_png(f, w, h, rgba)) {
-        static const int order[4] = {0, 1, 2, 3};
-        img = image_from_pixels(q, (const unsigned char*)rgba.data(), w, h, order);
-    }
-    int mw, mh;
-    if (img.isStream() && !smaskPath.empty() && decode_png(read_file(smaskPath), mw, mh, rgba)) {
-        std::string alpha;
-        for (size_t i = 0; i < rgba.size(); i += 4) alpha += rgba[i];
-        img.getDict().replaceKey("/SMask", image_stream(q, mw, mh, "/DeviceGray", alpha));
+// smask: a PNG whose grey (its red samples) is the alpha.
+static QPDFObjectHandle image_from_files(QPDF& q, const std::string& path, const std::string& smaskPath) {
+    QPDFObjectHandle img = image_from_file(q, path);
+    int w, h;
+    std::string bgra, alpha;
+    if (img.isStream() && !smaskPath.empty() && png_pixels(read_file(smaskPath), w, h, bgra)) {
+        for (size_t i = 2; i < bgra.size(); i += 4) alpha += bgra[i];
+        img.getDict().replaceKey("/SMask", image_stream(q, alpha, w, h, "/DeviceGray"));
     }
     return img;
 }
-
-static const int kBGRA[4] = {2, 1, 0, 3};
 
 static void place_image(EditArea* a, QPDFObjectHandle img, CRect rect) {
     Box b = from_page_space(a->ep->page, rect);
@@ -174,10 +60,10 @@ static EditArea* new_image_area(EditPage* ep, QPDFObjectHandle img, CRect rect, 
 }
 
 EXPORT EditArea* CreateNewImageArea(Page* p, EditPage* ep, CRect rect, const unsigned char* data, int w, int h, BOOL32 addUndo) {
-    return new_image_area(ep, image_from_pixels(*ep->page.getOwningQPDF(), data, w, h, kBGRA), rect, addUndo);
+    return new_image_area(ep, image_from_pixels(*ep->page.getOwningQPDF(), data, w, h), rect, addUndo);
 }
 EXPORT EditArea* CreateNewImageArea2(Page* p, EditPage* ep, CRect rect, const char16_t* path, const char16_t* smask, BOOL32 addUndo) {
-    return new_image_area(ep, image_from_file(*ep->page.getOwningQPDF(), utf8(path), utf8(smask)), rect, addUndo);
+    return new_image_area(ep, image_from_files(*ep->page.getOwningQPDF(), utf8(path), utf8(smask)), rect, addUndo);
 }
 
 static EditArea* replace_image(EditArea* a, QPDFObjectHandle img, CRect rect, BOOL32 addUndo) {
@@ -188,10 +74,10 @@ static EditArea* replace_image(EditArea* a, QPDFObjectHandle img, CRect rect, BO
     return a;
 }
 EXPORT EditArea* ReplaceImageArea(Page* p, EditPage* ep, EditArea* a, CRect rect, const unsigned char* data, int w, int h, BOOL32 addUndo) {
-    return replace_image(a, image_from_pixels(*ep->page.getOwningQPDF(), data, w, h, kBGRA), rect, addUndo);
+    return replace_image(a, image_from_pixels(*ep->page.getOwningQPDF(), data, w, h), rect, addUndo);
 }
 EXPORT EditArea* ReplaceImageArea2(Page* p, EditPage* ep, EditArea* a, CRect rect, const char16_t* path, const char16_t* smask, BOOL32 addUndo) {
-    return replace_image(a, image_from_file(*ep->page.getOwningQPDF(), utf8(path), utf8(smask)), rect, addUndo);
+    return replace_image(a, image_from_files(*ep->page.getOwningQPDF(), utf8(path), utf8(smask)), rect, addUndo);
 }
 
 // ---- placement: rotate, mirror, clip, move, opacity ----
@@ -269,7 +155,7 @@ EXPORT bool SetImageTransparency(EditArea* a, float alpha, BOOL32 addUndo) {
 }
 
 // ---- images out: the image's pixels as a 24-bit BMP file ----
-static bool write_bmp(const std::string& path, const std::string& rgb, int w, int h, int outW, int outH) {
+static bool write_bmp(const std::string& path, const std::string& bgra, int w, int h, int outW, int outH) {
     size_t stride = (size_t(outW) * 3 + 3) & ~size_t(3);
     std::string file(54 + stride * outH, '\0');
     auto le32 = [&](size_t at, uint32_t v) { for (int i = 0; i < 4; ++i) file[at + i] = char(v >> (8 * i)); };
@@ -279,9 +165,9 @@ static bool write_bmp(const std::string& path, const std::string& rgb, int w, in
     le32(34, uint32_t(stride * outH)); le32(38, 2835); le32(42, 2835);
     for (int y = 0; y < outH; ++y)
         for (int x = 0; x < outW; ++x) {
-            size_t src = (size_t(y) * h / outH * w + size_t(x) * w / outW) * 3;
+            size_t src = (size_t(y) * h / outH * w + size_t(x) * w / outW) * 4;
             size_t dst = 54 + size_t(outH - 1 - y) * stride + size_t(x) * 3;
-            for (int c = 0; c < 3; ++c) file[dst + c] = rgb[src + 2 - c];
+            for (int c = 0; c < 3; ++c) file[dst + c] = bgra[src + c];
         }
     FILE* f = fopen(path.c_str(), "wb");
     if (!f) return false;
@@ -289,37 +175,11 @@ static bool write_bmp(const std::string& path, const std::string& rgb, int w, in
     return fclose(f) == 0 && ok;
 }
 
-// The image's samples as RGB (8-bit grey, RGB, CMYK or ICC-based colour).
-static bool image_rgb(QPDFObjectHandle img, int& w, int& h, std::string& rgb) {
-    QPDFObjectHandle d = img.getDict(), cs = d.getKey("/ColorSpace");
-    w = d.getKey("/Width").isInteger() ? d.getKey("/Width").getIntValueAsInt() : 0;
-    h = d.getKey("/Height").isInteger() ? d.getKey("/Height").getIntValueAsInt() : 0;
-    int n = 0;
-    if (cs.isName()) n = cs.getName() == "/DeviceGray" ? 1 : cs.getName() == "/DeviceRGB" ? 3 : cs.getName() == "/DeviceCMYK" ? 4 : 0;
-    else if (cs.isArray() && cs.getArrayItem(0).isName() && cs.getArrayItem(0).getName() == "/ICCBased" && cs.getArrayItem(1).isStream())
-        n = cs.getArrayItem(1).getDict().getKey("/N").isInteger() ? cs.getArrayItem(1).getDict().getKey("/N").getIntValueAsInt() : 0;
-    if (!n || w <= 0 || h <= 0 || !d.getKey("/BitsPerComponent").isInteger() || d.getKey("/BitsPerComponent").getIntValue() != 8) return false;
-    std::string raw;
-    try {
-        auto buf = img.getStreamData(qpdf_dl_all);
-        raw.assign((const char*)buf->getBuffer(), buf->getSize());
-    } catch (std::exception&) {
-        return false;
-    }
-    if (raw.size() < size_t(w) * h * n) return false;
-    rgb.clear();
-    for (size_t i = 0; i < size_t(w) * h; ++i) {
-        const unsigned char* s = (const unsigned char*)raw.data() + i * n;
-        for (int c = 0; c < 3; ++c) rgb += char(n == 1 ? s[0] : n == 4 ? (255 - s[c]) * (255 - s[3]) / 255 : s[c]);
-    }
-    return true;
-}
-
 static bool extract(EditArea* a, const char16_t* path, float width, float height) {
     int w, h;
-    std::string rgb;
-    if (!a || a->text || !image_rgb(a->xobj, w, h, rgb)) return false;
-    return write_bmp(utf8(path), rgb, w, h, width >= 1 ? int(width) : w, height >= 1 ? int(height) : h);
+    std::string bgra;
+    if (!a || a->text || !image_pixels(a->xobj, w, h, bgra)) return false;
+    return write_bmp(utf8(path), bgra, w, h, width >= 1 ? int(width) : w, height >= 1 ? int(height) : h);
 }
 EXPORT bool ExtractImageArea(EditArea* a, const char16_t* path) { return extract(a, path, 0, 0); }
 EXPORT bool ExtractThumbImage(EditArea* a, const char16_t* path, float width, float height) { return extract(a, path, width, height); }

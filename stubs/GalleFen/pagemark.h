@@ -1,7 +1,7 @@
 // Stand-in for the native PDF engine GalleFen.dll: what the watermark, header/footer, Bates, background, compress
-// and convert parts share: content streams that the SDK adds to pages, page selections, images.
+// and convert parts share: content streams that the SDK adds to pages, page selections, images (image.h).
 #pragma once
-#include "common.h"
+#include "image.h"
 
 // Page indexes of a page string of these parts ("0-2,5,8": 0-based, as CPDFHeaderFooter.SetPages shows); empty: every page.
 std::vector<int> mark_pages(const std::string& pages, int pageCount);
@@ -19,15 +19,7 @@ std::string mark_text(QPDFObjectHandle page, const std::string& utf8text, double
 double mark_text_width(const std::string& utf8text, double size);
 // A copy of a direct object (a settings dictionary) that shares nothing with it.
 QPDFObjectHandle mark_copy(QPDF& q, QPDFObjectHandle h);
-
-// Images: an image XObject from 32-bit BGRA pixels (as Format32bppArgb) or from a JPEG/PNG file;
-// the BGRA pixels of an image XObject.
-QPDFObjectHandle mark_image_bgra(QPDF& q, const unsigned char* bgra, int width, int height);
-QPDFObjectHandle mark_image_file(QPDF& q, const std::string& path);
-bool mark_image_pixels(QPDFObjectHandle image, int& width, int& height, std::string& bgra);
 // A number of a settings dictionary, or `def` when it holds none.
 double mark_num(QPDFObjectHandle dict, const std::string& key, double def);
 // The three numbers of an [r g b] array (0..1).
 void mark_rgb(QPDFObjectHandle color, float rgb[3]);
-// Samples per pixel of an 8-bit gray, RGB or CMYK image XObject (1, 3, 4); 0 for any other kind.
-int mark_image_components(QPDFObjectHandle image);

@@ -2,6 +2,7 @@
 // byte range of an incremental update) and incremental saving.
 #include "signature.h"
 #include "annot.h"
+#include "image.h"
 #include <qpdf/QPDFAcroFormDocumentHelper.hh>
 #include <openssl/err.h>
 #include <cstdio>
@@ -300,21 +301,11 @@ EXPORT bool UpdateApWithText(Annot* a, const char* text, const char* fontName, f
     return true;
 }
 
-// BGRA pixels (4 bytes each) as an RGB image with its alpha as soft mask, placed in the field as scaleType says
+// BGRA pixels (4 bytes each) as an image (image_from_bgra), placed in the field as scaleType says
 // (C_Scale_Type: fitXY stretches, center and matrix keep the size, centerCrop fills, the others fit; start/end align).
 EXPORT bool UpdateAPWithImageData(Annot* a, const unsigned char* bgra, int width, int height, int scaleType, int rotation) {
     if (!bgra || width <= 0 || height <= 0) return false;
-    QPDF& q = *a->obj.getOwningQPDF();
-    std::string rgb, alpha;
-    for (int i = 0; i < width * height; ++i) {
-        rgb += {(char)bgra[4 * i + 2], (char)bgra[4 * i + 1], (char)bgra[4 * i]};
-        alpha += (char)bgra[4 * i + 3];
-    }
-    std::string dims = " /Width " + std::to_string(width) + " /Height " + std::to_string(height) + " /BitsPerComponent 8 >>";
-    QPDFObjectHandle image = QPDFObjectHandle::newStream(&q, rgb), mask = QPDFObjectHandle::newStream(&q, alpha);
-    mask.replaceDict(QPDFObjectHandle::parse("<< /Type /XObject /Subtype /Image /ColorSpace /DeviceGray" + dims));
-    image.replaceDict(QPDFObjectHandle::parse("<< /Type /XObject /Subtype /Image /ColorSpace /DeviceRGB" + dims));
-    image.getDict().replaceKey("/SMask", mask);
+    QPDFObjectHandle image = image_from_bgra(*a->obj.getOwningQPDF(), bgra, width, height);
     Box box = widget_box(a);
     double W = box.urx - box.llx, H = box.ury - box.lly, sx = W / width, sy = H / height;
     if (scaleType == 4 || scaleType == 7) sx = sy = 1;

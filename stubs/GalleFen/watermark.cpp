@@ -157,11 +157,11 @@ EXPORT bool SetWatermarkTextRGBColor(Watermark* w, float r, float g, float b) {
 }
 EXPORT bool SetWatermarkBitmap(Watermark* w, const unsigned char* data, int width, int height) {
     if (!data || width <= 0 || height <= 0) return false;
-    w->s.replaceKey("/Image", mark_image_bgra(*w->doc->pdf, data, width, height));
+    w->s.replaceKey("/Image", image_from_bgra(*w->doc->pdf, data, width, height));
     return true;
 }
 EXPORT bool SetWatermarkImage(Watermark* w, const char16_t* path, const char16_t* smaskPath, int width, int height) {
-    QPDFObjectHandle image = mark_image_file(*w->doc->pdf, utf8(path));
+    QPDFObjectHandle image = image_from_file(*w->doc->pdf, utf8(path));
     if (image.isNull()) return false;
     w->s.replaceKey("/Image", image);
     return true;
