@@ -433,7 +433,6 @@ EXPORT bool SetAnnotFilledTransparency(Annot* a, float t) {
     return true;
 }
 EXPORT bool ClearAnnotFilledTransparency(Annot* a) { a->obj.removeKey("/GFFillCA"); return true; }
-EXPORT float GetPolygonFilledTransparency(Annot* a) { return GetAnnotFilledTransparency(a); }
 EXPORT bool SetPolygonFilledTransparency(Annot* a, float t) { return SetAnnotFilledTransparency(a, t); }
 EXPORT bool ClearPolygonFilledTransparency(Annot* a) { return ClearAnnotFilledTransparency(a); }
 
@@ -447,12 +446,6 @@ EXPORT bool GetAnnotBorderRGBColor(Annot* a, float* rgb) { return color_get(a->o
 EXPORT bool SetAnnotBorderRGBColor(Annot* a, float r, float g, float b) { color_set(mk(a), "/BC", r, g, b); return true; }
 EXPORT bool GetAnnotBgRGBColor(Annot* a, float* rgb) { return color_get(a->obj.getKey("/MK"), "/BG", rgb); }
 EXPORT bool SetAnnotBgRGBColor(Annot* a, float r, float g, float b) { color_set(mk(a), "/BG", r, g, b); return true; }
-
-EXPORT char16_t* GetAnnotIconName(Annot* a) { return get_text(a, "/Name"); }
-EXPORT bool SetAnnotIconName(Annot* a, const char* name) {
-    a->obj.replaceKey("/Name", QPDFObjectHandle::newName("/" + str8(name)));
-    return true;
-}
 
 EXPORT char16_t* GetAnnotFontDa(Annot* a, float* size, float* rgb) {
     DA da = da_read(a->obj);

@@ -7,17 +7,8 @@
 static const short E_LICENSE_INVALID = -100;
 static const short E_LICENSE_PERMISSION_DENY = -105;
 
-struct LicensePermission_Cpp { uint16_t viewer, annotation, form, editor, security, edit, conversion, compare, signature; };
-
-EXPORT int SDKLicenseVerify(const char*, const char*, const char*, int, LicensePermission_Cpp* permission, int* type) {
-    if (permission) memset(permission, 0, sizeof(*permission));
-    if (type) *type = 0;
-    return E_LICENSE_INVALID;
-}
-EXPORT bool IsSDKDeveloper() { return false; }
 EXPORT short SDKInitialize(const char16_t*, BOOL32, void*, void*) { return E_LICENSE_INVALID; }
 EXPORT short SDKCheckPermission(int) { return E_LICENSE_PERMISSION_DENY; }
-EXPORT void SDKTerminate() {}
 
 // ---- document ----
 enum { ErrSuccess = 0, ErrUnknown = 1, ErrFile = 2, ErrFormat = 3, ErrPassword = 4 };
@@ -173,11 +164,6 @@ EXPORT void GetPageSize(Doc* d, int index, double* width, double* height) {
     bool turned = page_rotation(page) % 2 == 1;
     *width = turned ? b.ury - b.lly : b.urx - b.llx;
     *height = turned ? b.urx - b.llx : b.ury - b.lly;
-}
-
-EXPORT int GetPageRotateByIndex(Doc* d, int index) {
-    QPDFObjectHandle page = doc_page(d, index);
-    return page.isNull() ? 0 : page_rotation(page);
 }
 
 // Blank pages; an image given by path is placed by the page-organising part (InsertPageImage).
