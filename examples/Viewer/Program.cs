@@ -25,6 +25,8 @@ namespace ViewerExample
             }
             LicenseErrorCode licence = CPDFSDKVerifier.LicenseVerify(args[0]);
 
+            // The viewer hooks Application.Exit to stop its render threads: the application comes first.
+            Application application = new Application();
             CPDFViewer viewer = new CPDFViewer();
             viewer.InitDocument(args[1]);
             if (viewer.Document == null)
@@ -62,7 +64,7 @@ namespace ViewerExample
                 Height = 700,
                 Content = viewer
             };
-            return new Application().Run(window);
+            return application.Run(window);
         }
     }
 }

@@ -84,6 +84,7 @@ namespace GalleFen.PDFAnnotation
                 endpoints.Add(rects[i].right);
                 endpoints.Add(rects[i].top);
 
+                newRect.Union(new System.Windows.Point(rects[i].left, rects[i].top));
                 newRect.Union(new System.Windows.Point(rects[i].right, rects[i].bottom));
             }
             CRect rect = new CRect((float)newRect.X, (float)(newRect.Y + newRect.Height), (float)(newRect.X + newRect.Width), (float)(newRect.Y));

@@ -324,8 +324,14 @@ namespace GalleFen.PDFDocument
             child.parent?.ChildList.Remove(child);
             ChildList.Insert(Math.Min(index, ChildList.Count), child);
             child.parent = this;
-            child.Level = Level + 1;
+            child.SetBranchLevel(Level + 1);
             return true;
+        }
+
+        private void SetBranchLevel(int level)
+        {
+            Level = level;
+            ChildList.ForEach(item => item.SetBranchLevel(level + 1));
         }
 
         /// <summary>

@@ -326,6 +326,7 @@ namespace GalleFen.PDFPage
                 return false;
             }
             CPDFNative.RemoveEditAreaByIndex(EditPagePtr, index, true);
+            editAreaList.RemoveAt(index);
             return true;
         }
 

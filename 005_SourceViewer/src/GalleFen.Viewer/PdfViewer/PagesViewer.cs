@@ -591,7 +591,7 @@ namespace MiveVo.PdfViewer
 
                         if (mouseLBtnPressedInAnnot)
                         {
-                            MoveAnnotEditRect();
+                            MoveAnnotEditRect(true);
                         }
 
                         InternalSetCursor(currentCursor);

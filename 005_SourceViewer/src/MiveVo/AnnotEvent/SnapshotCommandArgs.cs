@@ -20,6 +20,8 @@ namespace MiveVo.AnnotEvent
         /// </summary>
         public Rect RawSnapshotRect;
         public double ZoomFactor = 1;
+        public int CropLeft;
+        public int CropTop;
 
         public SnapshotCommandArgs()
         {
@@ -37,7 +39,8 @@ namespace MiveVo.AnnotEvent
             }
             try
             {
-                Rect rect = new Rect((int)(RawSnapshotRect.Left * ZoomFactor), (int)(RawSnapshotRect.Top * ZoomFactor), (int)(RawSnapshotRect.Width * ZoomFactor), (int)(RawSnapshotRect.Height * ZoomFactor));
+                Rect rect = Helpers.GetDpiRelatedRect(new Rect((int)(RawSnapshotRect.Left * ZoomFactor), (int)(RawSnapshotRect.Top * ZoomFactor), (int)(RawSnapshotRect.Width * ZoomFactor), (int)(RawSnapshotRect.Height * ZoomFactor)));
+                rect = new Rect((int)(rect.Left + CropLeft * ZoomFactor), (int)(rect.Top + CropTop * ZoomFactor), (int)rect.Width, (int)rect.Height);
                 if (rect.Width <= 0 || rect.Height <= 0)
                 {
                     return false;

@@ -364,6 +364,8 @@ namespace MiveVo.PdfViewer
                         _commandArgs.PageIndex = snapTool.PageIndex;
                         _commandArgs.RawSnapshotRect = snapTool.ClientRect;
                         _commandArgs.ZoomFactor = ZoomFactor;
+                        _commandArgs.CropLeft = snapTool.CropLeft;
+                        _commandArgs.CropTop = snapTool.CropTop;
                         if (_commandArgs != null)
                         {
                             _commandArgs.DoCommand();

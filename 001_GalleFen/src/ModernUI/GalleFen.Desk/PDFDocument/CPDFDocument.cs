@@ -325,10 +325,7 @@ namespace GalleFen.PDFDocument
                 return false;
             }
 
-            if (pdfInfo == null)
-            {
-                pdfInfo = new CPDFInfo();
-            }
+            GetInfo();
 
             foreach (var property in info.GetType().GetProperties())
             {

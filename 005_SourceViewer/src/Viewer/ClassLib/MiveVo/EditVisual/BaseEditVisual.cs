@@ -234,7 +234,7 @@ namespace MiveVo
         /// </summary>
         internal UndoHistoryItem AddHistoryChange()
         {
-            if (RawData == null || RawData.EditPage == null)
+            if (RawData == null || RawData.EditPage == null || !RawData.EditPage.CanUndo())
             {
                 return null;
             }
