@@ -183,7 +183,7 @@ namespace GalleFen.Desk.Tests
             foreach (C_ANNOTATION_TYPE type in types)
             {
                 var markup = (CPDFMarkupAnnotation)page.CreateAnnot(type);
-                markup.SetQuardRects(new List<CRect> { new CRect(72, 84, 150, 70), new CRect(72, 104, 120, 90) });
+                markup.SetQuardRects(new List<CRect> { new CRect(150, 84, 234, 70), new CRect(72, 104, 120, 90) });
                 markup.SetColor(new byte[] { 255, 0, 128 });
                 markup.SetTransparency(100);
                 markup.UpdateAp();
@@ -194,8 +194,9 @@ namespace GalleFen.Desk.Tests
             {
                 var markup = (CPDFMarkupAnnotation)back[i];
                 CRect second = markup.QuardRects[1];
-                Assert.Equal(new object[] { types[i], 2, 72f, 104f, 120f, 90f, new byte[] { 255, 0, 128 }, (byte)100 },
-                             new object[] { markup.Type, markup.QuardRects.Count, second.left, second.top, second.right, second.bottom, markup.Color, markup.Transparency });
+                Assert.Equal(new object[] { types[i], 2, 72f, 104f, 120f, 90f, new byte[] { 255, 0, 128 }, (byte)100, 72f, 70f, 234f, 104f },
+                             new object[] { markup.Type, markup.QuardRects.Count, second.left, second.top, second.right, second.bottom, markup.Color, markup.Transparency,
+                                            markup.Rect.left, markup.Rect.top, markup.Rect.right, markup.Rect.bottom });
             }
         }
 

@@ -176,6 +176,9 @@ namespace GalleFen.Desk.Tests
             AssertRect(new Rect(300, 500, 36, 12), pasted.GetFrame());
             Assert.Equal(2, editPage.GetEditAreaList().Count);
             Assert.True(editPage.RemoveEditArea(0));
+            editPage.CreateNewTextArea(new Rect(100, 200, 200, 50), "Helvetica", 10, new byte[] { 0, 0, 0 });
+            Assert.Equal(new[] { "copied", "" }, editPage.GetEditAreaList().ConvertAll(area => ((CPDFEditTextArea)area).GetAllChars()));
+            Assert.True(editPage.RemoveEditArea(1));
 
             editPage = SaveAndReopen(document, editPage, CPDFEditType.EditText, out CPDFDocument reopened);
             CPDFEditArea left = Assert.Single(editPage.GetEditAreaList());

@@ -21,6 +21,10 @@ namespace GalleFen.Desk.Tests
             Assert.True(document.WriteToFilePath(path));
             document.Release();
 
+            CPDFDocument retitled = CPDFDocument.InitWithFilePath(path);
+            Assert.True(retitled.SetInfo(new CPDFInfo { Title = "Rapport" }));
+            Assert.Equal("Zoë", retitled.GetInfo().Author);
+            retitled.Release();
             CPDFDocument reopened = CPDFDocument.InitWithFilePath(path);
             CPDFInfo read = reopened.GetInfo();
             Assert.Equal("Rapport annuel", read.Title);

@@ -54,6 +54,20 @@ namespace GalleFen.Desk.Tests
         }
 
         [Fact]
+        public void MovedOutlineBranchTakesItsNewLevels()
+        {
+            Licensed.Grant();
+            CPDFDocument document = CPDFDocument.InitWithFilePath(TestPdf.Write("one"));
+            CPDFOutline root = document.GetOutlineRoot();
+            CPDFOutline a = null, b = null, child = null;
+            Assert.True(root.InsertChildAtIndex(document, 0, ref a) && root.InsertChildAtIndex(document, 1, ref b));
+            Assert.True(a.InsertChildAtIndex(document, 0, ref child));
+            Assert.True(b.MoveChildAtIndex(document, a, 0));
+            Assert.Equal(new[] { 1, 2 }, new[] { a.Level, child.Level });
+            document.Release();
+        }
+
+        [Fact]
         public void OutlineChildIndexOutOfRangeIsRefused()
         {
             Licensed.Grant();
