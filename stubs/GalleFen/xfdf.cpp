@@ -1,4 +1,5 @@
 // Stand-in for the native PDF engine GalleFen.dll: annotations exported to and imported from XFDF files.
+#include "action.h"
 #include "annot.h"
 #include <fstream>
 #include <iterator>
@@ -144,6 +145,16 @@ std::string unhex(const std::string& s) {
     return out;
 }
 
+// A destination as XFDF's <Dest>: a named one by its name, an explicit one as XYZ (a GoToR's page is an index).
+std::string dest_element(Doc* d, QPDFObjectHandle dest) {
+    if (dest.isName() || dest.isString()) return "<Dest><Named Name=\"" + escape(pdf_text(dest)) + "\"/></Dest>";
+    if (!dest.isArray() || dest.getArrayNItems() < 2) return "";
+    QPDFObjectHandle target = dest.getArrayItem(0);
+    std::vector<double> v = numbers(dest);
+    return "<Dest><XYZ Page=\"" + std::to_string(target.isInteger() ? target.getIntValueAsInt() : page_index(d, target)) + "\" Left=\"" +
+           num(v.size() > 2 ? v[2] : 0) + "\" Top=\"" + num(v.size() > 3 ? v[3] : 0) + "\" Zoom=\"" + num(v.size() > 4 ? v[4] : 0) + "\"/></Dest>";
+}
+
 std::string element(Doc* d, QPDFObjectHandle a, int pageIndex) {
     std::string name = lower(annot_subtype(annot_type(a)));
     std::string attrs = " page=\"" + std::to_string(pageIndex) + "\" rect=\"" + join(numbers(a.getKey("/Rect")), 0) + "\"", body;
@@ -178,14 +189,17 @@ std::string element(Doc* d, QPDFObjectHandle a, int pageIndex) {
         for (auto& g : a.getKey("/InkList").getArrayAsVector()) body += "<gesture>" + join(numbers(g), 2) + "</gesture>";
         body += "</inklist>";
     }
-    QPDFObjectHandle act = a.getKey("/A"), dest = a.getKey("/Dest");
-    if (pdf_text(sub(act, "/S")) == "URI") body += "<OnActivation><Action><URI Name=\"" + escape(pdf_text(sub(act, "/URI"))) + "\"/></Action></OnActivation>";
-    if (dest.isNull() && pdf_text(sub(act, "/S")) == "GoTo") dest = sub(act, "/D");
-    if (dest.isArray() && dest.getArrayNItems() >= 2) {
-        std::vector<double> v = numbers(dest);
-        body += "<Dest><XYZ Page=\"" + std::to_string(page_index(d, dest.getArrayItem(0))) + "\" Left=\"" + num(v.size() > 2 ? v[2] : 0) +
-                "\" Top=\"" + num(v.size() > 3 ? v[3] : 0) + "\" Zoom=\"" + num(v.size() > 4 ? v[4] : 0) + "\"/></Dest>";
-    }
+    QPDFObjectHandle act = a.getKey("/A"), file = sub(act, "/F");
+    std::string s = pdf_text(sub(act, "/S")), action;
+    if (s == "URI") action = "<URI Name=\"" + escape(pdf_text(sub(act, "/URI"))) + "\"/>";
+    if (s == "Named") action = "<Named Name=\"" + escape(pdf_text(sub(act, "/N"))) + "\"/>";
+    if (s == "GoTo") action = "<GoTo>" + dest_element(d, sub(act, "/D")) + "</GoTo>";
+    if (file.isDictionary()) file = file.hasKey("/UF") ? file.getKey("/UF") : file.getKey("/F");
+    if (s == "GoToR")
+        action = "<GoToR" + (sub(act, "/NewWindow").isBool() ? std::string(" NewWindow=\"") + (sub(act, "/NewWindow").getBoolValue() ? "true" : "false") + "\"" : "") +
+                 "><File>" + escape(pdf_text(file)) + "</File>" + dest_element(d, sub(act, "/D")) + "</GoToR>";
+    if (!action.empty()) body += "<OnActivation><Action>" + action + "</Action></OnActivation>";
+    body += dest_element(d, a.getKey("/Dest"));
     QPDFObjectHandle sound = a.getKey("/Sound");
     if (sound.isStream()) {
         QPDFObjectHandle sd = sound.getDict();
@@ -197,6 +211,20 @@ std::string element(Doc* d, QPDFObjectHandle a, int pageIndex) {
         body += "<data MODE=\"raw\" encoding=\"hex\" length=\"" + std::to_string(data.size()) + "\">" + hex(data) + "</data>";
     }
     return "<" + name + attrs + (body.empty() ? "/>\n" : ">" + body + "</" + name + ">\n");
+}
+
+// The <Dest> of an XFDF element: a named destination (a name when the document's /Dests holds it, else a string) or an XYZ one.
+QPDFObjectHandle dest_object(Doc* d, const Node* parent, bool remote) {
+    const Node* dest = parent->kid("Dest");
+    const Node* named = dest ? dest->kid("Named") : nullptr;
+    const Node* xyz = dest ? dest->kid("XYZ") : nullptr;
+    if (named) {
+        std::string name = named->attr("Name");
+        return remote || sub(d->pdf->getRoot().getKey("/Dests"), "/" + name).isNull() ? pdf_string(name) : QPDFObjectHandle::newName("/" + name);
+    }
+    return xyz ? dest_make(d, atoi(xyz->attr("Page").c_str()), atof(xyz->attr("Left").c_str()), atof(xyz->attr("Top").c_str()),
+                           atof(xyz->attr("Zoom").c_str()), remote)
+               : QPDFObjectHandle::newNull();
 }
 
 QPDFObjectHandle annotation(Doc* d, const Node& n, QPDFObjectHandle page) {
@@ -242,18 +270,21 @@ QPDFObjectHandle annotation(Doc* d, const Node& n, QPDFObjectHandle page) {
         for (auto& g : k->kids) ink.appendItem(number_array(split(g.text)));
         a.replaceKey("/InkList", ink);
     }
-    const Node* on = n.kid("OnActivation");
-    const Node* uri = on && on->kid("Action") ? on->kid("Action")->kid("URI") : nullptr;
-    if (uri) {
-        QPDFObjectHandle act = QPDFObjectHandle::parse("<< /Type /Action /S /URI >>");
-        act.replaceKey("/URI", QPDFObjectHandle::newString(uri->attr("Name")));
+    const Node* on = n.kid("OnActivation") ? n.kid("OnActivation")->kid("Action") : nullptr;
+    const Node* action = on && !on->kids.empty() ? &on->kids[0] : nullptr;
+    std::string s = action ? action->name : "";
+    if (s == "URI" || s == "Named" || s == "GoTo" || s == "GoToR") {
+        QPDFObjectHandle act = QPDFObjectHandle::parse("<< /Type /Action >>");
+        act.replaceKey("/S", QPDFObjectHandle::newName("/" + s));
+        if (s == "URI") act.replaceKey("/URI", QPDFObjectHandle::newString(action->attr("Name")));
+        if (s == "Named") act.replaceKey("/N", QPDFObjectHandle::newName("/" + action->attr("Name")));
+        if (s == "GoTo" || s == "GoToR") act.replaceKey("/D", dest_object(d, action, s == "GoToR"));
+        if (const Node* file = action->kid("File")) act.replaceKey("/F", pdf_string(file->text));
+        if (action->attrs.count("NewWindow")) act.replaceKey("/NewWindow", QPDFObjectHandle::newBool(action->attr("NewWindow") == "true"));
         a.replaceKey("/A", act);
     }
-    const Node* xyz = n.kid("Dest") ? n.kid("Dest")->kid("XYZ") : nullptr;
-    QPDFObjectHandle target = xyz ? doc_page(d, atoi(xyz->attr("Page").c_str())) : QPDFObjectHandle::newNull();
-    if (!target.isNull())
-        a.replaceKey("/Dest", QPDFObjectHandle::newArray({target, QPDFObjectHandle::newName("/XYZ"), QPDFObjectHandle::newReal(atof(xyz->attr("Left").c_str()), 2),
-                                                          QPDFObjectHandle::newReal(atof(xyz->attr("Top").c_str()), 2), QPDFObjectHandle::newReal(atof(xyz->attr("Zoom").c_str()), 2)}));
+    QPDFObjectHandle dest = dest_object(d, &n, false);
+    if (!dest.isNull()) a.replaceKey("/Dest", dest);
     if (const Node* data = n.kid("data")) {
         QPDFObjectHandle sound = QPDFObjectHandle::newStream(d->pdf.get(), unhex(data->text));
         sound.getDict().replaceKey("/Type", QPDFObjectHandle::newName("/Sound"));

@@ -297,6 +297,37 @@ namespace GalleFen.Desk.Tests
         }
 
         [Fact]
+        public void XfdfKeepsLinkActions()
+        {
+            // "chapter" names page 1 in the source and page 2 in the other file: the GoTo keeps the name, not the page
+            string Chaptered(int page, string annots)
+            {
+                string path = TestPdf.Write("one", "two");
+                File.WriteAllText(path, File.ReadAllText(path).Replace("/Pages 2 0 R >>", "/Pages 2 0 R /Dests << /chapter [" + (4 + 2 * page) + " 0 R /Fit] >> >>")
+                                                              .Replace("/Contents 5 0 R >>", "/Contents 5 0 R /Annots [" + annots + "] >>"));
+                return path;
+            }
+            Licensed.Grant();
+            CPDFDocument document = CPDFDocument.InitWithFilePath(Chaptered(0,
+                "<< /Type /Annot /Subtype /Link /Rect [0 0 9 9] /A << /S /GoTo /D /chapter >> >> " +
+                "<< /Type /Annot /Subtype /Link /Rect [0 0 9 9] /A << /S /Named /N /NextPage >> >> " +
+                "<< /Type /Annot /Subtype /Link /Rect [0 0 9 9] /A << /S /GoToR /F (far.pdf) /D [1 /XYZ 10 20 0] >> >>"));
+            string xfdf = TestPdf.TempPath(".xfdf");
+            Assert.True(document.ExportAnnotationToXFDFPath(xfdf, Path.GetTempPath()));
+
+            CPDFDocument other = CPDFDocument.InitWithFilePath(Chaptered(1, ""));
+            Assert.True(other.ImportAnnotationFromXFDFPath(xfdf, Path.GetTempPath()));
+            other = Reopen(other);
+            List<CPDFAnnotation> links = other.PageAtIndex(0).GetAnnotations();
+            var goTo = (CPDFGoToAction)((CPDFLinkAnnotation)links[0]).GetLinkAction();
+            var named = (CPDFNamedAction)((CPDFLinkAnnotation)links[1]).GetLinkAction();
+            var remote = (CPDFGoToRAction)((CPDFLinkAnnotation)links[2]).GetLinkAction();
+            CPDFDestination far = remote.GetDestination(other);
+            Assert.Equal(new object[] { 1, "NextPage", "far.pdf", 1, 10f, 20f },
+                         new object[] { goTo.GetDestination(other).PageIndex, named.GetName(), remote.GetFileSpec(), far.PageIndex, far.Position_X, far.Position_Y });
+        }
+
+        [Fact]
         public void FlattenedCopyHasNoAnnotationsLeft()
         {
             var square = (CPDFSquareAnnotation)Open(out CPDFDocument document, "one", "two").CreateAnnot(C_ANNOTATION_SQUARE);
