@@ -17,6 +17,8 @@ struct SigCert {
 
 struct Signer {
     std::unique_ptr<SigCert> cert;
+    Doc* doc;
+    PKCS7_SIGNER_INFO* info;  // in its signature's PKCS#7
 };
 
 // DiffInfo_Cpp of the C# side: a change found after signing (CPDFModifyType).
@@ -33,7 +35,8 @@ struct Signature {
     QPDFObjectHandle field, widget;
     std::string reason, location;
     int permission = 0;
-    PKCS7* p7 = nullptr;  // the signed value's /Contents
+    PKCS7* p7 = nullptr;  // the signed value's /Contents, or a timestamp token
+    std::string stamped;  // a timestamp token's: the signature value it stamps
     std::vector<std::unique_ptr<Signer>> signers;
     std::vector<DiffInfo_Cpp> diffs;
     std::vector<std::u16string> diffTexts;

@@ -8,6 +8,7 @@
 #include <openssl/pem.h>
 #include <openssl/pkcs12.h>
 #include <openssl/rand.h>
+#include <openssl/ts.h>
 #include <openssl/x509v3.h>
 #include <dirent.h>
 #include <algorithm>
@@ -374,7 +375,8 @@ EXPORT void GetSigner(Signature* s, PtrCallback callback) {
         for (int i = 0; i < sk_X509_num(all); ++i) pool.push_back(sk_X509_value(all, i));
         STACK_OF(X509)* found = PKCS7_get0_signers(s->p7, nullptr, 0);
         for (int i = 0; i < sk_X509_num(found); ++i)
-            s->signers.emplace_back(new Signer{std::unique_ptr<SigCert>(new SigCert(sk_X509_value(found, i), pool))});
+            s->signers.emplace_back(new Signer{std::unique_ptr<SigCert>(new SigCert(sk_X509_value(found, i), pool)), s->doc,
+                                               sk_PKCS7_SIGNER_INFO_value(PKCS7_get_signer_info(s->p7), i)});
         sk_X509_free(found);
         ERR_clear_error();
     }
@@ -382,12 +384,52 @@ EXPORT void GetSigner(Signature* s, PtrCallback callback) {
 }
 
 EXPORT SigCert* GetSignCert(Signer* signer) { return signer->cert.get(); }
-EXPORT void* GetTimeStampSignature(Signer*) { return nullptr; }  // signatures written here carry no timestamp
+
+// The RFC 3161 timestamp token of the signer's unsigned attributes, as a signature that the caller releases; null
+// without one.
+EXPORT Signature* GetTimeStampSignature(Signer* signer) {
+    ASN1_TYPE* t = PKCS7_get_attribute(signer->info, NID_id_smime_aa_timeStampToken);
+    const unsigned char* p = t && t->type == V_ASN1_SEQUENCE ? t->value.sequence->data : nullptr;
+    PKCS7* token = p ? d2i_PKCS7(nullptr, &p, t->value.sequence->length) : nullptr;
+    ERR_clear_error();
+    if (!token || !PKCS7_type_is_signed(token)) return PKCS7_free(token), nullptr;
+    Signature* s = new Signature{signer->doc, QPDFObjectHandle::newDictionary(), QPDFObjectHandle::newDictionary()};
+    s->p7 = token;
+    s->stamped.assign((const char*)ASN1_STRING_get0_data(signer->info->enc_digest), ASN1_STRING_length(signer->info->enc_digest));
+    return s;
+}
+
+// 1 when the timestamp token is signed by a certificate that chains up to the trusted folder and its message imprint
+// is the hash of the signature value it stamps.
+EXPORT int VerifyTimestamp(Signature* s, Signer*, const char16_t* folder) {
+    X509_STORE* store = X509_STORE_new();
+    for (auto& f : folder_certs(utf8(folder))) {
+        X509_STORE_add_cert(store, f.second);
+        X509_free(f.second);
+    }
+    X509_STORE_set_flags(store, X509_V_FLAG_PARTIAL_CHAIN);
+    TS_VERIFY_CTX* ctx = TS_VERIFY_CTX_new();
+    TS_VERIFY_CTX_set_store(ctx, store);
+    TS_VERIFY_CTX_set_flags(ctx, TS_VFY_SIGNATURE | TS_VFY_VERSION | TS_VFY_DATA);
+    TS_VERIFY_CTX_set_data(ctx, BIO_new_mem_buf(s->stamped.data(), (int)s->stamped.size()));
+    int ok = !s->stamped.empty() && TS_RESP_verify_token(ctx, s->p7) == 1;
+    TS_VERIFY_CTX_free(ctx);
+    ERR_clear_error();
+    return ok;
+}
+
 EXPORT bool IsSameAnnotDict(Signature* s, Annot* a) {
     return a && (a->obj.getObjGen() == s->widget.getObjGen() || a->obj.getObjGen() == s->field.getObjGen());
 }
 
 EXPORT char16_t* GetPKCS7Time(Signature* s) {
+    TS_TST_INFO* tst = s->p7 ? PKCS7_to_TS_TST_INFO(s->p7) : nullptr;  // a timestamp token's time
+    ERR_clear_error();
+    if (tst) {
+        std::string t = asn1_time(TS_TST_INFO_get_time(tst));
+        TS_TST_INFO_free(tst);
+        return ret_u16(t);
+    }
     STACK_OF(PKCS7_SIGNER_INFO)* infos = s->p7 ? PKCS7_get_signer_info(s->p7) : nullptr;
     if (sk_PKCS7_SIGNER_INFO_num(infos) < 1) return ret_u16("");
     ASN1_TYPE* t = PKCS7_get_signed_attribute(sk_PKCS7_SIGNER_INFO_value(infos, 0), NID_pkcs9_signingTime);

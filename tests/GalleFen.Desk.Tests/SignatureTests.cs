@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography.X509Certificates;
@@ -161,6 +162,84 @@ namespace GalleFen.Desk.Tests
             signature.VerifySignatureWithDocument(document);
             Assert.False(signature.SignerList.Single().IsSignVerified);
             Assert.Equal(CPDFModifyType.CPDFModifyDocument, signature.ModifyInfoList.Single().Type);
+            document.Release();
+        }
+
+        // DER: the end of the element at 'at', and where its body starts
+        private static int End(byte[] d, int at, out int start)
+        {
+            int n = d[at + 1], k = n > 0x80 ? n - 0x80 : 0, len = k == 0 ? n : 0;
+            for (int i = 0; i < k; i++) len = len << 8 | d[at + 2 + i];
+            start = at + 2 + k;
+            return start + len;
+        }
+
+        private static int LastChild(byte[] d, int at)
+        {
+            int start, end = End(d, at, out start), last = start;
+            for (int c = start; c < end; c = End(d, c, out _)) last = c;
+            return last;
+        }
+
+        private static byte[] Der(byte tag, byte[] body)
+        {
+            byte[] len = BitConverter.GetBytes(body.Length).Reverse().SkipWhile(b => b == 0).ToArray();
+            byte[] head = body.Length < 0x80 ? new[] { tag, (byte)body.Length } : new[] { tag, (byte)(0x80 | len.Length) }.Concat(len).ToArray();
+            return head.Concat(body).ToArray();
+        }
+
+        // The element at 'at' with 'tail' added to the end of its last descendant 'depth' levels down.
+        private static byte[] AppendToLast(byte[] d, int at, int depth, byte[] tail)
+        {
+            int start, end = End(d, at, out start), keep = depth == 0 ? end : LastChild(d, at);
+            byte[] rest = depth == 0 ? tail : AppendToLast(d, keep, depth - 1, tail);
+            return Der(d[at], d.Skip(start).Take(keep - start).Concat(rest).ToArray());
+        }
+
+        [Fact]
+        public void TimestampIsReadAndVerified()
+        {
+            Licensed.Grant();
+            string signed = SignedFile(NewP12(), CPDFSignaturePermissions.CPDFSignaturePermissionsNone);
+            byte[] file = File.ReadAllBytes(signed);
+            int at = Encoding.ASCII.GetString(file).LastIndexOf("/Contents <") + 11;
+            byte[] cms = Enumerable.Range(0, 8192).Select(i => Convert.ToByte(Encoding.ASCII.GetString(file, at + 2 * i, 2), 16)).ToArray();
+
+            // a local TSA stamps the signer's signature value (ContentInfo/[0]/SignedData/SignerInfos/SignerInfo/signature)
+            string tsa = NewFolder();
+            int value = 0;
+            for (int i = 0; i < 5; i++) value = LastChild(cms, value);
+            int end = End(cms, value, out int start);
+            File.WriteAllBytes(tsa + "value.bin", cms.Skip(start).Take(end - start).ToArray());
+            File.WriteAllText(tsa + "tsa.cnf", "[tsa]\ndefault_tsa = t\n[t]\nserial = serial\ndefault_policy = 1.2.3.4\ndigests = sha256\nsigner_digest = sha256\n");
+            Process openssl = Process.Start(new ProcessStartInfo("sh", "-c \"openssl req -x509 -newkey rsa:2048 -nodes -subj '/CN=Test TSA'" +
+                " -addext extendedKeyUsage=critical,timeStamping -keyout tsa.key -out tsa.crt && openssl ts -query -data value.bin -sha256 -cert -out q.tsq" +
+                " && openssl ts -reply -config tsa.cnf -queryfile q.tsq -signer tsa.crt -inkey tsa.key -token_out -out token.der\"")
+                { WorkingDirectory = tsa, UseShellExecute = false });
+            openssl.WaitForExit();
+            Assert.Equal(0, openssl.ExitCode);
+
+            // the token as the signer's unsigned attribute id-aa-timeStampToken, written back into /Contents
+            byte[] oid = { 6, 11, 0x2A, 0x86, 0x48, 0x86, 0xF7, 0x0D, 1, 9, 16, 2, 14 };
+            byte[] attribute = Der(0xA1, Der(0x30, oid.Concat(Der(0x31, File.ReadAllBytes(tsa + "token.der"))).ToArray()));
+            byte[] stamped = AppendToLast(cms, 0, 4, attribute);
+            Encoding.ASCII.GetBytes(BitConverter.ToString(stamped.Concat(new byte[8192 - stamped.Length]).ToArray()).Replace("-", "")).CopyTo(file, at);
+            File.WriteAllBytes(signed, file);
+
+            CPDFSignature.SignCertTrustedFolder = tsa;
+            CPDFDocument document = CPDFDocument.InitWithFilePath(signed);
+            CPDFSignature signature = document.GetSignatureList().Single();
+            signature.VerifySignatureWithDocument(document);
+            Assert.True(signature.SignerList.Single().IsSignVerified);
+            CPDFSignature timestamp = signature.SignerList.Single().TimeStampSignature;
+            Assert.Equal("Test TSA", timestamp.Name);
+            Assert.StartsWith(DateTime.UtcNow.Year + "-", timestamp.Date);
+            Assert.True(timestamp.SignerList.Single().IsSignVerified);
+
+            // a TSA that is not trusted: the timestamp is not verified
+            CPDFSignature.SignCertTrustedFolder = NewFolder();
+            signature.VerifySignatureWithDocument(document);
+            Assert.False(timestamp.SignerList.Single().IsSignVerified);
             document.Release();
         }
     }
