@@ -72,8 +72,8 @@ EXPORT bool SetBackgroundBitmap(Background* b, const unsigned char* data, int wi
     return true;
 }
 EXPORT bool SetBackgroundImage(Background* b, const char16_t* path, const char16_t* smaskPath, int scaleType) {
-    QPDFObjectHandle image = image_from_file(*b->doc->pdf, utf8(path));
-    if (image.isNull()) return false;
+    QPDFObjectHandle image = image_from_files(*b->doc->pdf, utf8(path), utf8(smaskPath));
+    if (!image.isStream()) return false;
     b->s.replaceKey("/Image", image);
     set(b, "/ScaleType", scaleType);
     return true;
@@ -115,19 +115,60 @@ static std::string background_content(QPDFObjectHandle s, QPDFObjectHandle page)
     return out + m + "cm " + mark_xobject(page, image) + " Do\n";
 }
 
+// ---- optional content: the background is one group (marked with KEY), shown and printed as the settings allow ----
+// The entry `key` of a dictionary, made `empty` ("[]" or "<< >>") when it is of another kind.
+static QPDFObjectHandle entry(QPDFObjectHandle dict, const char* key, const char* empty) {
+    QPDFObjectHandle v = dict.getKey(key), e = QPDFObjectHandle::parse(empty);
+    if (v.getTypeCode() != e.getTypeCode()) dict.replaceKey(key, v = e);
+    return v;
+}
+
+// The group, or an /AS entry of the catalog's /OCProperties naming it.
+static bool ours(QPDFObjectHandle h) {
+    if (h.isDictionary() && h.getKey("/OCGs").isArray()) h = h.getKey("/OCGs").getArrayItem(0);
+    return h.isDictionary() && h.hasKey(KEY);
+}
+
+static QPDFObjectHandle add_group(QPDFObjectHandle root, QPDFObjectHandle s) {
+    const char* view = mark_num(s, "/View", 1) ? "/ON" : "/OFF";
+    QPDFObjectHandle ocg = root.getOwningQPDF()->makeIndirectObject(QPDFObjectHandle::parse(
+        std::string("<< /Type /OCG /Name (Background) ") + KEY + " true /Usage << /View << /ViewState " + view +
+        " >> /Print << /PrintState " + (mark_num(s, "/Print", 1) ? "/ON" : "/OFF") + " >> >> >>"));
+    QPDFObjectHandle oc = entry(root, "/OCProperties", "<< >>"), dflt = entry(oc, "/D", "<< >>");
+    entry(oc, "/OCGs", "[]").appendItem(ocg);
+    entry(dflt, view, "[]").appendItem(ocg);
+    for (std::string event : {"/View", "/Print"})
+        entry(dflt, "/AS", "[]").appendItem(QPDFObjectHandle::parse(root.getOwningQPDF(), "<< /Event " + event +
+            " /Category [" + event + "] /OCGs [" + ocg.unparse() + "] >>"));
+    return ocg;
+}
+
+static void drop_group(QPDFObjectHandle root) {
+    QPDFObjectHandle oc = root.getKey("/OCProperties");
+    if (!oc.isDictionary()) return;
+    QPDFObjectHandle dflt = entry(oc, "/D", "<< >>");
+    for (QPDFObjectHandle a : {oc.getKey("/OCGs"), dflt.getKey("/ON"), dflt.getKey("/OFF"), dflt.getKey("/AS")})
+        for (int i = a.isArray() ? a.getArrayNItems() - 1 : -1; i >= 0; --i)
+            if (ours(a.getArrayItem(i))) a.eraseItem(i);
+    if (!oc.getKey("/OCGs").isArray() || !oc.getKey("/OCGs").getArrayNItems()) root.removeKey("/OCProperties");
+}
+
 static void clear(Doc* d) {
     mark_remove(d, KEY);
     d->pdf->getRoot().removeKey(KEY);
+    drop_group(d->pdf->getRoot());
 }
 
 EXPORT void UpdateBackground(Background* b) {
     Doc* d = b->doc;
     clear(d);
     d->pdf->getRoot().replaceKey(KEY, mark_copy(*d->pdf, b->s));
+    QPDFObjectHandle ocg = add_group(d->pdf->getRoot(), b->s);
     auto pages = doc_pages(d);
     for (int i : mark_pages(pdf_text(b->s.getKey("/Pages")), (int)pages.size())) {
         std::string content = background_content(b->s, pages[i]);
-        if (!content.empty()) mark_add(pages[i], KEY, QPDFObjectHandle::newBool(true), content, false);
+        if (!content.empty())
+            mark_add(pages[i], KEY, QPDFObjectHandle::newBool(true), "/OC " + mark_oc(pages[i], ocg) + " BDC\n" + content + "EMC\n", false);
     }
 }
 EXPORT void ClearBackground(Background* b) { clear(b->doc); }

@@ -31,11 +31,13 @@ EXPORT bool ExtractImage(Doc* d, const char16_t* range, const char16_t* dir) {
     bool ok = !pages.empty();
     for (int i : pages) {
         std::set<QPDFObjGen> seen;
+        int written = 0;
         QPDFPageObjectHelper(all[i]).forEachImage(true, [&](QPDFObjectHandle& image, QPDFObjectHandle&, std::string const&) {
             int w, h;
             std::string bgra;
-            if (seen.insert(image.getObjGen()).second && image_pixels(image, w, h, bgra))
-                ok = write_png(utf8(dir) + "/page_" + std::to_string(i + 1) + "_" + std::to_string(seen.size()) + ".png", w, h, bgra) && ok;
+            if (seen.insert(image.getObjGen()).second)
+                ok = image_pixels(image, w, h, bgra) &&
+                     write_png(utf8(dir) + "/page_" + std::to_string(i + 1) + "_" + std::to_string(++written) + ".png", w, h, bgra) && ok;
         });
     }
     return ok;

@@ -29,18 +29,6 @@ static QPDFObjectHandle image_from_pixels(QPDF& q, const unsigned char* bgra, in
     return bgra && w > 0 && h > 0 ? image_from_bgra(q, bgra, w, h) : QPDFObjectHandle();
 }
 
-// smask: a PNG whose grey (its red samples) is the alpha.
-static QPDFObjectHandle image_from_files(QPDF& q, const std::string& path, const std::string& smaskPath) {
-    QPDFObjectHandle img = image_from_file(q, path);
-    int w, h;
-    std::string bgra, alpha;
-    if (img.isStream() && !smaskPath.empty() && png_pixels(read_file(smaskPath), w, h, bgra)) {
-        for (size_t i = 2; i < bgra.size(); i += 4) alpha += bgra[i];
-        img.getDict().replaceKey("/SMask", image_stream(q, alpha, w, h, "/DeviceGray"));
-    }
-    return img;
-}
-
 static void place_image(EditArea* a, QPDFObjectHandle img, CRect rect) {
     Box b = from_page_space(a->ep->page, rect);
     double m[6] = {b.urx - b.llx, 0, 0, b.ury - b.lly, b.llx, b.lly};

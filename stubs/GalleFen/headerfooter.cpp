@@ -104,7 +104,7 @@ static void apply(Doc* d, const std::string& key, QPDFObjectHandle s) {
                                          float(slot < 3 ? cr.top + m[0] + size : cr.bottom - m[2])}, x, y);
             float rgb[3];
             mark_rgb(s.getKey("/Color").getArrayItem(slot), rgb);
-            content += mark_text(page, text, size, x, y, 0, rgb);
+            content += mark_text(page, pdf_text(s.getKey("/FontName").getArrayItem(slot)), text, size, x, y, 0, rgb);
         }
         if (!content.empty()) mark_add(page, key, QPDFObjectHandle::newBool(true), content, true);
     }

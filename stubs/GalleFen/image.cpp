@@ -4,6 +4,7 @@
 #include <qpdf/Pl_Buffer.hh>
 #include <qpdf/Pl_Flate.hh>
 #include <algorithm>
+#include <cmath>
 #include <fstream>
 #include <iterator>
 
@@ -145,39 +146,73 @@ QPDFObjectHandle image_from_file(QPDF& q, const std::string& path) {
     return png_pixels(data, w, h, px) ? image_from_bgra(q, (const unsigned char*)px.data(), w, h) : QPDFObjectHandle();
 }
 
-int image_components(QPDFObjectHandle image) {
-    QPDFObjectHandle d = image.getDict(), cs = d.getKey("/ColorSpace");
-    int n = 0;
-    if (cs.isArray() && cs.getArrayItem(0).isNameAndEquals("/ICCBased") && cs.getArrayItem(1).isStream())
-        n = (int)mark_num(cs.getArrayItem(1).getDict(), "/N", 0);
-    else if (cs.isName())
-        n = cs.getName() == "/DeviceGray" ? 1 : cs.getName() == "/DeviceRGB" ? 3 : cs.getName() == "/DeviceCMYK" ? 4 : 0;
-    return mark_num(d, "/BitsPerComponent", 8) == 8 && !d.getKey("/Decode").isArray() ? n : 0;
+QPDFObjectHandle image_from_files(QPDF& q, const std::string& path, const std::string& smaskPath) {
+    QPDFObjectHandle img = image_from_file(q, path);
+    int w, h;
+    std::string bgra, alpha;
+    if (img.isStream() && !smaskPath.empty() && png_pixels(read_file(smaskPath), w, h, bgra)) {
+        for (size_t i = 2; i < bgra.size(); i += 4) alpha += bgra[i];
+        img.getDict().replaceKey("/SMask", image_stream(q, alpha, w, h, "/DeviceGray"));
+    }
+    return img;
 }
 
+// Samples per pixel of a gray, RGB or CMYK colour space (1, 3, 4; ICCBased by its /N); 0 for any other.
+static int space_components(QPDFObjectHandle cs) {
+    if (cs.isArray() && cs.getArrayItem(0).isNameAndEquals("/ICCBased") && cs.getArrayItem(1).isStream())
+        return (int)mark_num(cs.getArrayItem(1).getDict(), "/N", 0);
+    if (!cs.isName()) return 0;
+    return cs.getName() == "/DeviceGray" ? 1 : cs.getName() == "/DeviceRGB" ? 3 : cs.getName() == "/DeviceCMYK" ? 4 : 0;
+}
+
+int image_components(QPDFObjectHandle image) {
+    QPDFObjectHandle d = image.getDict();
+    return mark_num(d, "/BitsPerComponent", 8) == 8 && !d.getKey("/Decode").isArray() ? space_components(d.getKey("/ColorSpace")) : 0;
+}
+
+// Samples of 1, 2, 4, 8 or 16 bits, scaled by the /Decode array; an /Indexed image's through its lookup table; an
+// /ImageMask as grey (painted black).
 bool image_pixels(QPDFObjectHandle image, int& w, int& h, std::string& bgra) {
     if (!image.isStream()) return false;
-    QPDFObjectHandle d = image.getDict();
+    QPDFObjectHandle d = image.getDict(), cs = d.getKey("/ColorSpace"), decode = d.getKey("/Decode");
     w = (int)mark_num(d, "/Width", 0), h = (int)mark_num(d, "/Height", 0);
-    int n = image_components(image);
-    if (!n || w <= 0 || h <= 0) return false;
-    std::string data, alpha;
+    bool mask = mark_num(d, "/ImageMask", 0), indexed = cs.isArray() && cs.getArrayItem(0).isNameAndEquals("/Indexed");
+    int bits = (int)mark_num(d, "/BitsPerComponent", mask ? 1 : 8), max = (1 << bits) - 1;
+    int n = mask ? 1 : space_components(indexed ? cs.getArrayItem(1) : cs), spp = indexed ? 1 : n;
+    if (!n || w <= 0 || h <= 0 || (bits != 1 && bits != 2 && bits != 4 && bits != 8 && bits != 16)) return false;
+    std::string data, alpha, table;
     try {
         auto b = image.getStreamData(qpdf_dl_all);
         data.assign((const char*)b->getBuffer(), b->getSize());
+        QPDFObjectHandle lookup = indexed ? cs.getArrayItem(3) : QPDFObjectHandle::newString("");
+        auto t = lookup.isStream() ? lookup.getStreamData(qpdf_dl_all) : nullptr;
+        table = t ? std::string((const char*)t->getBuffer(), t->getSize()) : lookup.getStringValue();
     } catch (std::exception&) {
         return false;
     }
-    if (data.size() < size_t(w) * h * n) return false;
+    size_t stride = (size_t(w) * spp * bits + 7) / 8;
+    if (data.size() < stride * h) return false;
+    auto dec = [&](int i, double def) {
+        QPDFObjectHandle v = decode.isArray() && i < decode.getArrayNItems() ? decode.getArrayItem(i) : QPDFObjectHandle::newNull();
+        return v.isNumber() ? v.getNumericValue() : def;
+    };
     int aw = 0, ah = 0;
     bool hasAlpha = image_pixels(d.getKey("/SMask"), aw, ah, alpha) && aw == w && ah == h;
     bgra.assign(size_t(w) * h * 4, '\xff');
     for (size_t i = 0; i < size_t(w) * h; ++i) {
-        const uint8_t* s = (const uint8_t*)&data[i * n];
+        uint8_t c[4] = {0, 0, 0, 0};
+        for (int k = 0; k < spp; ++k) {
+            size_t bit = (i % w * spp + k) * bits;
+            const uint8_t* s = (const uint8_t*)&data[i / w * stride + bit / 8];
+            int v = bits == 16 ? s[0] << 8 | s[1] : s[0] >> (8 - bits - bit % 8) & max;
+            double f = dec(2 * k, 0) + v * (dec(2 * k + 1, indexed ? max : 1) - dec(2 * k, 0)) / max;
+            if (!indexed) c[k] = uint8_t(std::lround(std::min(1.0, std::max(0.0, f)) * 255));
+            else for (size_t j = 0, at = std::lround(f) * n; j < size_t(n); ++j) c[j] = at + j < table.size() ? table[at + j] : 0;
+        }
         uint8_t* o = (uint8_t*)&bgra[i * 4];
-        if (n == 1) o[0] = o[1] = o[2] = s[0];
-        else if (n == 3) o[0] = s[2], o[1] = s[1], o[2] = s[0];
-        else for (int k = 0; k < 3; ++k) o[2 - k] = uint8_t(255 - std::min(255, s[k] + s[3]));
+        if (n == 1) o[0] = o[1] = o[2] = c[0];
+        else if (n == 3) o[0] = c[2], o[1] = c[1], o[2] = c[0];
+        else for (int k = 0; k < 3; ++k) o[2 - k] = uint8_t(255 - std::min(255, c[k] + c[3]));
         if (hasAlpha) o[3] = alpha[i * 4];
     }
     return true;

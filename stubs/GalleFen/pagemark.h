@@ -12,9 +12,12 @@ void mark_remove(Doc* d, const std::string& key, int id = -1);
 // Resource names on the page: an ExtGState with this opacity, an XObject.
 std::string mark_opacity(QPDFObjectHandle page, float opacity);
 std::string mark_xobject(QPDFObjectHandle page, QPDFObjectHandle xobj);
-// Operators showing a line of text (Helvetica) with its baseline start at PDF (x, y), turned by `degrees`.
-std::string mark_text(QPDFObjectHandle page, const std::string& utf8text, double size, double x, double y, double degrees,
-                      const float rgb[3]);
+// The resource name on the page of an optional content group (a /Properties entry), for /OC name BDC ... EMC.
+std::string mark_oc(QPDFObjectHandle page, QPDFObjectHandle ocg);
+// Operators showing a line of text in the standard font `font` (Helvetica for a name that is none) with its baseline
+// start at PDF (x, y), turned by `degrees`.
+std::string mark_text(QPDFObjectHandle page, const std::string& font, const std::string& utf8text, double size, double x,
+                      double y, double degrees, const float rgb[3]);
 // Approximate width of a text line, with the glyph width page_chars uses.
 double mark_text_width(const std::string& utf8text, double size);
 // A copy of a direct object (a settings dictionary) that shares nothing with it.

@@ -1,6 +1,7 @@
 // Stand-in for the native PDF engine GalleFen.dll: watermarks (text or image written into the pages' content),
 // and the marked content streams that watermarks, headers/footers, Bates numbers and backgrounds are written in.
 #include "pagemark.h"
+#include "annot.h"
 #include <algorithm>
 #include <cmath>
 #include <sstream>
@@ -62,10 +63,11 @@ void mark_remove(Doc* d, const std::string& key, int id) {
         }
         if (kept.size() == list.size()) continue;
         page.replaceKey("/Contents", QPDFObjectHandle::newArray(kept));
-        // the images the removed content showed go with it
-        QPDFObjectHandle xobjects = QPDFPageObjectHelper(page).getAttribute("/Resources", true).getKey("/XObject");
-        for (size_t at = removed.find("/GFM"); xobjects.isDictionary() && at != std::string::npos; at = removed.find("/GFM", at + 1))
-            xobjects.removeKey(removed.substr(at, removed.find(' ', at) - at));
+        // the images and optional content the removed content named go with it
+        QPDFObjectHandle res = QPDFPageObjectHelper(page).getAttribute("/Resources", true);
+        for (size_t at = removed.find("/GF"); res.isDictionary() && at != std::string::npos; at = removed.find("/GF", at + 1))
+            for (const char* kind : {"/XObject", "/Properties"})
+                if (res.getKey(kind).isDictionary()) res.getKey(kind).removeKey(removed.substr(at, removed.find(' ', at) - at));
     }
 }
 
@@ -91,12 +93,33 @@ std::string mark_xobject(QPDFObjectHandle page, QPDFObjectHandle xobj) {
     return name;
 }
 
+std::string mark_oc(QPDFObjectHandle page, QPDFObjectHandle ocg) {
+    std::string name = "/GFOC" + std::to_string(ocg.getObjectID());
+    page_resource_dict(page, "/Properties").replaceKey(name, ocg);
+    return name;
+}
+
+// A font resource on the page for the standard font `name` (added when missing); Helvetica for any other name.
+static std::string mark_font(QPDFObjectHandle page, const std::string& name) {
+    std::string base = "Helvetica";
+    for (const char* f : {"Helvetica-Bold", "Helvetica-Oblique", "Helvetica-BoldOblique", "Courier", "Courier-Bold",
+                          "Courier-Oblique", "Courier-BoldOblique", "Times-Roman", "Times-Bold", "Times-Italic",
+                          "Times-BoldItalic", "Symbol", "ZapfDingbats"})
+        if (name == f) base = f;
+    if (base == "Helvetica") return page_font(page);
+    QPDFObjectHandle fonts = page_resource_dict(page, "/Font");
+    for (auto& k : fonts.getKeys())
+        if (fonts.getKey(k).isDictionary() && fonts.getKey(k).getKey("/BaseFont").isNameAndEquals("/" + base)) return k;
+    fonts.replaceKey("/GF" + base, std_font(*page.getOwningQPDF(), base));
+    return "/GF" + base;
+}
+
 double mark_text_width(const std::string& text, double size) { return decode8(text).size() * size * 0.5; }
 
-std::string mark_text(QPDFObjectHandle page, const std::string& text, double size, double x, double y, double degrees,
-                      const float rgb[3]) {
+std::string mark_text(QPDFObjectHandle page, const std::string& font, const std::string& text, double size, double x, double y,
+                      double degrees, const float rgb[3]) {
     double a = degrees * M_PI / 180, c = std::cos(a), s = std::sin(a);
-    return num(rgb[0]) + num(rgb[1]) + num(rgb[2]) + "rg BT " + page_font(page) + " " + num(size) + "Tf " + num(c) + num(s) +
+    return num(rgb[0]) + num(rgb[1]) + num(rgb[2]) + "rg BT " + mark_font(page, font) + " " + num(size) + "Tf " + num(c) + num(s) +
            num(-s) + num(c) + num(x) + num(y) + "Tm " + pdf_literal(to_latin1(text)) + " Tj ET\n";
 }
 
@@ -121,7 +144,9 @@ EXPORT Watermark* InitWatermark(Doc* d, int type) {
         "<< /Type " + std::to_string(type) + " /Scale 1 /Rotation 0 /Opacity 1 /VAlign 1 /HAlign 1 /VOffset 0 /HOffset 0"
         " /Pages () /Front true /FullScreen false /HSpacing 0 /VSpacing 0 /Text () /FontName (Helvetica) /FontSize 24"
         " /Color [0 0 0] >>");
-    s.replaceKey("/ID", QPDFObjectHandle::newInteger(last_watermark_id(d) + 1));
+    static int issued = 0;  // also counts the handles whose watermark is not written yet
+    issued = std::max(issued, last_watermark_id(d)) + 1;
+    s.replaceKey("/ID", QPDFObjectHandle::newInteger(issued));
     return new Watermark{d, s};
 }
 EXPORT void ReleaseWatermark(Watermark* w) { delete w; }
@@ -161,8 +186,8 @@ EXPORT bool SetWatermarkBitmap(Watermark* w, const unsigned char* data, int widt
     return true;
 }
 EXPORT bool SetWatermarkImage(Watermark* w, const char16_t* path, const char16_t* smaskPath, int width, int height) {
-    QPDFObjectHandle image = image_from_file(*w->doc->pdf, utf8(path));
-    if (image.isNull()) return false;
+    QPDFObjectHandle image = image_from_files(*w->doc->pdf, utf8(path), utf8(smaskPath));
+    if (!image.isStream()) return false;
     w->s.replaceKey("/Image", image);
     return true;
 }
@@ -198,7 +223,7 @@ static std::string watermark_content(Watermark* w, QPDFObjectHandle page) {
         point_from_page_space(page, {float(cr.left + ctr.first), float(cr.top + ctr.second)}, px, py);
         double dx = -bw / 2, dy = text ? -bh * 0.35 : -bh / 2;
         double ex = px + c * dx - sn * dy, ey = py + sn * dx + c * dy;
-        if (text) out += mark_text(page, str, size, ex, ey, degrees, rgb);
+        if (text) out += mark_text(page, pdf_text(s.getKey("/FontName")), str, size, ex, ey, degrees, rgb);
         else out += "q " + num(bw * c) + num(bw * sn) + num(-bh * sn) + num(bh * c) + num(ex) + num(ey) + "cm " + name + " Do Q\n";
     }
     return out;

@@ -72,6 +72,46 @@ namespace GalleFen.Desk.Tests
         }
 
         [Fact]
+        public void BackgroundIsOptionalContentShownAndPrintedAsAllowed()
+        {
+            Licensed.Grant();
+            CPDFDocument document = CPDFDocument.InitWithFilePath(TestPdf.Write("page 1 text"));
+            CPDFBackground background = document.GetBackground();
+            Assert.True(background.SetAllowsView(false) && background.SetAllowsPrint(true));
+            Assert.True(background.Update());
+            string saved = PageMarks.SavedText(document);
+            Assert.Contains("/OCProperties", saved);
+            Assert.Contains("/OFF [", saved);
+            Assert.Contains("/ViewState /OFF", saved);
+            Assert.Contains("/PrintState /ON", saved);
+            Assert.True(background.Clear());
+            Assert.DoesNotContain("/OCProperties", PageMarks.SavedText(document));
+            document.Release();
+        }
+
+        [Fact]
+        public void ImageFileIsReadWithItsMaskAndAMissingOneIsRefused()
+        {
+            Licensed.Grant();
+            CPDFDocument document = CPDFDocument.InitWithFilePath(TestPdf.Write("page 1 text"));
+            CPDFBackground background = document.GetBackground();
+            Assert.True(background.SetBackgroundType(C_Background_Type.BG_TYPE_IMAGE));
+            string image = TestPdf.TempPath(".png"), mask = TestPdf.TempPath(".png");
+            Assert.False(background.SetImage(image, "", C_Scale_Type.fitXY));
+            using (var red = new Bitmap(1, 1))
+            {
+                red.SetPixel(0, 0, Color.Red);
+                red.Save(image);
+                red.SetPixel(0, 0, Color.FromArgb(255, 100, 100, 100));
+                red.Save(mask);
+            }
+            Assert.True(background.SetImage(image, mask, C_Scale_Type.fitXY));
+            Assert.True(background.Update());
+            Assert.Equal(Color.FromArgb(100, 255, 0, 0), document.GetBackground().GetImage().GetPixel(0, 0));
+            document.Release();
+        }
+
+        [Fact]
         public void ImageIsRefusedOnAColourBackground()
         {
             Licensed.Grant();

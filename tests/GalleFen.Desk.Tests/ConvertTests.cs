@@ -63,6 +63,26 @@ namespace GalleFen.Desk.Tests
         }
 
         [Fact]
+        public void ExtractImageWritesOneBitAndIndexedImages()
+        {
+            Licensed.Grant();
+            string path = TestPdf.Write("page");
+            string pdf = File.ReadAllText(path).Replace("/F1 3 0 R >>", "/F1 3 0 R >> /XObject << /A 6 0 R /B 7 0 R >>");
+            File.WriteAllText(path, pdf.Insert(pdf.IndexOf("\nxref") + 1,
+                "6 0 obj << /Subtype /Image /Width 8 /Height 1 /ColorSpace /DeviceGray /BitsPerComponent 1 /Filter /ASCIIHexDecode /Length 3 >>\nstream\nA5>\nendstream\nendobj\n" +
+                "7 0 obj << /Subtype /Image /Width 2 /Height 1 /ColorSpace [/Indexed /DeviceRGB 1 <FF000000FF00>] /BitsPerComponent 2 /Filter /ASCIIHexDecode /Length 3 >>\nstream\n10>\nendstream\nendobj\n"));
+            CPDFDocument document = CPDFDocument.InitWithFilePath(path);
+            string dir = NewFolder();
+            Assert.True(document.ExtractImage("", dir));
+            Assert.Equal(new[] { "page_1_1.png", "page_1_2.png" }, Directory.GetFiles(dir).Select(Path.GetFileName).OrderBy(n => n));
+            using (var bits = new Bitmap(Path.Combine(dir, "page_1_1.png")))
+                Assert.Equal(new[] { Color.White.ToArgb(), Color.Black.ToArgb() }, new[] { bits.GetPixel(0, 0).ToArgb(), bits.GetPixel(1, 0).ToArgb() });
+            using (var indexed = new Bitmap(Path.Combine(dir, "page_1_2.png")))
+                Assert.Equal(new[] { Color.Red.ToArgb(), Color.Lime.ToArgb() }, new[] { indexed.GetPixel(0, 0).ToArgb(), indexed.GetPixel(1, 0).ToArgb() });
+            document.Release();
+        }
+
+        [Fact]
         public void EmptyPageRangeConvertsNothing()
         {
             Licensed.Grant();

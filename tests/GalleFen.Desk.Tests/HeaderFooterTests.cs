@@ -90,6 +90,18 @@ namespace GalleFen.Desk.Tests
         }
 
         [Fact]
+        public void TextIsDrawnInTheNamedStandardFont()
+        {
+            Licensed.Grant();
+            CPDFDocument document = CPDFDocument.InitWithFilePath(TestPdf.Write("page 1 text"));
+            C_CTTextData[] data = Texts("Top");
+            data[0].fontName = "Times-Roman";
+            document.AddHeaderFooter(data, new float[4], "", 1);
+            Assert.Contains("/BaseFont /Times-Roman", PageMarks.SavedText(document));
+            document.Release();
+        }
+
+        [Fact]
         public void ReleasedHeaderFooterOrWrongMarginIsRefused()
         {
             Licensed.Grant();

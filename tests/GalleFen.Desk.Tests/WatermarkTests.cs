@@ -24,6 +24,14 @@ namespace GalleFen.Desk.Tests
             return Directory.GetFiles(dir).Length;
         }
 
+        // the text of the document's file as saved now
+        public static string SavedText(CPDFDocument document)
+        {
+            string path = TestPdf.TempPath(".pdf");
+            Assert.True(document.WriteToFilePath(path));
+            return File.ReadAllText(path);
+        }
+
         public static CPDFDocument SavedAndReopened(CPDFDocument document)
         {
             string path = TestPdf.TempPath(".pdf");
@@ -95,6 +103,44 @@ namespace GalleFen.Desk.Tests
             document.DeleteWatermarks();
             Assert.Equal(0, PageMarks.ExtractedImages(document, "1"));
             Assert.Contains("page 1 text", PageMarks.Text(document, 0));
+            document.Release();
+        }
+
+        [Fact]
+        public void WatermarksBegunTogetherAreClearedApart()
+        {
+            Licensed.Grant();
+            CPDFDocument document = CPDFDocument.InitWithFilePath(TestPdf.Write("page 1 text"));
+            CPDFWatermark first = document.InitWatermark(C_Watermark_Type.WATERMARK_TYPE_TEXT);
+            CPDFWatermark second = document.InitWatermark(C_Watermark_Type.WATERMARK_TYPE_TEXT);
+            Assert.True(first.SetText("FIRST") && second.SetText("SECOND"));
+            Assert.True(first.CreateWatermark() && second.CreateWatermark());
+            Assert.True(first.ClearWatermark());
+            Assert.DoesNotContain("FIRST", PageMarks.Text(document, 0));
+            Assert.Contains("SECOND", PageMarks.Text(document, 0));
+            document.Release();
+        }
+
+        [Fact]
+        public void TextIsDrawnInTheNamedStandardFont()
+        {
+            Licensed.Grant();
+            CPDFDocument document = CPDFDocument.InitWithFilePath(TestPdf.Write("page 1 text"));
+            CPDFWatermark watermark = document.InitWatermark(C_Watermark_Type.WATERMARK_TYPE_TEXT);
+            Assert.True(watermark.SetText("DRAFT") && watermark.SetFontName("Courier"));
+            Assert.True(watermark.CreateWatermark());
+            Assert.Contains("/BaseFont /Courier", PageMarks.SavedText(document));
+            document.Release();
+        }
+
+        [Fact]
+        public void ImageFileThatCannotBeReadIsRefused()
+        {
+            Licensed.Grant();
+            CPDFDocument document = CPDFDocument.InitWithFilePath(TestPdf.Write("page 1 text"));
+            CPDFWatermark watermark = document.InitWatermark(C_Watermark_Type.WATERMARK_TYPE_IMG);
+            Assert.False(watermark.SetImage(TestPdf.TempPath(".png"), "", 0, 0));
+            Assert.False(watermark.CreateWatermark());
             document.Release();
         }
 
