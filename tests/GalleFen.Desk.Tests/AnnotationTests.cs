@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using System.Text;
+using System.Text.RegularExpressions;
 using GalleFen.Import;
 using GalleFen.PDFAnnotation;
 using GalleFen.PDFAnnotation.Form;
@@ -266,6 +268,51 @@ namespace GalleFen.Desk.Tests
                 Assert.True(text.StartsWith("keep") && !text.Contains("SECRET"), text);
                 Assert.Equal(0, redacted.PageAtIndex(i).GetAnnotCount());
             }
+        }
+
+        // A page drawing `content` with the form /Fm (showing `form`) and the image /Im (4x1 grey samples ABCD), redacted over
+        // 101..139 x 62..76 (page space) as above; the streams of the saved file, inflated.
+        private static string RedactedStreams(string content, string form = "q Q")
+        {
+            Licensed.Grant();
+            string path = TestPdf.Write("x");
+            string pdf = File.ReadAllText(path).Replace("/F1 3 0 R >>", "/F1 3 0 R >> /XObject << /Fm 6 0 R /Im 7 0 R >>")
+                .Replace("/Length 32 >>\nstream\nBT /F1 12 Tf 72 720 Td (x) Tj ET", "/Length " + content.Length + " >>\nstream\n" + content);
+            File.WriteAllText(path, pdf.Insert(pdf.IndexOf("\nxref") + 1,
+                "6 0 obj << /Subtype /Form /BBox [0 0 612 792] /Resources << /Font << /F1 3 0 R >> >> /Length " + form.Length + " >>\nstream\n" + form +
+                "\nendstream endobj\n7 0 obj << /Subtype /Image /Width 4 /Height 1 /ColorSpace /DeviceGray /BitsPerComponent 8 /Length 4 >>\nstream\nABCD\nendstream endobj\n"));
+            CPDFDocument document = CPDFDocument.InitWithFilePath(path);
+            var redact = (CPDFRedactAnnotation)document.PageAtIndex(0).CreateAnnot(C_ANNOTATION_REDACT);
+            redact.SetQuardRects(new List<CRect> { new CRect(101, 76, 139, 62) });
+            Assert.True(redact.ApplyRedaction());
+            Assert.True(document.WriteToFilePath(path = TestPdf.TempPath(".pdf")));
+            Encoding latin1 = Encoding.GetEncoding(28591);
+            var streams = new StringBuilder();
+            foreach (Match m in Regex.Matches(latin1.GetString(File.ReadAllBytes(path)), "stream\r?\n(.*?)endstream", RegexOptions.Singleline))
+                using (var z = new DeflateStream(new MemoryStream(latin1.GetBytes(m.Groups[1].Value), 2, m.Groups[1].Length - 2), CompressionMode.Decompress))
+                    streams.Append(new StreamReader(z, latin1).ReadToEnd());
+            return streams.ToString();
+        }
+
+        [Fact]
+        public void RedactionRemovesTheTextOfAFormUnderIt()
+        {
+            string streams = RedactedStreams("/Fm Do", "BT /F1 12 Tf 72 720 Td (keep SECRET keep) Tj ET");
+            Assert.True(streams.Contains("keep") && !streams.Contains("SECRET"), streams);
+        }
+
+        [Fact]
+        public void RedactionRemovesTextPlacedThroughTheMatrix()
+        {
+            string streams = RedactedStreams("q 1 0 0 1 0 -100 cm BT /F1 12 Tf 72 820 Td (keep SECRET keep) Tj ET Q");
+            Assert.True(streams.Contains("keep") && !streams.Contains("SECRET"), streams);
+        }
+
+        [Fact]
+        public void RedactionBlanksTheImageSamplesUnderIt()
+        {
+            string streams = RedactedStreams("q 100 0 0 20 72 710 cm /Im Do Q");
+            Assert.True(streams.Contains("A\0\0D") && !streams.Contains("ABCD"), streams);
         }
 
         [Fact]
