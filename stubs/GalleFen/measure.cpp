@@ -2,6 +2,7 @@
 // dictionary: scale and number format; lengths and areas computed from the annotation's points) and the size of a text.
 #include "common.h"
 #include <cmath>
+#include <numeric>
 #include <sstream>
 
 struct MeasureInfo_Cpp {
@@ -123,18 +124,21 @@ EXPORT double GetMeasurementResults(Measure* m, int type) {
     }
     if (n > 2) area += sub == "Polygon" ? 0 : v[2 * (n - 1)] * v[1] - v[0] * v[2 * (n - 1) + 1];
     if (type == CaptionLength) return length * c;
-    if (type == CaptionArea) return std::fabs(area) / 2 * c * c;
+    if (type == CaptionArea) return n > 2 ? std::fabs(area) / 2 * c * c : 0;
     return 0;
 }
 
-// The measure as the number format shows it: precision, separators, unit before or after.
+// The measure as the number format shows it: precision (decimals, or the denominator of a fraction display /F /F, reduced),
+// separators, unit before or after.
 static std::string format_value(Measure* m) {
     QPDFObjectHandle nf = number_format(m);
-    bool area = m->type == AreaMeasure;
+    bool area = m->type == AreaMeasure, fraction = pdf_text(nf.getKey("/F")) == "F";
     double value = GetMeasurementResults(m, area ? CaptionArea : CaptionLength);
-    int decimals = 0;
-    for (int p = (int)num(nf.getKey("/D"), 100); p >= 10; p /= 10) ++decimals;
-    std::string digits = QUtil::double_to_string(value, decimals, false), whole = digits.substr(0, digits.find('.'));
+    int decimals = 0, d = std::max(1, (int)num(nf.getKey("/D"), 100));
+    for (int p = d; p >= 10; p /= 10) ++decimals;
+    long long parts = std::llround(value * (fraction ? d : 1)), rest = fraction ? parts % d : 0, g = std::gcd(rest, (long long)d);
+    std::string digits = fraction ? std::to_string(parts / d) : decimals ? QUtil::double_to_string(value, decimals, false) : std::to_string(parts);
+    std::string whole = digits.substr(0, digits.find('.'));
     std::string frac = digits.find('.') == std::string::npos ? "" : digits.substr(digits.find('.') + 1);
     std::string text;
     for (size_t i = 0; i < whole.size(); ++i) {
@@ -142,6 +146,7 @@ static std::string format_value(Measure* m) {
         text += whole[i];
     }
     if (!frac.empty()) text += pdf_text(nf.getKey("/RD")) + frac;
+    if (rest) text = (text == "0" ? "" : text + " ") + std::to_string(rest / g) + "/" + std::to_string(d / g);
     std::string unit = pdf_text(nf.getKey("/PS")) + pdf_text(nf.getKey("/U")) + (area ? "\xC2\xB2" : "") + pdf_text(nf.getKey("/SS"));
     return pdf_text(nf.getKey("/O")) == "P" ? unit + text : text + unit;
 }

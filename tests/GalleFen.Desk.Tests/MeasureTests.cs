@@ -83,6 +83,38 @@ namespace GalleFen.Desk.Tests
         }
 
         [Fact]
+        public void TwoPointPolygonHasNoArea()
+        {
+            Licensed.Grant();
+            CPDFDocument document = CPDFDocument.InitWithFilePath(TestPdf.Write("page 1 text"));
+            var polygon = (CPDFPolygonAnnotation)document.PageAtIndex(0).CreateAnnot(C_ANNOTATION_TYPE.C_ANNOTATION_POLYGON);
+            Assert.True(polygon.SetPoints(Points(100, 100, 172, 172)));
+            Assert.Equal(0, polygon.GetAreaMeasure().GetMeasurementResults(CPDFCaptionType.CPDF_CAPTION_AREA));
+        }
+
+        // A line of 540 pt (7.5 in) measured in inches, shown with the precision and display given.
+        private static string InchesShown(int precision, string display)
+        {
+            Licensed.Grant();
+            CPDFDocument document = CPDFDocument.InitWithFilePath(TestPdf.Write("page 1 text"));
+            var line = (CPDFLineAnnotation)document.PageAtIndex(0).CreateAnnot(C_ANNOTATION_TYPE.C_ANNOTATION_LINE);
+            Assert.True(line.SetLinePoints(new CPoint(36, 100), new CPoint(576, 100)));
+            CPDFDistanceMeasure measure = line.GetDistanceMeasure();
+            Assert.True(measure.SetMeasureScale(1, CPDFMeasure.CPDF_IN, 1, CPDFMeasure.CPDF_IN));
+            CPDFMeasureInfo info = measure.MeasureInfo;
+            info.Precision = precision;
+            info.Display = display;
+            Assert.True(measure.SetMeasureInfo(info));
+            return measure.GetFormatValue();
+        }
+
+        [Fact]
+        public void PrecisionZeroShowsWholeUnits() => Assert.Equal("8 in", InchesShown(CPDFMeasure.PRECISION_VALUE_ZERO, "D"));
+
+        [Fact]
+        public void FractionDisplayShowsAReducedFraction() => Assert.Equal("7 1/2 in", InchesShown(CPDFMeasure.PRECISION_VALUE_TWO, "F"));
+
+        [Fact]
         public void QuickMeasureOfText()
         {
             Licensed.Grant();
