@@ -2,6 +2,7 @@
 #include "common.h"
 #include <algorithm>
 #include <cmath>
+#include <regex>
 #include <sstream>
 
 std::string encode8(const std::u32string& s);
@@ -151,17 +152,21 @@ void point_from_page_space(QPDFObjectHandle page, const CPoint& p, double& x, do
     y = m.ury - p.y;
 }
 
+// The engine's syntax (CPDFDocument.PdfToImage), 1-based: "2", "5-7", "2,3,5-7", "2R" (the last 2 pages),
+// "-37-" (page 38 to the last). Any other form ("-1,5", "~1") or a page outside the document refuses the whole range.
 std::vector<int> parse_page_range(const std::string& range, int pageCount) {
+    static const std::regex form("(\\d+)(?:-(\\d+)|(R))?|-(\\d+)-");
     std::vector<int> out;
     std::stringstream ss(range);
     std::string part;
     while (std::getline(ss, part, ',')) {
-        if (part.empty()) continue;
-        size_t dash = part.find('-');
-        int a = atoi(part.substr(0, dash).c_str());
-        int b = dash == std::string::npos ? a : atoi(part.substr(dash + 1).c_str());
-        for (int i = a; i <= b; ++i)
-            if (i >= 1 && i <= pageCount) out.push_back(i - 1);
+        std::smatch m;
+        if (!std::regex_match(part, m, form)) return {};
+        int a = m[4].matched ? atoi(m[4].str().c_str()) + 1 : atoi(m[1].str().c_str());
+        int b = m[2].matched ? atoi(m[2].str().c_str()) : m[3].matched || m[4].matched ? pageCount : a;
+        if (m[3].matched) a = pageCount - a + 1;
+        if (a < 1 || a > b || b > pageCount) return {};
+        for (int i = a; i <= b; ++i) out.push_back(i - 1);
     }
     return out;
 }

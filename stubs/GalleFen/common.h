@@ -105,7 +105,7 @@ std::string pdf_literal(const std::string& latin1);
 std::string to_latin1(const std::string& utf8text);
 
 // ---- misc ----
-std::vector<int> parse_page_range(const std::string& range, int pageCount);  // "1-3,5" (1-based) -> 0-based indexes
+std::vector<int> parse_page_range(const std::string& range, int pageCount);  // "1-3,5", "2R", "-37-" (1-based) -> 0-based
 
 // Incremental save (signature.cpp): the loaded file with the changed objects appended; false when it can't be done.
 bool save_incremental(Doc* d, const std::string& path);

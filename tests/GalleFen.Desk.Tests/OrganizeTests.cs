@@ -106,6 +106,21 @@ namespace GalleFen.Desk.Tests
         }
 
         [Fact]
+        public void PageRangesFollowTheDocumentedSyntax()
+        {
+            Licensed.Grant();
+            CPDFDocument source = CPDFDocument.InitWithFilePath(TestPdf.Write("p1", "p2", "p3"));
+            CPDFDocument document = CPDFDocument.CreateDocument();
+            Assert.True(document.ImportPages(source, "2R"));
+            Assert.True(document.ImportPages(source, "-1-"));
+            Assert.False(document.ImportPages(source, "-1,5"));
+            Assert.False(document.ImportPages(source, "~1"));
+            Assert.Equal(new[] { "p2", "p3", "p2", "p3" }, Enumerable.Range(0, document.PageCount).Select(i => document.PageAtIndex(i).GetString()));
+            source.Release();
+            document.Release();
+        }
+
+        [Fact]
         public void CropPageAndPageBoxes()
         {
             Licensed.Grant();
