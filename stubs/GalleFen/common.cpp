@@ -114,7 +114,7 @@ Box page_box(QPDFObjectHandle page, const char* key) {
     QPDFObjectHandle a = QPDFPageObjectHelper(page).getAttribute(key, false);
     if (!a.isRectangle()) {
         if (strcmp(key, "/MediaBox") == 0) return {0, 0, 612, 792};
-        return page_box(page, "/MediaBox");
+        return page_box(page, strcmp(key, "/CropBox") == 0 ? "/MediaBox" : "/CropBox");  // PDF 32000 14.11.2
     }
     auto r = a.getArrayAsRectangle();
     return {std::min(r.llx, r.urx), std::min(r.lly, r.ury), std::max(r.llx, r.urx), std::max(r.lly, r.ury)};

@@ -73,7 +73,7 @@ int page_index(Doc* d, QPDFObjectHandle page);   // -1 when not in the document
 // Rects and points cross the ABI in page space: points, origin at the top-left of the media box, y downward.
 // Setters accept either vertical order of top/bottom.
 struct Box { double llx, lly, urx, ury; };
-Box page_box(QPDFObjectHandle page, const char* key);  // /MediaBox, /CropBox... (inherited, defaulting to the media box)
+Box page_box(QPDFObjectHandle page, const char* key);  // /MediaBox, /CropBox... (absent: crop box, media box)
 void page_set_box(QPDFObjectHandle page, const char* key, const Box& b);
 int page_rotation(QPDFObjectHandle page);             // 0..3 quarter turns
 CRect to_page_space(QPDFObjectHandle page, const Box& pdfRect);

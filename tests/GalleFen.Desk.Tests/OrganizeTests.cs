@@ -131,6 +131,7 @@ namespace GalleFen.Desk.Tests
             Assert.Equal(new Rect(72, 72, 300, 400), page.GetCropBounds());
             Assert.Equal(new Rect(72, 72, 300, 400), page.GetBoundsForBox(CPDFDisplayBox.CropBox));
             Assert.Equal(new Rect(0, 0, 612, 792), page.GetBoundsForBox(CPDFDisplayBox.MediaBox));
+            Assert.Equal(new Rect(72, 72, 300, 400), page.GetBoundsForBox(CPDFDisplayBox.TrimBox));
             Assert.Equal(new Size(300, 400), page.PageSize);
             Assert.Equal(0, page.Rotation);
 
