@@ -44,7 +44,7 @@ namespace GalleFen.Desk.Tests
         }
 
         [Fact]
-        public void PdfACopyDeclaresItsPartAndCarriesTheOutputIntent()
+        public void PdfACopyDeclaresItsPartCarriesTheOutputIntentAndEmbedsItsFonts()
         {
             Licensed.Grant();
             CPDFDocument document = CPDFDocument.InitWithFilePath(TestPdf.Write("page 1 text"));
@@ -57,6 +57,8 @@ namespace GalleFen.Desk.Tests
             Assert.Contains("<pdfaid:part>2</pdfaid:part>", saved);
             Assert.Contains("/OutputIntents", saved);
             Assert.Contains("/DestOutputProfile", saved);
+            Assert.Contains("/FontFile", saved);
+            Assert.Contains("/Widths", saved);
             CPDFDocument reopened = CPDFDocument.InitWithFilePath(path);
             Assert.Equal(CPDFType.CPDFTypePDFA2b, reopened.GetPDFType());
             Assert.Equal("page 1 text", reopened.PageAtIndex(0).GetString());
