@@ -106,6 +106,21 @@ namespace GalleFen.Desk.Tests
         }
 
         [Fact]
+        public void PageRangesFollowTheDocumentedSyntax()
+        {
+            Licensed.Grant();
+            CPDFDocument source = CPDFDocument.InitWithFilePath(TestPdf.Write("p1", "p2", "p3"));
+            CPDFDocument document = CPDFDocument.CreateDocument();
+            Assert.True(document.ImportPages(source, "2R"));
+            Assert.True(document.ImportPages(source, "-1-"));
+            Assert.False(document.ImportPages(source, "-1,5"));
+            Assert.False(document.ImportPages(source, "~1"));
+            Assert.Equal(new[] { "p2", "p3", "p2", "p3" }, Enumerable.Range(0, document.PageCount).Select(i => document.PageAtIndex(i).GetString()));
+            source.Release();
+            document.Release();
+        }
+
+        [Fact]
         public void CropPageAndPageBoxes()
         {
             Licensed.Grant();
@@ -116,6 +131,7 @@ namespace GalleFen.Desk.Tests
             Assert.Equal(new Rect(72, 72, 300, 400), page.GetCropBounds());
             Assert.Equal(new Rect(72, 72, 300, 400), page.GetBoundsForBox(CPDFDisplayBox.CropBox));
             Assert.Equal(new Rect(0, 0, 612, 792), page.GetBoundsForBox(CPDFDisplayBox.MediaBox));
+            Assert.Equal(new Rect(72, 72, 300, 400), page.GetBoundsForBox(CPDFDisplayBox.TrimBox));
             Assert.Equal(new Size(300, 400), page.PageSize);
             Assert.Equal(0, page.Rotation);
 
