@@ -5,7 +5,8 @@
 // streams) and writes each output in the plainest valid form of its format carrying that text: text
 // formats as text, docx/xlsx/pptx as minimal OOXML packages (stored zip), images as blank page-sized
 // PNG/JPEG, the searchable PDF as the chosen pages. Progress is reported per page; a job can be cancelled.
-// The licence check (C_LicenseVerify) and the OCR key calls always refuse.
+// The licence check (C_LicenseVerify) and the OCR key calls always refuse; until a licence was verified,
+// every conversion job is refused with e_ErrLicenseUninitialized (only the tests' own call opens that gate).
 #include <qpdf/QPDF.hh>
 #include <qpdf/QPDFExc.hh>
 #include <qpdf/QPDFObjectHandle.hh>
@@ -33,7 +34,7 @@
 namespace fs = std::filesystem;
 
 enum ConvertError { e_ErrSuccess = 0, e_ErrCancel, e_ErrFile, e_ErrPDFPassword, e_ErrPDFPage, e_ErrPDFFormat,
-                    e_ErrLicenseInvalid = 20, e_ErrUnknown = 100 };
+                    e_ErrLicenseInvalid = 20, e_ErrLicenseUninitialized = 26, e_ErrUnknown = 100 };
 
 // NativeConvertOptions (sequential, bools as one byte, enums and uint as 32-bit).
 struct NativeConvertOptions {
@@ -73,6 +74,7 @@ static intptr_t nextJob = 1;
 static std::string resourcePath;
 static OcrCallbackFunc ocrCallback = nullptr;
 static std::vector<std::string> ocrResults;
+static bool licensed = false;  // set only by a verified licence, which the stand-in never grants
 
 // ---- strings ----
 static std::string utf8(const char16_t* s)
@@ -530,6 +532,7 @@ static void ocrPage(Page& page)
 static void* initWork(Format format, const char16_t* input, const char16_t* password, const char16_t* folder, const char16_t* name,
                       NativeConvertOptions options, int* error)
 {
+    if (!licensed) { *error = e_ErrLicenseUninitialized; return nullptr; }
     auto job = std::make_shared<Job>();
     job->format = format;
     job->outputFolder = utf8(folder);
@@ -611,6 +614,9 @@ void* C_GetOcrKey(const char*) { static char16_t none[1] = {0}; return none; }
 int C_LicenseVerify(const char*, int, const char*, const char*) { return e_ErrLicenseInvalid; }
 
 bool C_IsSDKDeveloper() { return false; }
+
+// Not an entry point of the engine: tests/RenvoNor.Tests calls it to start behind the licence check.
+void StandIn_SetLicensedForTests(int granted) { licensed = granted != 0; }
 
 #define CONVERTER_EXPORTS(NAME, FORMAT, RESULT)                                                                          \
     void* C_PdfTo##NAME##_InitWork(const char16_t* p0, const char16_t* p1, const char16_t* p2, const char16_t* p3,     \

@@ -89,5 +89,15 @@ namespace ComDocumentAIKit
         {
             return new ComDocumentAIDetection();
         }
+
+        public static ComDocumentAIOCR GetDocumentAIOCR(string modelDir, ComDocumentAIOCR.Language language)
+        {
+            return new ComDocumentAIOCR();
+        }
+
+        public static ComDocumentAITableRec GetDocumentAITableRec(string modelDir)
+        {
+            return new ComDocumentAITableRec();
+        }
     }
 }

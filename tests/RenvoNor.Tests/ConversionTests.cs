@@ -1,7 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Text;
+using ComDocumentAIKit;
 using RenvoNor.Converter;
 using RenvoNor.Options;
 using Xunit;
@@ -20,6 +23,21 @@ namespace RenvoNor.Tests
         public ConversionTests()
         {
             Assert.True(CPDFConverter.InitLibrary(LibraryFolder));
+            StandIn_SetLicensedForTests(true);
+        }
+
+        // The engine's stand-in refuses every licence, and every conversion until one was verified:
+        // this is the tests' own call that starts them behind the check.
+        [DllImport("CPDFConverterNative.dll")]
+        static extern void StandIn_SetLicensedForTests(bool licensed);
+
+        // The OCR library refuses its licence too: the tests' own call sets the conversion library's OCR state behind it.
+        static void SetOcrLicensed(bool licensed)
+        {
+            const BindingFlags Static = BindingFlags.NonPublic | BindingFlags.Static;
+            typeof(CPDFConverter).GetField("IsAllowOCR", Static).SetValue(null, licensed);
+            typeof(CPDFConverter).GetField("ocrErr", Static).SetValue(null, licensed ? ComDocumentAIResult.ErrorCode.Success : ComDocumentAIResult.ErrorCode.LicenseInvalid);
+            typeof(CPDFConverter).GetField("isLoadedOCR", Static).SetValue(null, false);
         }
 
         public void Dispose() => Directory.Delete(folder, true);
@@ -46,6 +64,16 @@ namespace RenvoNor.Tests
 
             Assert.True(CPDFConverter.InitLibrary(LibraryFolder));
             Assert.Equal(ConvertError.e_ErrLicenseInvalid, CPDFConverter.LicenseVerify("any key"));
+        }
+
+        [Fact]
+        public void ConversionWithoutLicenceIsRefused()
+        {
+            StandIn_SetLicensedForTests(false);
+            Assert.Equal(ConvertError.e_ErrLicenseInvalid, CPDFConverter.LicenseVerify("any key"));
+            string name = "out";
+            var converter = (CPDFConverterTxt)CPDFConvertFactroy.CreateConverter(CPDFConvertType.CPDFConvertTypeTxt, TwoPages());
+            Assert.Equal(ConvertError.e_ErrLicenseUninitialized, converter.Convert(folder, ref name, null));
         }
 
         [Fact]
@@ -192,6 +220,24 @@ namespace RenvoNor.Tests
         }
 
         [Fact]
+        public void SearchablePdfWithOcr()
+        {
+            Assert.False(CPDFConverter.InitOCRLibrary(folder));
+            SetOcrLicensed(true);
+            try
+            {
+                var converter = (CPDFConverterSearchablePDF)CPDFConvertFactroy.CreateConverter(CPDFConvertType.CPDFConvertTypePDFSearchable, TwoPages());
+                string name = "out";
+                Assert.Equal(ConvertError.e_ErrSuccess, converter.Convert(folder, ref name, new CPDFConvertPDFSearchableOptions()));
+                Assert.Equal(2, CPDFConvertFactroy.CreateConverter(CPDFConvertType.CPDFConvertTypeTxt, Path.Combine(folder, "out.pdf")).GetPagesCount());
+            }
+            finally
+            {
+                SetOcrLicensed(false);
+            }
+        }
+
+        [Fact]
         public void CancelDuringConversion()
         {
             var converter = (CPDFConverterTxt)CPDFConvertFactroy.CreateConverter(CPDFConvertType.CPDFConvertTypeTxt, TwoPages());
@@ -224,13 +270,25 @@ namespace RenvoNor.Tests
         }
 
         [Fact]
-        public void WrongPasswordOrMissingFileHasNoPages()
+        public void WrongPasswordMissingFileOrNotAPdfHasNoPagesAndItsError()
         {
             var wrongPassword = (CPDFConverterTxt)CPDFConvertFactroy.CreateConverter(CPDFConvertType.CPDFConvertTypeTxt, TestPdf.Write(folder, "secret", "Hidden"), "wrong");
             Assert.Equal(0, wrongPassword.GetPagesCount());
             string name = "out";
-            Assert.Equal(ConvertError.e_ErrPDFPage, wrongPassword.Convert(folder, ref name, null, new[] { 1 }));
-            Assert.Equal(0, CPDFConvertFactroy.CreateConverter(CPDFConvertType.CPDFConvertTypeTxt, Path.Combine(folder, "missing.pdf")).GetPagesCount());
+            Assert.Equal(ConvertError.e_ErrPDFPassword, wrongPassword.Convert(folder, ref name, null, new[] { 1 }));
+            var missing = (CPDFConverterTxt)CPDFConvertFactroy.CreateConverter(CPDFConvertType.CPDFConvertTypeTxt, Path.Combine(folder, "missing.pdf"));
+            Assert.Equal(0, missing.GetPagesCount());
+            Assert.Equal(ConvertError.e_ErrFile, missing.Convert(folder, ref name, null));
+            File.WriteAllText(Path.Combine(folder, "notes.pdf"), "not a PDF");
+            Assert.Equal(ConvertError.e_ErrPDFFormat, ((CPDFConverterTxt)CPDFConvertFactroy.CreateConverter(CPDFConvertType.CPDFConvertTypeTxt, Path.Combine(folder, "notes.pdf"))).Convert(folder, ref name, null));
+        }
+
+        [Fact]
+        public void FailedWriteIsAnIOError()
+        {
+            var converter = (CPDFConverterTxt)CPDFConvertFactroy.CreateConverter(CPDFConvertType.CPDFConvertTypeTxt, TwoPages());
+            string name = "out";
+            Assert.Equal(ConvertError.e_ErrIO, converter.Convert(Path.Combine(folder, "missing"), ref name, null));
         }
 
         [Fact]

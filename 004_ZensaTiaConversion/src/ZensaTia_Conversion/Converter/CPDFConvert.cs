@@ -30,11 +30,17 @@ namespace RenvoNor.Converter
         internal static ComDocumentAITableRec tablerecEngine = null;
         internal static string ocrModelFolderPath = StringTable.String0();
         internal static ComDocumentAIOCR.Language ocr_language = ComDocumentAIOCR.Language.ChineseChineseAndEnglish;
+        private static ComDocumentAIOCR.Language ocrEngineLanguage;
 
         /// <summary>
         /// Convert handle
         /// </summary>
         internal IntPtr convertHandler;
+
+        /// <summary>
+        /// Whether Cancel() was called during the current conversion
+        /// </summary>
+        internal bool isCancelled;
 
         /// <summary>
         /// Pages count of PDF file
@@ -268,7 +274,7 @@ namespace RenvoNor.Converter
 
         internal static void OCRInit()
         {
-            if (isLoadedOCR)
+            if (isLoadedOCR && (ocrEngine == null || ocrEngineLanguage == ocr_language))
             {
                 return;
             }
@@ -290,6 +296,9 @@ namespace RenvoNor.Converter
             if (ocrErr == ComDocumentAIResult.ErrorCode.Success)
             {
                 detectionEngine = ComDocumentAIHelper.GetDocumentAIDetection(Path.Combine(ocrModelFolderPath, "pp_structure"));
+                tablerecEngine = ComDocumentAIHelper.GetDocumentAITableRec(Path.Combine(ocrModelFolderPath, "pp_structure"));
+                ocrEngine = ComDocumentAIHelper.GetDocumentAIOCR(ocrModelFolderPath, ocr_language);
+                ocrEngineLanguage = ocr_language;
                 
                 ocrCallback = OCRCallback;
                 Native.C_SetOcrCallback(Marshal.GetFunctionPointerForDelegate(ocrCallback));

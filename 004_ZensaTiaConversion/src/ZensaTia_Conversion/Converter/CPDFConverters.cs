@@ -35,7 +35,7 @@ namespace RenvoNor.Converter
             }
 
             CheckPages(ref pageArray);
-            if (pageArray.Length == 0)
+            if (pageArray.Length == 0 && pagesCount > 0)
             {
                 return ConvertError.e_ErrPDFPage;
             }
@@ -71,13 +71,14 @@ namespace RenvoNor.Converter
 
             string outputPath = outputFolder + "/" + outputFileName + ext;
             IsConverting = true;
+            isCancelled = false;
             startWork(convertHandler, pageArray, pageArray.Length, getProgress == null ? IntPtr.Zero : Marshal.GetFunctionPointerForDelegate(getProgress), ref outputPath);
             IsConverting = false;
             GC.KeepAlive(getProgress);
 
             if (String.IsNullOrEmpty(outputPath))
             {
-                return ConvertError.e_ErrCancel;
+                return isCancelled ? ConvertError.e_ErrCancel : pageArray.Length == 0 ? ConvertError.e_ErrPDFPage : ConvertError.e_ErrIO;
             }
 
             return ocr && !options.isAllowOcr ? ConvertError.e_ErrOCRFailure : ConvertError.e_ErrSuccess;
@@ -112,7 +113,7 @@ namespace RenvoNor.Converter
                 StringTable.String30(), outputFolder, ref outputFileName, pageArray, getProgress);
         }
 
-        public override void Cancel() => Native.C_PdfToWord_Cancel(convertHandler);
+        public override void Cancel() { isCancelled = true; Native.C_PdfToWord_Cancel(convertHandler); }
     }
 
     /// <summary>
@@ -130,7 +131,7 @@ namespace RenvoNor.Converter
                 options.IsAllowOCR || options.IsAILayoutAnalysis, options.IsAllowOCR, StringTable.String28(), outputFolder, ref outputFileName, pageArray, getProgress);
         }
 
-        public override void Cancel() => Native.C_PdfToPPT_Cancel(convertHandler);
+        public override void Cancel() { isCancelled = true; Native.C_PdfToPPT_Cancel(convertHandler); }
     }
 
     /// <summary>
@@ -167,7 +168,7 @@ namespace RenvoNor.Converter
                 StringTable.String27(), outputFolder, ref outputFileName, pageArray, getProgress);
         }
 
-        public override void Cancel() => Native.C_PdfToExcel_Cancel(convertHandler);
+        public override void Cancel() { isCancelled = true; Native.C_PdfToExcel_Cancel(convertHandler); }
     }
 
     /// <summary>
@@ -187,7 +188,7 @@ namespace RenvoNor.Converter
                 options.IsMergeCSV ? StringTable.String25() : StringTable.String26(), outputFolder, ref outputFileName, pageArray, getProgress);
         }
 
-        public override void Cancel() => Native.C_PdfToCSV_Cancel(convertHandler);
+        public override void Cancel() { isCancelled = true; Native.C_PdfToCSV_Cancel(convertHandler); }
     }
 
     /// <summary>
@@ -205,7 +206,7 @@ namespace RenvoNor.Converter
                 options.IsAllowOCR, StringTable.String29(), outputFolder, ref outputFileName, pageArray, getProgress);
         }
 
-        public override void Cancel() => Native.C_PdfToTxt_Cancel(convertHandler);
+        public override void Cancel() { isCancelled = true; Native.C_PdfToTxt_Cancel(convertHandler); }
     }
 
     /// <summary>
@@ -223,7 +224,7 @@ namespace RenvoNor.Converter
                 options.IsAllowOCR || options.IsAILayoutAnalysis, options.IsAllowOCR, StringTable.String24(), outputFolder, ref outputFileName, pageArray, getProgress);
         }
 
-        public override void Cancel() => Native.C_PdfToRTF_Cancel(convertHandler);
+        public override void Cancel() { isCancelled = true; Native.C_PdfToRTF_Cancel(convertHandler); }
     }
 
     /// <summary>
@@ -243,7 +244,7 @@ namespace RenvoNor.Converter
                 StringTable.String21(), outputFolder, ref outputFileName, pageArray, getProgress);
         }
 
-        public override void Cancel() => Native.C_PdfToHTML_Cancel(convertHandler);
+        public override void Cancel() { isCancelled = true; Native.C_PdfToHTML_Cancel(convertHandler); }
     }
 
     /// <summary>
@@ -262,7 +263,7 @@ namespace RenvoNor.Converter
             return Convert(Native.C_PdfToImg_InitWork, Native.C_PdfToImg_StartWork, native, false, false, null, outputFolder, ref outputFileName, pageArray, getProgress);
         }
 
-        public override void Cancel() => Native.C_PdfToImg_Cancel(convertHandler);
+        public override void Cancel() { isCancelled = true; Native.C_PdfToImg_Cancel(convertHandler); }
     }
 
     /// <summary>
@@ -280,7 +281,7 @@ namespace RenvoNor.Converter
                 options.IsAllowOCR, StringTable.String22(), outputFolder, ref outputFileName, pageArray, getProgress);
         }
 
-        public override void Cancel() => Native.C_PdfToTableJson_Cancel(convertHandler);
+        public override void Cancel() { isCancelled = true; Native.C_PdfToTableJson_Cancel(convertHandler); }
     }
 
     /// <summary>
@@ -298,7 +299,7 @@ namespace RenvoNor.Converter
                 NativeOptions(false, false, false), options.IsAllowOCR || options.IsAILayoutAnalysis, options.IsAllowOCR, StringTable.String22(), outputFolder, ref outputFileName, pageArray, getProgress);
         }
 
-        public override void Cancel() => Native.C_PdfToJsonText_Cancel(convertHandler);
+        public override void Cancel() { isCancelled = true; Native.C_PdfToJsonText_Cancel(convertHandler); }
     }
 
     /// <summary>
@@ -316,7 +317,7 @@ namespace RenvoNor.Converter
                 NativeOptions(false, false, false), options.IsAllowOCR || options.IsAILayoutAnalysis, options.IsAllowOCR, StringTable.String22(), outputFolder, ref outputFileName, pageArray, getProgress);
         }
 
-        public override void Cancel() => Native.C_PdfToJsonAll_Cancel(convertHandler);
+        public override void Cancel() { isCancelled = true; Native.C_PdfToJsonAll_Cancel(convertHandler); }
     }
 
     /// <summary>
@@ -334,6 +335,6 @@ namespace RenvoNor.Converter
                 NativeOptions(false, false, false), true, true, StringTable.String23(), outputFolder, ref outputFileName, pageArray, getProgress);
         }
 
-        public override void Cancel() => Native.C_PdfToSearchable_Cancel(convertHandler);
+        public override void Cancel() { isCancelled = true; Native.C_PdfToSearchable_Cancel(convertHandler); }
     }
 }
