@@ -9,6 +9,12 @@ struct Action {
     QPDFObjectHandle obj;
 };
 inline Action* action_new(QPDFObjectHandle dict) { return new Action{dict}; }
+// File of GoToR and Launch: a string or a file specification dictionary.
+inline std::string action_file(QPDFObjectHandle action) {
+    QPDFObjectHandle f = action.getKey("/F");
+    if (f.isDictionary()) f = f.hasKey("/UF") ? f.getKey("/UF") : f.getKey("/F");
+    return pdf_text(f);
+}
 
 // Destinations: [page /XYZ left top zoom], positions in PDF user space (y upward); a GoToR destination names its page
 // by index. dest_read also reads named destinations and the other fit kinds; false when the page is not found.

@@ -111,7 +111,7 @@ void da_write(QPDFObjectHandle dict, const DA& da) {
     dict.replaceKey("/DA", QPDFObjectHandle::newString("/" + font + " " + n(da.size) + " Tf " + color.substr(0, color.size() - 1)));
 }
 
-QPDFObjectHandle std_font(QPDF& q, const std::string& name) {
+std::string std_font_name(const std::string& name) {
     static const char* const fonts[] = {"Helvetica", "Helvetica-Bold", "Helvetica-Oblique", "Helvetica-BoldOblique",
                                         "Courier", "Courier-Bold", "Courier-Oblique", "Courier-BoldOblique",
                                         "Times-Roman", "Times-Bold", "Times-Italic", "Times-BoldItalic", "Symbol",
@@ -119,6 +119,11 @@ QPDFObjectHandle std_font(QPDF& q, const std::string& name) {
     std::string base = "Helvetica";
     for (const char* f : fonts)
         if (name == f) base = f;
+    return base;
+}
+
+QPDFObjectHandle std_font(QPDF& q, const std::string& name) {
+    std::string base = std_font_name(name);
     return q.makeIndirectObject(QPDFObjectHandle::parse("<< /Type /Font /Subtype /Type1 /BaseFont /" + base +
                                                         (base == "ZapfDingbats" || base == "Symbol" ? "" : " /Encoding /WinAnsiEncoding") + " >>"));
 }

@@ -24,7 +24,8 @@ struct DA {
 };
 DA da_read(QPDFObjectHandle dict);
 void da_write(QPDFObjectHandle dict, const DA& da);
-// A font resource dictionary for a standard font name (Helvetica when it is not one of the 14).
+// The standard font of that name (Helvetica when it is not one of the 14), and a font resource dictionary for it.
+std::string std_font_name(const std::string& name);
 QPDFObjectHandle std_font(QPDF& q, const std::string& name);
 
 // Appearance streams: /AP /N of `annot` made from `content` (PDF user space), with the fonts/XObjects/opacity given.

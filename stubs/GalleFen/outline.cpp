@@ -69,12 +69,7 @@ EXPORT bool SetDestination(Action* a, Doc* d, int pageIndex, float x, float y, f
     return true;
 }
 
-// File of GoToR and Launch: a string or a file specification dictionary.
-EXPORT char16_t* GetFilePath(Action* a) {
-    QPDFObjectHandle f = a->obj.getKey("/F");
-    if (f.isDictionary()) f = f.hasKey("/UF") ? f.getKey("/UF") : f.getKey("/F");
-    return ret_u16(pdf_text(f));
-}
+EXPORT char16_t* GetFilePath(Action* a) { return ret_u16(action_file(a->obj)); }
 
 EXPORT bool SetFilePath(Action* a, const char16_t* path) {
     a->obj.replaceKey("/F", pdf_string(utf8(path)));

@@ -1,8 +1,8 @@
 // Stand-in for the native PDF engine GalleFen.dll: PDF/A: the part and conformance a document declares in its XMP
 // metadata; conversion declares them, adds the output intent with the ICC profile given and embeds the standard fonts.
 #include "common.h"
+#include "image.h"
 #include <cctype>
-#include <fstream>
 #include <map>
 #include <sstream>
 
@@ -68,11 +68,6 @@ struct Afm {
     std::string bbox, italic = "0", capHeight = "0";
     bool fixed = false, symbolic = false;
 };
-
-static std::string read_file(const std::string& path) {
-    std::ifstream f(path, std::ios::binary);
-    return std::string((std::istreambuf_iterator<char>(f)), std::istreambuf_iterator<char>());
-}
 
 static bool read_afm(const std::string& name, Afm& afm) {
     std::istringstream in(read_file("/usr/share/fonts/type1/urw-base35/" + name + ".afm"));
@@ -176,8 +171,7 @@ static bool embed_standard_fonts(QPDF& q) {
 
 EXPORT bool ConvertType(Doc* d, int type, const char16_t* iccPath) {
     if (!d || !d->pdf || type < 1 || type > 8) return false;
-    std::ifstream f(utf8(iccPath), std::ios::binary);
-    std::string icc((std::istreambuf_iterator<char>(f)), std::istreambuf_iterator<char>());
+    std::string icc = read_file(utf8(iccPath));
     if (icc.empty()) return false;
     QPDF& q = *d->pdf;
     if (!embed_standard_fonts(q)) return false;

@@ -2,6 +2,7 @@
 // the page content and the form XObjects it draws). Glyph positions are those page_chars gives, here placed by the current
 // transformation matrix too; the areas get the fill colour and the overlay text.
 #include "annot.h"
+#include "edit.h"
 #include "image.h"
 #include <qpdf/Pl_Buffer.hh>
 #include <qpdf/QPDFTokenizer.hh>
@@ -14,13 +15,6 @@ QPDFObjectHandle own_resources(QPDFObjectHandle res) {
     res = res.isDictionary() ? res.shallowCopy() : QPDFObjectHandle::newDictionary();
     if (res.getKey("/XObject").isDictionary()) res.replaceKey("/XObject", res.getKey("/XObject").shallowCopy());
     return res;
-}
-
-// m = a x m (a applied first).
-void mat_mul(const double* a, double* m) {
-    double r[6] = {a[0] * m[0] + a[1] * m[2], a[0] * m[1] + a[1] * m[3], a[2] * m[0] + a[3] * m[2], a[2] * m[1] + a[3] * m[3],
-                   a[4] * m[0] + a[5] * m[2] + m[4], a[4] * m[1] + a[5] * m[3] + m[5]};
-    std::copy(r, r + 6, m);
 }
 
 // Rewrites the text showing operators of a content stream without the glyphs whose centre lies in one of the areas, and
@@ -78,7 +72,7 @@ struct Redactor : QPDFObjectHandle::TokenFilter {
         r.resources = own_resources(res.isDictionary() ? res : resources);
         std::copy(ctm, ctm + 6, r.ctm);
         std::vector<double> fm = numbers(copy.getDict().getKey("/Matrix"));
-        if (fm.size() == 6) mat_mul(fm.data(), r.ctm);
+        if (fm.size() == 6) edit_mat_mul(fm.data(), r.ctm, r.ctm);
         Pl_Buffer out("form");
         x.filterAsContents(&r, &out);
         out.finish();
@@ -162,7 +156,7 @@ struct Redactor : QPDFObjectHandle::TokenFilter {
         else if (op == "Q" && saved.size()) { std::copy(saved.back().begin(), saved.back().end(), ctm); saved.pop_back(); }
         else if (op == "cm" || op == "Do") {
             auto v = operands();
-            if (op == "cm" && v.size() == 6) { double m[6]; for (int i = 0; i < 6; ++i) m[i] = num(v, i); mat_mul(m, ctm); }
+            if (op == "cm" && v.size() == 6) { double m[6]; for (int i = 0; i < 6; ++i) m[i] = num(v, i); edit_mat_mul(m, ctm, ctm); }
             else if (op == "Do") replacement = xobject(v, changed);
         } else if (op == "Tf" || op == "TL" || op == "Td" || op == "TD" || op == "Tm" || op == "T*" || op == "Tj" || op == "'" || op == "\"" || op == "TJ") {
             auto v = operands();

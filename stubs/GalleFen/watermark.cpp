@@ -101,11 +101,7 @@ std::string mark_oc(QPDFObjectHandle page, QPDFObjectHandle ocg) {
 
 // A font resource on the page for the standard font `name` (added when missing); Helvetica for any other name.
 static std::string mark_font(QPDFObjectHandle page, const std::string& name) {
-    std::string base = "Helvetica";
-    for (const char* f : {"Helvetica-Bold", "Helvetica-Oblique", "Helvetica-BoldOblique", "Courier", "Courier-Bold",
-                          "Courier-Oblique", "Courier-BoldOblique", "Times-Roman", "Times-Bold", "Times-Italic",
-                          "Times-BoldItalic", "Symbol", "ZapfDingbats"})
-        if (name == f) base = f;
+    std::string base = std_font_name(name);
     if (base == "Helvetica") return page_font(page);
     QPDFObjectHandle fonts = page_resource_dict(page, "/Font");
     for (auto& k : fonts.getKeys())

@@ -189,15 +189,14 @@ std::string element(Doc* d, QPDFObjectHandle a, int pageIndex) {
         for (auto& g : a.getKey("/InkList").getArrayAsVector()) body += "<gesture>" + join(numbers(g), 2) + "</gesture>";
         body += "</inklist>";
     }
-    QPDFObjectHandle act = a.getKey("/A"), file = sub(act, "/F");
+    QPDFObjectHandle act = a.getKey("/A");
     std::string s = pdf_text(sub(act, "/S")), action;
     if (s == "URI") action = "<URI Name=\"" + escape(pdf_text(sub(act, "/URI"))) + "\"/>";
     if (s == "Named") action = "<Named Name=\"" + escape(pdf_text(sub(act, "/N"))) + "\"/>";
     if (s == "GoTo") action = "<GoTo>" + dest_element(d, sub(act, "/D")) + "</GoTo>";
-    if (file.isDictionary()) file = file.hasKey("/UF") ? file.getKey("/UF") : file.getKey("/F");
     if (s == "GoToR")
         action = "<GoToR" + (sub(act, "/NewWindow").isBool() ? std::string(" NewWindow=\"") + (sub(act, "/NewWindow").getBoolValue() ? "true" : "false") + "\"" : "") +
-                 "><File>" + escape(pdf_text(file)) + "</File>" + dest_element(d, sub(act, "/D")) + "</GoToR>";
+                 "><File>" + escape(action_file(act)) + "</File>" + dest_element(d, sub(act, "/D")) + "</GoToR>";
     if (!action.empty()) body += "<OnActivation><Action>" + action + "</Action></OnActivation>";
     body += dest_element(d, a.getKey("/Dest"));
     QPDFObjectHandle sound = a.getKey("/Sound");
