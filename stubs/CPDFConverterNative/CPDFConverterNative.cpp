@@ -3,8 +3,10 @@
 // declare (CharSet.Unicode strings arrive as UTF-16, the others as UTF-8; NativeConvertOptions by value).
 // It reads the input PDF with qpdf (page count with password, page sizes, page text from the content
 // streams) and writes each output in the plainest valid form of its format carrying that text: text
-// formats as text, docx/xlsx/pptx as minimal OOXML packages (stored zip), images as blank page-sized
-// PNG/JPEG, the searchable PDF as the chosen pages. Progress is reported per page; a job can be cancelled.
+// formats as text, docx/xlsx/pptx as minimal OOXML packages (stored zip), images as the pages rendered
+// by poppler (PNG/JPEG), the searchable PDF as the chosen pages. With OCR, the OCR callback gets the
+// rendered page, and the lines it recognizes are the page's text (the searchable PDF carries them as
+// invisible text at their boxes). Progress is reported per page; a job can be cancelled.
 // The licence check (C_LicenseVerify) and the OCR key calls always refuse; until a licence was verified,
 // every conversion job is refused with e_ErrLicenseUninitialized (only the tests' own call opens that gate).
 #include <qpdf/QPDF.hh>
@@ -13,8 +15,9 @@
 #include <qpdf/QPDFPageDocumentHelper.hh>
 #include <qpdf/QPDFPageObjectHelper.hh>
 #include <qpdf/QPDFWriter.hh>
-#include <qpdf/Pl_Buffer.hh>
-#include <qpdf/Pl_DCT.hh>
+#include <poppler/cpp/poppler-document.h>
+#include <poppler/cpp/poppler-page.h>
+#include <poppler/cpp/poppler-page-renderer.h>
 #include <zlib.h>
 
 #include <atomic>
@@ -52,21 +55,30 @@ struct NativeConvertOptions {
 typedef void (*ProgressFunc)(int pageIndex);
 typedef bool (*OcrCallbackFunc)(const char* imagePath);
 
+namespace {  // the engine's own types, apart from poppler's (which has a Page too)
 enum Format { Word, PPT, Excel, CSV, RTF, HTML, Txt, Img, TableJson, JsonText, JsonAll, Searchable };
+
+struct OcrLine {
+    double x, y, width, height;  // page points
+    std::string text;
+};
 
 struct Page {
     int index;
-    double width, height;
+    double left, bottom, width, height;
     std::vector<std::string> lines;
+    std::vector<OcrLine> ocr;  // where OCR ran: the recognized lines, whose text is the page's lines
 };
 
 struct Job {
     Format format;
     std::shared_ptr<QPDF> pdf;
+    std::unique_ptr<poppler::document> rendered;  // the same document opened by poppler, to render its pages
     std::string outputFolder, outputName;
     NativeConvertOptions options;
     std::atomic<bool> cancelled{false};
 };
+}
 
 static std::mutex jobsLock;
 static std::map<intptr_t, std::shared_ptr<Job>> jobs;
@@ -191,10 +203,12 @@ struct TextReader : QPDFObjectHandle::ParserCallbacks {
 
 static Page readPage(QPDFPageObjectHelper page, int index)
 {
-    Page p{index, 612, 792, {}};
+    Page p{index, 0, 0, 612, 792, {}, {}};
     auto box = page.getMediaBox();
     if (box.isRectangle()) {
         auto r = box.getArrayAsRectangle();
+        p.left = r.llx;
+        p.bottom = r.lly;
         p.width = r.urx - r.llx;
         p.height = r.ury - r.lly;
     }
@@ -235,41 +249,14 @@ static std::string zip(const std::vector<std::pair<std::string, std::string>>& e
     return out;
 }
 
-// A blank (white) grey image of w x h pixels.
-static std::string png(uint32_t w, uint32_t h)
+// The page as it looks, rendered by poppler at dpi and saved in format ("png" or "jpeg").
+static void renderPage(Job& job, int index, double dpi, const std::string& path, const char* format)
 {
-    std::string raw;
-    for (uint32_t y = 0; y < h; ++y) { raw += '\0'; raw.append(w, '\xFF'); }
-    uLongf size = compressBound(raw.size());
-    std::string packed(size, '\0');
-    compress2(reinterpret_cast<Bytef*>(&packed[0]), &size, reinterpret_cast<const Bytef*>(raw.data()), raw.size(), 9);
-    packed.resize(size);
-    auto be32 = [](std::string& s, uint32_t v) { for (int i = 3; i >= 0; --i) s += char(v >> (i * 8) & 0xFF); };
-    std::string out = "\x89PNG\r\n\x1a\n";
-    auto chunk = [&](const char* type, const std::string& data) {
-        be32(out, data.size());
-        std::string body = std::string(type) + data;
-        out += body;
-        be32(out, crc32(0, reinterpret_cast<const Bytef*>(body.data()), body.size()));
-    };
-    std::string ihdr;
-    be32(ihdr, w); be32(ihdr, h);
-    ihdr += std::string("\x08\x00\x00\x00\x00", 5);  // 8-bit greyscale
-    chunk("IHDR", ihdr);
-    chunk("IDAT", packed);
-    chunk("IEND", "");
-    return out;
-}
-
-static std::string jpeg(uint32_t w, uint32_t h)
-{
-    Pl_Buffer buffer("jpeg");
-    Pl_DCT dct("dct", &buffer, w, h, 1, JCS_GRAYSCALE);
-    std::string row(w, '\xFF');
-    for (uint32_t y = 0; y < h; ++y) dct.write(reinterpret_cast<const unsigned char*>(row.data()), row.size());
-    dct.finish();
-    auto b = buffer.getBufferSharedPointer();
-    return std::string(reinterpret_cast<const char*>(b->getBuffer()), b->getSize());
+    std::unique_ptr<poppler::page> page(job.rendered ? job.rendered->create_page(index - 1) : nullptr);
+    poppler::page_renderer renderer;
+    renderer.set_render_hints(poppler::page_renderer::antialiasing | poppler::page_renderer::text_antialiasing);
+    if (!page || !renderer.render_page(page.get(), dpi, dpi).save(path, format, int(dpi)))
+        throw std::runtime_error("cannot render page " + std::to_string(index));
 }
 
 static const char* XML_HEAD = "<?xml version=\"1.0\" encoding=\"UTF-8\" standalone=\"yes\"?>\n";
@@ -452,6 +439,33 @@ static std::string csvPage(const Page& p)
     return s;
 }
 
+// The recognized lines over the page as invisible text (render mode 3), in Courier (every glyph 0.6 em wide)
+// stretched to each line's box, so that a reader finds and selects the words where they are seen.
+static void addInvisibleText(QPDF& pdf, QPDFPageObjectHelper page, const std::vector<OcrLine>& lines)
+{
+    std::ostringstream s;
+    s << "Q q BT 3 Tr\n";
+    for (auto& l : lines) {
+        std::string text;
+        size_t count = 0;
+        std::unique_ptr<char16_t, decltype(&free)> u(utf16(l.text), free);
+        for (const char16_t* c = u.get(); *c; ++c, ++count) {
+            if (*c == '(' || *c == ')' || *c == '\\') text += '\\';
+            text += *c < 0x100 ? char(*c) : '?';  // the font is single-byte: other characters can't be shown
+        }
+        if (count == 0 || l.height <= 0) continue;
+        s << "/OCRText " << l.height << " Tf " << 100 * l.width / (0.6 * l.height * count) << " Tz 1 0 0 1 " << l.x << " " << l.y << " Tm (" << text << ") Tj\n";
+    }
+    s << "ET Q\n";
+    auto resources = page.getAttribute("/Resources", true);
+    if (!resources.isDictionary()) page.getObjectHandle().replaceKey("/Resources", resources = QPDFObjectHandle::newDictionary());
+    auto fonts = resources.getKey("/Font");
+    resources.replaceKey("/Font", fonts = fonts.isDictionary() ? fonts.shallowCopy() : QPDFObjectHandle::newDictionary());
+    fonts.replaceKey("/OCRText", QPDFObjectHandle::parse("<< /Type /Font /Subtype /Type1 /BaseFont /Courier /Encoding /WinAnsiEncoding >>"));
+    page.addPageContents(QPDFObjectHandle::newStream(&pdf, "q\n"), true);  // the page's own graphics state stays its own
+    page.addPageContents(QPDFObjectHandle::newStream(&pdf, s.str()), false);
+}
+
 static void write(Job& job, const std::string& output, const std::vector<Page>& pages, const std::vector<int>& indexes)
 {
     const auto& o = job.options;
@@ -488,13 +502,11 @@ static void write(Job& job, const std::string& output, const std::vector<Page>& 
             writeFile(output, html(stem, text));
         }
         break;
-    case Img:  // the output is a folder of blank page-sized images
+    case Img:  // the output is a folder of the rendered pages
         fs::create_directories(output);
         for (auto& p : pages) {
-            double dpi = o.imgDpi ? o.imgDpi : 72;
-            uint32_t w = uint32_t(p.width * dpi / 72 + 0.5), h = uint32_t(p.height * dpi / 72 + 0.5);
             std::string name = fs::path(output).filename().string() + "_" + std::to_string(p.index) + (o.imgType == 0 ? ".jpg" : ".png");
-            writeFile((fs::path(output) / name).string(), o.imgType == 0 ? jpeg(w, h) : png(w, h));
+            renderPage(job, p.index, o.imgDpi ? o.imgDpi : 72, (fs::path(output) / name).string(), o.imgType == 0 ? "jpeg" : "png");
         }
         break;
     case TableJson: writeFile(output, jsonPages(pages, false, true)); break;
@@ -505,7 +517,10 @@ static void write(Job& job, const std::string& output, const std::vector<Page>& 
         out.emptyPDF();
         QPDFPageDocumentHelper src(*job.pdf), dst(out);
         auto all = src.getAllPages();
-        for (int i : indexes) dst.addPage(all[i - 1], false);
+        for (size_t i = 0; i < indexes.size(); ++i) {
+            dst.addPage(all[indexes[i] - 1], false);
+            if (!pages[i].ocr.empty()) addInvisibleText(out, dst.getAllPages().back(), pages[i].ocr);
+        }
         QPDFWriter w(out, output.c_str());
         w.write();
         break;
@@ -513,20 +528,46 @@ static void write(Job& job, const std::string& output, const std::vector<Page>& 
     }
 }
 
-// OCR of one page through the callback the managed side registered: the engine hands it the page image
-// and collects the text of the "lines" results it sends back through C_SetOcrResult.
-static void ocrPage(Page& page)
+// A JSON string's content without its escapes.
+static std::string unescapeJson(const std::string& s)
+{
+    std::string out;
+    for (size_t i = 0; i < s.size(); ++i) {
+        char c = s[i] == '\\' && i + 1 < s.size() ? s[++i] : 0;
+        if (!c) out += s[i];
+        else if (c == 'u' && i + 4 < s.size()) { char16_t u[2] = {char16_t(std::stoi(s.substr(i + 1, 4), nullptr, 16)), 0}; out += utf8(u); i += 4; }
+        else out += c == 'n' ? '\n' : c == 'r' ? '\r' : c == 't' ? '\t' : c == 'b' ? '\b' : c == 'f' ? '\f' : c;
+    }
+    return out;
+}
+
+// OCR of one page through the callback the managed side registered: the engine hands it the page rendered at
+// OCR_DPI and collects the "lines" results it sends back through C_SetOcrResult (boxes in image pixels,
+// clockwise from the top-left corner). Where they came, they are the page's text, in place of its own.
+static const double OCR_DPI = 300;
+
+static void ocrPage(Job& job, Page& page)
 {
     fs::path image = fs::temp_directory_path() / ("cpdfconverter_ocr_" + std::to_string(page.index) + ".png");
-    writeFile(image.string(), png(uint32_t(page.width), uint32_t(page.height)));
+    renderPage(job, page.index, OCR_DPI, image.string(), "png");
     ocrResults.clear();
     bool ok = ocrCallback(image.string().c_str());
     fs::remove(image);
     if (!ok) return;
-    std::regex text("\"text\":\"((?:[^\"\\\\]|\\\\.)*)\"");
-    for (auto& result : ocrResults)
-        if (result.rfind("{\"lines\":", 0) == 0)
-            for (std::sregex_iterator m(result.begin(), result.end(), text), end; m != end; ++m) page.lines.push_back((*m)[1]);
+    std::regex line("\"position\":\\[([-0-9,]*)\\],\"text\":\"((?:[^\"\\\\]|\\\\.)*)\"");
+    for (auto& result : ocrResults) {
+        if (result.rfind("{\"lines\":", 0) != 0) continue;
+        page.lines.clear();
+        for (std::sregex_iterator m(result.begin(), result.end(), line), end; m != end; ++m) {
+            std::vector<double> xy;
+            std::stringstream numbers((*m)[1]);
+            for (std::string n; std::getline(numbers, n, ',');) xy.push_back(std::stod(n) * 72 / OCR_DPI);
+            if (xy.size() != 8) continue;
+            OcrLine l{page.left + xy[0], page.bottom + page.height - xy[5], xy[2] - xy[0], xy[5] - xy[1], unescapeJson((*m)[2])};
+            page.lines.push_back(l.text);
+            page.ocr.push_back(l);
+        }
+    }
 }
 
 static void* initWork(Format format, const char16_t* input, const char16_t* password, const char16_t* folder, const char16_t* name,
@@ -540,6 +581,7 @@ static void* initWork(Format format, const char16_t* input, const char16_t* pass
     job->options = options;
     *error = openPdf(utf8(input), utf8(password), job->pdf);
     if (*error != e_ErrSuccess) return nullptr;
+    job->rendered.reset(poppler::document::load_from_file(utf8(input), utf8(password), utf8(password)));
     std::lock_guard<std::mutex> lock(jobsLock);
     intptr_t id = nextJob++;
     jobs[id] = job;
@@ -565,7 +607,7 @@ static bool startWork(void* handle, const int* pageArray, int count, ProgressFun
                 int index = pageArray[i];
                 if (index < 1 || index > int(all.size())) continue;
                 pages.push_back(readPage(all[index - 1], index));
-                if (job->options.isAllowOcr && ocrCallback) ocrPage(pages.back());
+                if (job->options.isAllowOcr && ocrCallback) ocrPage(*job, pages.back());
                 indexes.push_back(index);
                 if (progress) progress(index);
             }

@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
+using System.Drawing.Imaging;
 using System.IO;
 using System.Reflection;
 using System.Runtime.InteropServices;
@@ -219,17 +221,41 @@ namespace RenvoNor.Tests
             Assert.Equal(new[] { 2 }, progress);
         }
 
-        [Fact]
-        public void SearchablePdfWithOcr()
+        // A scanned page: the words drawn into a bitmap, the bitmap the page's only content.
+        string ScannedPage(string words)
         {
+            using (var bitmap = new Bitmap(1200, 200))
+            using (var graphics = Graphics.FromImage(bitmap))
+            using (var font = new Font(FontFamily.GenericSansSerif, 40, GraphicsUnit.Pixel))
+            using (var jpeg = new MemoryStream())
+            {
+                graphics.Clear(Color.White);
+                graphics.DrawString(words, font, Brushes.Black, 40, 70);
+                bitmap.Save(jpeg, ImageFormat.Jpeg);
+                return TestPdf.WriteScan(folder, jpeg.ToArray(), bitmap.Width, bitmap.Height);
+            }
+        }
+
+        [Fact]
+        public void OcrOfAScannedPage()
+        {
+            string scan = ScannedPage("Orchard Meadow River");
             Assert.False(CPDFConverter.InitOCRLibrary(folder));
             SetOcrLicensed(true);
             try
             {
-                var converter = (CPDFConverterSearchablePDF)CPDFConvertFactroy.CreateConverter(CPDFConvertType.CPDFConvertTypePDFSearchable, TwoPages());
-                string name = "out";
-                Assert.Equal(ConvertError.e_ErrSuccess, converter.Convert(folder, ref name, new CPDFConvertPDFSearchableOptions()));
-                Assert.Equal(2, CPDFConvertFactroy.CreateConverter(CPDFConvertType.CPDFConvertTypeTxt, Path.Combine(folder, "out.pdf")).GetPagesCount());
+                string txt = "txt", searchable = "searchable", twoPages = "twoPages", text = "text";
+                var options = new CPDFConvertTxtOptions { IsAllowOCR = true };
+                Assert.Equal(ConvertError.e_ErrSuccess, ((CPDFConverterTxt)CPDFConvertFactroy.CreateConverter(CPDFConvertType.CPDFConvertTypeTxt, scan)).Convert(folder, ref txt, options));
+                Assert.Equal("Orchard Meadow River\n", Text(Path.Combine(folder, "txt.txt")));
+                // A page that has text too gets the recognized lines in place of its own, not both.
+                Assert.Equal(ConvertError.e_ErrSuccess, ((CPDFConverterTxt)CPDFConvertFactroy.CreateConverter(CPDFConvertType.CPDFConvertTypeTxt, TwoPages())).Convert(folder, ref twoPages, options));
+                Assert.Equal("Hello page one\n\nHello page two\n", Text(Path.Combine(folder, "twoPages.txt")));
+
+                var converter = (CPDFConverterSearchablePDF)CPDFConvertFactroy.CreateConverter(CPDFConvertType.CPDFConvertTypePDFSearchable, scan);
+                Assert.Equal(ConvertError.e_ErrSuccess, converter.Convert(folder, ref searchable, new CPDFConvertPDFSearchableOptions()));
+                ((CPDFConverterTxt)CPDFConvertFactroy.CreateConverter(CPDFConvertType.CPDFConvertTypeTxt, Path.Combine(folder, "searchable.pdf"))).Convert(folder, ref text, null);
+                Assert.Equal("Orchard Meadow River\n", Text(Path.Combine(folder, "text.txt")));
             }
             finally
             {

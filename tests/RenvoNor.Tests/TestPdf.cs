@@ -8,7 +8,7 @@ namespace RenvoNor.Tests
 {
     /// <summary>
     /// Writes small PDF files for the tests: one page per text, shown with Helvetica; optionally encrypted
-    /// with a user password (standard security handler, revision 2, RC4 40-bit).
+    /// with a user password (standard security handler, revision 2, RC4 40-bit); or a scanned page.
     /// </summary>
     internal static class TestPdf
     {
@@ -44,6 +44,27 @@ namespace RenvoNor.Tests
                 objects[4 + 2 * i] = "<< /Length " + content.Length + " >>\nstream\n" + content + "\nendstream";
             }
 
+            string trailer = "/ID [<" + Hex(id) + "> <" + Hex(id) + ">]";
+            if (key != null)
+                trailer += " /Encrypt << /Filter /Standard /V 1 /R 2 /O <" + Hex(o) + "> /U <" + Hex(u) + "> /P -4 >>";
+            return Save(Path.Combine(folder, (password == null ? "plain" : "locked") + count + ".pdf"), objects, trailer);
+        }
+
+        /// <summary>One page whose only content is a JPEG image (144 dpi) filling it, as a scanner makes it.</summary>
+        public static string WriteScan(string folder, byte[] jpeg, int width, int height)
+        {
+            string size = width / 2 + " " + height / 2, content = "q " + size.Replace(" ", " 0 0 ") + " 0 0 cm /Im0 Do Q";
+            return Save(Path.Combine(folder, "scan.pdf"), new[] {
+                "<< /Type /Catalog /Pages 2 0 R >>",
+                "<< /Type /Pages /Kids [3 0 R] /Count 1 >>",
+                "<< /Type /Page /Parent 2 0 R /MediaBox [0 0 " + size + "] /Resources << /XObject << /Im0 5 0 R >> >> /Contents 4 0 R >>",
+                "<< /Length " + content.Length + " >>\nstream\n" + content + "\nendstream",
+                "<< /Type /XObject /Subtype /Image /Width " + width + " /Height " + height + " /ColorSpace /DeviceRGB /BitsPerComponent 8 /Filter /DCTDecode /Length " +
+                    jpeg.Length + " >>\nstream\n" + Latin1(jpeg) + "\nendstream" }, "");
+        }
+
+        static string Save(string path, string[] objects, string trailer)
+        {
             var pdf = new StringBuilder("%PDF-1.4\n");
             var offsets = new int[objects.Length];
             for (int i = 0; i < objects.Length; i++)
@@ -55,12 +76,8 @@ namespace RenvoNor.Tests
             pdf.Append("xref\n0 ").Append(objects.Length + 1).Append("\n0000000000 65535 f \n");
             foreach (int offset in offsets)
                 pdf.Append(offset.ToString("D10")).Append(" 00000 n \n");
-            pdf.Append("trailer\n<< /Size ").Append(objects.Length + 1).Append(" /Root 1 0 R /ID [<").Append(Hex(id)).Append("> <").Append(Hex(id)).Append(">]");
-            if (key != null)
-                pdf.Append(" /Encrypt << /Filter /Standard /V 1 /R 2 /O <").Append(Hex(o)).Append("> /U <").Append(Hex(u)).Append("> /P -4 >>");
+            pdf.Append("trailer\n<< /Size ").Append(objects.Length + 1).Append(" /Root 1 0 R ").Append(trailer);
             pdf.Append(" >>\nstartxref\n").Append(xref).Append("\n%%EOF\n");
-
-            string path = Path.Combine(folder, (password == null ? "plain" : "locked") + count + ".pdf");
             File.WriteAllBytes(path, pdf.ToString().Select(c => (byte)c).ToArray());
             return path;
         }
