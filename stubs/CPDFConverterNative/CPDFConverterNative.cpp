@@ -581,7 +581,8 @@ static void* initWork(Format format, const char16_t* input, const char16_t* pass
     job->options = options;
     *error = openPdf(utf8(input), utf8(password), job->pdf);
     if (*error != e_ErrSuccess) return nullptr;
-    job->rendered.reset(poppler::document::load_from_file(utf8(input), utf8(password), utf8(password)));
+    if (format == Img || options.isAllowOcr)  // only these jobs render pages
+        job->rendered.reset(poppler::document::load_from_file(utf8(input), utf8(password), utf8(password)));
     std::lock_guard<std::mutex> lock(jobsLock);
     intptr_t id = nextJob++;
     jobs[id] = job;
