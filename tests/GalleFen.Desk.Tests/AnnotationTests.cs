@@ -129,7 +129,11 @@ namespace GalleFen.Desk.Tests
                 new List<CPoint> { new CPoint(100, 100), new CPoint(120, 90) } }));
             var uri = new CPDFUriAction();
             uri.SetUri("https://example.com/");
-            ((CPDFLinkAnnotation)page.CreateAnnot(C_ANNOTATION_LINK)).SetLinkAction(uri);
+            var link = (CPDFLinkAnnotation)page.CreateAnnot(C_ANNOTATION_LINK);
+            link.SetLinkAction(uri);
+            // the link's own action set again stays usable
+            Assert.True(link.SetLinkAction(link.GetLinkAction()));
+            Assert.Equal("https://example.com/", ((CPDFUriAction)link.GetLinkAction()).GetUri());
             var goTo = (CPDFLinkAnnotation)page.CreateAnnot(C_ANNOTATION_LINK);
             goTo.SetDestination(document, new CPDFDestination { PageIndex = 1, Position_X = 10, Position_Y = 700, Zoom = 1 });
             var note = (CPDFTextAnnotation)page.CreateAnnot(C_ANNOTATION_TEXT);

@@ -28,7 +28,7 @@ namespace GalleFen.PDFAnnotation
             if(!CPDFNative.SetLinkAction(AnnotPtr, action.ActionPtr)) {
                 return false;
             }
-            if(this.action!=null) {
+            if(this.action!=null && this.action!=action) {
                 this.action.Release();
             }
             this.action = action;
