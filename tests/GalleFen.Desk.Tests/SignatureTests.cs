@@ -126,6 +126,7 @@ namespace GalleFen.Desk.Tests
             Licensed.Grant();
             string p12 = NewP12();
             string signed = SignedFile(p12, CPDFSignaturePermissions.CPDFSignaturePermissionsForbidChange);
+            byte[] signedBytes = File.ReadAllBytes(signed);
             CPDFSignature.SignCertTrustedFolder = NewFolder();
 
             CPDFDocument document = CPDFDocument.InitWithFilePath(signed);
@@ -162,6 +163,13 @@ namespace GalleFen.Desk.Tests
             signature.VerifySignatureWithDocument(document);
             Assert.False(signature.SignerList.Single().IsSignVerified);
             Assert.Equal(CPDFModifyType.CPDFModifyDocument, signature.ModifyInfoList.Single().Type);
+            // verified with the signed bytes back in the file, then changed again: no longer verified
+            File.WriteAllBytes(tampered, signedBytes);
+            signature.VerifySignatureWithDocument(document);
+            Assert.True(signature.SignerList.Single().IsSignVerified);
+            File.WriteAllBytes(tampered, bytes);
+            signature.VerifySignatureWithDocument(document);
+            Assert.False(signature.SignerList.Single().IsSignVerified);
             document.Release();
         }
 

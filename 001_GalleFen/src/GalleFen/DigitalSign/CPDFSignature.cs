@@ -348,6 +348,7 @@ namespace GalleFen.DigitalSign
             {
                 CPDFSigner signer = SignerList[0];
                 int ret = CPDFNative.VerifySigner(SignaturePtr, signer.SignerPtr, document.FilePath);
+                signer.IsSignVerified = false;
                 if (ret == 1) //authen succussful
                 {
                     int ret2 = CPDFNative.VerifyDocument(document.DocumentPtr, SignaturePtr, document.FilePath);
