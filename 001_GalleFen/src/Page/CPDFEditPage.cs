@@ -549,9 +549,17 @@ namespace GalleFen.PDFPage
             string tmppath = System.IO.Path.GetTempPath();
             string uniqueName = Guid.NewGuid().ToString("N");
             string file_path = System.IO.Path.Combine(tmppath, uniqueName + ".tmp");
-            //不能生成缩略图，否则和图片选择区域不匹配
-            CPDFNative.ExtractImageArea(imgPtrList[index], file_path);
-            return new System.Drawing.Bitmap(file_path);
+            try
+            {
+                //不能生成缩略图，否则和图片选择区域不匹配
+                if (!CPDFNative.ExtractImageArea(imgPtrList[index], file_path))
+                    return null;
+                return new System.Drawing.Bitmap(new System.IO.MemoryStream(System.IO.File.ReadAllBytes(file_path)));
+            }
+            finally
+            {
+                System.IO.File.Delete(file_path);
+            }
         }
 
         internal void Release()

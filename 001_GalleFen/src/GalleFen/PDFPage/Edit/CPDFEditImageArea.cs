@@ -148,9 +148,17 @@ namespace GalleFen.PDFPage.Edit
             String tempDirPath = Path.GetTempPath();
             String tempFileName = Guid.NewGuid().ToString("N");
             String tempFile = Path.Combine(tempDirPath, tempFileName + ".tmp");
-            ExtractImage(tempFile);
+            try
+            {
+                if (!ExtractImage(tempFile))
+                    return null;
 
-            return new Bitmap(tempFile);
+                return new Bitmap(new MemoryStream(File.ReadAllBytes(tempFile)));
+            }
+            finally
+            {
+                File.Delete(tempFile);
+            }
         }
 
         /// <summary>
