@@ -262,11 +262,13 @@ namespace GalleFen.PDFPage
         /// <returns>return text</returns>
         public string GetString()
         {
-            GetTextPage();
+            CPDFTextPage currentTextPage = GetTextPage();
+            if (currentTextPage == null)
+                return string.Empty;
             Point start = new Point(0, 0);
             Point end = new Point(PageSize.Width, PageSize.Height);
             Point fuzz = new Point(10, 10);
-            return textPage.GetSelectText(start, end, fuzz);
+            return currentTextPage.GetSelectText(start, end, fuzz);
         }
 
         /// <summary>
