@@ -904,7 +904,11 @@ namespace GalleFen.PDFDocument
                     pageList.Add(page);
                 }
                 else
+                {
+                    pageList.Remove(page);
                     page = new CPDFPage(this, pageIndex, isNeedParse);
+                    pageList.Add(page);
+                }
             }
             return page;
         }
@@ -1337,7 +1341,9 @@ namespace GalleFen.PDFDocument
             {
                 return false;
             }
-            return CPDFNative.CompressFile_Start(DocumentPtr, compressOpt, savePath);
+            bool compressResult = CPDFNative.CompressFile_Start(DocumentPtr, compressOpt, savePath);
+            GC.KeepAlive(getPageIndexDelegate);
+            return compressResult;
         }
 
         /// <summary>
