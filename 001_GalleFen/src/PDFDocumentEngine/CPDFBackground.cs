@@ -360,6 +360,10 @@ namespace GalleFen.PDFDocument
         /// <returns>The image associated with the background, or null if the background is not of type image.</returns>
         public Bitmap GetImage()
         {
+            if (!IsValid())
+            {
+                return null;
+            }
             if ((C_Background_Type)CPDFNative.GetBackgroundType(BackgroundPtr) != C_Background_Type.BG_TYPE_IMAGE)
             {
                 return null;
