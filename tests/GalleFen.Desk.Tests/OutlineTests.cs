@@ -102,6 +102,9 @@ namespace GalleFen.Desk.Tests
             CPDFAction[] actions = { goTo, goToR, uri, named, script };
             for (int i = 0; i < items.Length; i++)
                 Assert.True(items[i].SetAction(actions[i]));
+            // the outline's own action set again stays usable
+            Assert.True(items[2].SetAction(items[2].GetAction()));
+            Assert.Equal("https://example.com/a?b=c", ((CPDFUriAction)items[2].GetAction()).GetUri());
 
             CPDFDocument reopened = SaveAndReopen(document);
             List<CPDFOutline> list = reopened.GetOutlineList();

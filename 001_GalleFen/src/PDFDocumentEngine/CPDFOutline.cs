@@ -171,7 +171,7 @@ namespace GalleFen.PDFDocument
                 return false;
             }
             CPDFNative.SetOutlineAction(OutlinePtr, action.ActionPtr);
-            if (this.action != null)
+            if (this.action != null && this.action != action)
             {
                 this.action.Release();
             }
