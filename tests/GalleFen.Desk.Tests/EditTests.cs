@@ -164,10 +164,13 @@ namespace GalleFen.Desk.Tests
         public void CopyPasteAndRemoveAreas()
         {
             Licensed.Grant();
-            CPDFDocument document = CPDFDocument.InitWithFilePath(TestPdf.Write("copied"));
+            CPDFDocument document = CPDFDocument.InitWithFilePath(TestPdf.Write("copied", "other"));
             CPDFEditPage editPage = BeginEdit(document, CPDFEditType.EditText);
             CPDFEditArea source = editPage.GetEditAreaList()[0];
             Assert.True(editPage.CopyEditArea(source));
+            Assert.True(editPage.CanPasteEditArea());
+            // editing begun on another page keeps the copies
+            document.PageAtIndex(1).GetEditPage().BeginEdit(CPDFEditType.EditImage);
             Assert.True(editPage.CanPasteEditArea());
             CPDFCopyEditArea copy = Assert.Single(editPage.GetCopyEditAreaList());
             Assert.Equal("copied", copy.GetCopyTextAreaContent());

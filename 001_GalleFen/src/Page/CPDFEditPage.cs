@@ -379,7 +379,7 @@ namespace GalleFen.PDFPage
             copyAreaList.Clear();
             copyAreaList = new List<CPDFCopyEditArea>();
 
-            if (CopyPage != null)
+            if (CopyPage == this)
             {
                 CopyPage = null;
             }
