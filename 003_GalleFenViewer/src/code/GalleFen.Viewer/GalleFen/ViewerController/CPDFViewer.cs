@@ -137,7 +137,7 @@ namespace MiveVo
                         newHOffset = (pagePosl.X / zoomFactor) * zoom - pos.X;
                         newVOffset = (pagePosl.Y / zoomFactor) * zoom - pos.Y;
                     }
-                    VirtualNode virtualNodel = GetVirtualNodeByPageIndex(currentRenderFrame.PageIndex);
+                    VirtualNode virtualNodel = currentRenderFrame != null ? GetVirtualNodeByPageIndex(currentRenderFrame.PageIndex) : null;
                     ExtendSize = ArrangePage(ViewportWidth, zoom);
                     AdjustAlign((int)ViewportWidth, zoom);
                     zoomFactor = zoom;
@@ -374,9 +374,10 @@ namespace MiveVo
                     PageViewData pageNode = GetPageNodeByPageIndex(PageIndex);
                     if (pageNode != null)
                     {
-                        SetHorizontalOffset(pageNode.Left + pagePosition.X / 72 * DpiHelper.Dpi * zoomFactor);
+                        SetHorizontalOffset(pageNode.Left + pagePosition.X / 72 * DpiHelper.Dpi * zoomFactor, true);
                     }
-                    SetVerticalOffset(virtualNode.Top + pagePosition.Y / 72 * DpiHelper.Dpi * zoomFactor, true);
+                    SetVerticalOffset(virtualNode.Top + pagePosition.Y / 72 * DpiHelper.Dpi * zoomFactor);
+                    return true;
                 }
             }
             return false;
@@ -779,9 +780,9 @@ namespace MiveVo
                             double pageY = pagespaceVer + renderItem.Top;
                             Rect pageRect = new Rect(childs, pageY, pData.Width, pData.Height);
                             Rect pageBound = pageRect;
+                            pData.Left = (int)childs;
                             childs += pData.Width;
                             childs += renderSpaces.X;
-                            pData.Left = (int)childs;
                             pData.Top = pageY;
                             pageRect.Intersect(currentRect);
 
