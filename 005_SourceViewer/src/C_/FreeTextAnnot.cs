@@ -371,7 +371,11 @@ namespace MiveVo
                             FreetextImage = null;
                         }
 
-                        if (!freeTextAnnotHistoryItem.DataPrev.CheckDataEqual(freeTextAnnotHistoryItem.DataCurrent))
+                        if (freeTextAnnotHistoryItem.Action == ActionType.Del)
+                        {
+                            viewer.UndoManager?.AddChange(freeTextAnnotHistoryItem);
+                        }
+                        else if (!freeTextAnnotHistoryItem.DataPrev.CheckDataEqual(freeTextAnnotHistoryItem.DataCurrent))
                         {
                             this.AddChange(freeTextAnnotHistoryItem);
                         }
