@@ -752,7 +752,7 @@ namespace MiveVo.PdfViewer
                 {
                     FindNext();
                 }
-                if (currentSelectionIndex < 0 || currentSelectionIndex > editTextFindSelectionList.Count)
+                if (currentSelectionIndex < 0 || currentSelectionIndex >= editTextFindSelectionList.Count)
                 {
                     return false;
                 }
@@ -816,13 +816,13 @@ namespace MiveVo.PdfViewer
                     {
                         if (selectionList.Count != 0)
                         {
-                            list += selectionList.Count;
+                            list += 1;
                             page.FindText(searchText, options);
                             CPDFEditTextArea area = page.ReplaceText(selectionList[j], text);
                             RefreshPagesView();
                             if (area != null)
                             {
-                                if (findSelectionEditPage.CanUndo())
+                                if (page.CanUndo())
                                 {
                                     var undoItem = new UndoHistoryItem
                                     {
