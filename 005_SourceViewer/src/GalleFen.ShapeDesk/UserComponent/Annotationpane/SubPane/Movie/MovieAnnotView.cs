@@ -91,7 +91,12 @@ namespace MiveVo
         switch (mediaType)
         {
           case C_MEDIASOURCE_TYPE.MEDIA_SRC_TYPE_URL:
-            System.Diagnostics.Process.Start(videoPath);
+            Uri videoUri;
+            if (Uri.TryCreate(videoPath, UriKind.Absolute, out videoUri)
+              && (videoUri.Scheme == Uri.UriSchemeHttp || videoUri.Scheme == Uri.UriSchemeHttps))
+            {
+              System.Diagnostics.Process.Start(videoUri.AbsoluteUri);
+            }
             break;
           case C_MEDIASOURCE_TYPE.MEDIA_SRC_TYPE_STREAM:
             if (File.Exists(videoPath))
