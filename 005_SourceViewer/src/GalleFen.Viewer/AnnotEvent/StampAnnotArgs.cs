@@ -233,54 +233,56 @@ namespace MiveVo.AnnotEvent
                 else if (ImagePath != null && ImagePath.Length > 0 && File.Exists(ImagePath))
                 {
                     //第二优先加载本地路径特定解析格式
-                    FileStream fs = File.OpenRead(ImagePath);
-                    string strExt = System.IO.Path.GetExtension(ImagePath).ToLower();
-                    BitmapFrame frame = null;
-                    var decoder = BitmapDecoder.Create(fs, BitmapCreateOptions.None, BitmapCacheOption.Default);
-                    if (decoder != null && decoder.Frames.Count > 0)
+                    using (FileStream fs = File.OpenRead(ImagePath))
                     {
-                        frame = decoder.Frames[0];
-                    }
-
-                    if (frame != null)
-                    {
-                        ImageArray = new byte[frame.PixelWidth * frame.PixelHeight * 4];
-                        ImageWidth = frame.PixelWidth;
-                        ImageHeight = frame.PixelHeight;
-
-                        double scale = Math.Min((double)MaxWidth / ImageWidth, (double)MaxHeight / ImageHeight);
-                        scale = Math.Min(scale, 1.0f);
-                        SaveWidth = (int)(scale * ImageWidth);
-                        SaveHeight = (int)(scale * ImageHeight);
-
-                        if (frame.Format != PixelFormats.Bgra32)
+                        string strExt = System.IO.Path.GetExtension(ImagePath).ToLower();
+                        BitmapFrame frame = null;
+                        var decoder = BitmapDecoder.Create(fs, BitmapCreateOptions.None, BitmapCacheOption.Default);
+                        if (decoder != null && decoder.Frames.Count > 0)
                         {
-                            FormatConvertedBitmap convertFormat = new FormatConvertedBitmap(frame, PixelFormats.Bgra32, frame.Palette, 0.0f);
-                            convertFormat.CopyPixels(ImageArray, frame.PixelWidth * 4, 0);
-                        }
-                        else
-                        {
-                            frame.CopyPixels(ImageArray, frame.PixelWidth * 4, 0);
+                            frame = decoder.Frames[0];
                         }
 
-                        BitmapImage image = new BitmapImage();
-                        image.BeginInit();
-                        fs.Seek(0, SeekOrigin.Begin);
-                        image.CacheOption = BitmapCacheOption.OnLoad;
-                        image.CreateOptions = BitmapCreateOptions.None;
-                        image.DecodePixelWidth = SaveWidth;
-                        image.DecodePixelHeight = SaveHeight;
-                        image.StreamSource = fs;
-                        image.EndInit();
+                        if (frame != null)
+                        {
+                            ImageArray = new byte[frame.PixelWidth * frame.PixelHeight * 4];
+                            ImageWidth = frame.PixelWidth;
+                            ImageHeight = frame.PixelHeight;
 
-                        byte[] scaleArray = new byte[SaveWidth * SaveHeight * 4];
-                        image.CopyPixels(scaleArray, SaveWidth * 4, 0);
+                            double scale = Math.Min((double)MaxWidth / ImageWidth, (double)MaxHeight / ImageHeight);
+                            scale = Math.Min(scale, 1.0f);
+                            SaveWidth = (int)(scale * ImageWidth);
+                            SaveHeight = (int)(scale * ImageHeight);
 
-                        WriteableBitmap wb = new WriteableBitmap(SaveWidth, SaveHeight, 96, 96, PixelFormats.Bgra32, null);
-                        wb.WritePixels(new Int32Rect(0, 0, SaveWidth, SaveHeight), scaleArray, SaveWidth * 4, 0);
-                        ImageData = wb;
+                            if (frame.Format != PixelFormats.Bgra32)
+                            {
+                                FormatConvertedBitmap convertFormat = new FormatConvertedBitmap(frame, PixelFormats.Bgra32, frame.Palette, 0.0f);
+                                convertFormat.CopyPixels(ImageArray, frame.PixelWidth * 4, 0);
+                            }
+                            else
+                            {
+                                frame.CopyPixels(ImageArray, frame.PixelWidth * 4, 0);
+                            }
 
-                        return ImageData;
+                            BitmapImage image = new BitmapImage();
+                            image.BeginInit();
+                            fs.Seek(0, SeekOrigin.Begin);
+                            image.CacheOption = BitmapCacheOption.OnLoad;
+                            image.CreateOptions = BitmapCreateOptions.None;
+                            image.DecodePixelWidth = SaveWidth;
+                            image.DecodePixelHeight = SaveHeight;
+                            image.StreamSource = fs;
+                            image.EndInit();
+
+                            byte[] scaleArray = new byte[SaveWidth * SaveHeight * 4];
+                            image.CopyPixels(scaleArray, SaveWidth * 4, 0);
+
+                            WriteableBitmap wb = new WriteableBitmap(SaveWidth, SaveHeight, 96, 96, PixelFormats.Bgra32, null);
+                            wb.WritePixels(new Int32Rect(0, 0, SaveWidth, SaveHeight), scaleArray, SaveWidth * 4, 0);
+                            ImageData = wb;
+
+                            return ImageData;
+                        }
                     }
                 }
 
@@ -485,6 +487,11 @@ namespace MiveVo.AnnotEvent
             cloneData.TextSharp = TextSharp;
             cloneData.Type = Type;
             cloneData.Locked = Locked;
+            cloneData.RawPointList = RawPointList?.ConvertAll(pts => new List<Point>(pts));
+            cloneData.InkThickness = InkThickness;
+            cloneData.InkColor = InkColor;
+            cloneData.SaveAsInk = SaveAsInk;
+            cloneData.ImageStream = ImageStream != null ? new MemoryStream(ImageStream.ToArray()) : null;
             return cloneData;
         }
 
