@@ -315,7 +315,7 @@ namespace MiveVo
             if (PageViewer != null)
             {
                 AnnotSyncEvent evt = new AnnotSyncEvent();
-                Dictionary<int, List<PageImageItem>> dict = new Dictionary<int, List<PageImageItem>>();
+                Dictionary<int, List<PageImageItem>> dict = PageImageDict.ToDictionary(x => x.Key, x => x.Value.Select(y => y.Clone()).ToList());
                 evt.PageImageDict = dict;
                 PageViewer.InvokeAnnotSyncChanged(evt);
             }
