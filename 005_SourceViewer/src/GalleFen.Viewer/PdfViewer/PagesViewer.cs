@@ -186,14 +186,14 @@ namespace MiveVo.PdfViewer
 
                         foreach (TextEditVisual textEditVisual in TextEditControlList)
                         {
-                            if (textEditVisual != item && textEditVisual.EditIndex >= item.EditIndex)
+                            if (textEditVisual != item && textEditVisual.PageIndex == item.PageIndex && textEditVisual.EditIndex >= item.EditIndex)
                             {
                                 textEditVisual.EditIndex--;
                             }
                         }
                         foreach (var imageEditVisual in ImageEditControlList)
                         {
-                            if (imageEditVisual.EditIndex >= item.EditIndex)
+                            if (imageEditVisual.PageIndex == item.PageIndex && imageEditVisual.EditIndex >= item.EditIndex)
                             {
                                 imageEditVisual.EditIndex--;
                             }
