@@ -475,10 +475,10 @@ namespace MiveVo
                 Rect annotRect = new Rect(mLeft, mUp, mRight - mLeft, mDown - mUp);
                 Rect temporary = new Rect(mLeft - Helpers.GetDpiUnrelatedNum(PageBound.Left) + Helpers.GetDpiUnrelatedNum(CropLeft) * ZoomFactor, mUp - Helpers.GetDpiUnrelatedNum(PageBound.Top) + Helpers.GetDpiUnrelatedNum(CropTop) * ZoomFactor, annotRect.Width, annotRect.Height);
 
-                return new Rect((int)temporary.Left / 96 * 72 / ZoomFactor,
-                    (int)temporary.Top / 96 * 72 / ZoomFactor,
-                    (int)temporary.Width / 96 * 72 / ZoomFactor,
-                    (int)temporary.Height / 96 * 72 / ZoomFactor);
+                return new Rect((int)temporary.Left / 96d * 72 / ZoomFactor,
+                    (int)temporary.Top / 96d * 72 / ZoomFactor,
+                    (int)temporary.Width / 96d * 72 / ZoomFactor,
+                    (int)temporary.Height / 96d * 72 / ZoomFactor);
             }
             catch (Exception)
             {
