@@ -96,8 +96,8 @@ namespace MiveVo.PdfViewer
                     LastViewRect = Rect.Empty;
                     renderViewer.ModeView = ModeView;
                     renderViewer.CalcExtendPageSize();
-                    extendSize = renderViewer.ArrangePage(Helpers.GetDpiUnrelatedNum(ViewportWidth));
-                    renderViewer.AdjustAlign((int)Helpers.GetDpiUnrelatedNum(ViewportWidth));
+                    extendSize = renderViewer.ArrangePage(Helpers.GetDpiRelatedNum(ViewportWidth));
+                    renderViewer.AdjustAlign((int)Helpers.GetDpiRelatedNum(ViewportWidth));
                     VirtualElement virtualElement = renderViewer.GetVirtualElementByPageIndex(pageIndex);
                     UpdateScrollInfo(extendSize);
                     SetHorizontalOffset(HorizontalOffset);
