@@ -469,7 +469,7 @@ namespace MiveVo.AnnotEdit
                 Rect Rect = Helpers.GetDpiUnrelatedRect(PageBound);
                 if (DrawPoints.Count > 0)
                 {
-                    DrawPoints.Add(CurrentPoint.CalcAnglePoint(newPoint, Rect));
+                    DrawPoints.Add(newPoint.CalcAnglePoint(DrawPoints[DrawPoints.Count - 1], Rect));
                 }
             }
             else
