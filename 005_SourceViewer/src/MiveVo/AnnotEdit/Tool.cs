@@ -33,7 +33,7 @@ namespace MiveVo.AnnotEdit
 
         internal AnnotHandlerEventArgs CreatedArgs { set; get; }
 
-        internal bool IsCtrlDown { get { return Keyboard.IsKeyDown(Key.LeftShift) || Keyboard.IsKeyDown(Key.RightShift); } }
+        internal bool IsCtrlDown { get { return Keyboard.IsKeyDown(Key.LeftCtrl) || Keyboard.IsKeyDown(Key.RightCtrl); } }
 
         public Tool(AnnotHandlerEventArgs Args)
         {
