@@ -77,7 +77,7 @@ namespace MiveVo.AnnotEvent
             isEqual = isEqual && BgColor == innerCompareArgs.BgColor;
             isEqual = isEqual && LineWidth == innerCompareArgs.LineWidth;
             isEqual = isEqual && Transparency == innerCompareArgs.Transparency;
-            isEqual = isEqual && object.Equals(LineDash, innerCompareArgs.LineDash);
+            isEqual = isEqual && CheckDashEqual(LineDash, innerCompareArgs.LineDash);
             isEqual = isEqual && Content == innerCompareArgs.Content;
             isEqual = isEqual && Locked == innerCompareArgs.Locked;
             isEqual = isEqual && Author == innerCompareArgs.Author;

@@ -111,6 +111,18 @@ namespace MiveVo.AnnotEvent
             return true;
         }
 
+        /// <summary>
+        /// Check whether two dash styles have the same dashes (a DashStyle compares by reference)
+        /// </summary>
+        internal static bool CheckDashEqual(DashStyle dash, DashStyle compareDash)
+        {
+            if (dash == null || compareDash == null)
+            {
+                return dash == compareDash;
+            }
+            return dash.Offset == compareDash.Offset && (dash.Dashes ?? new DoubleCollection()).SequenceEqual(compareDash.Dashes ?? new DoubleCollection());
+        }
+
 
         /// <summary>
         /// Gets the current annotation object of the SDK

@@ -47,7 +47,7 @@ namespace MiveVo.AnnotEvent
             isEqual = isEqual && BgColor == innerCompareArgs.BgColor;
             isEqual = isEqual && LineWidth == innerCompareArgs.LineWidth;
             isEqual = isEqual && Transparency == innerCompareArgs.Transparency;
-            isEqual = isEqual && object.Equals(LineDash, innerCompareArgs.LineDash);
+            isEqual = isEqual && CheckDashEqual(LineDash, innerCompareArgs.LineDash);
             isEqual = isEqual && HeadLineType == innerCompareArgs.HeadLineType;
             isEqual = isEqual && TailLineType == innerCompareArgs.TailLineType;
             isEqual = isEqual && LinePoints.Count == innerCompareArgs.LinePoints.Count;

@@ -44,7 +44,7 @@ namespace MiveVo.AnnotEvent
             isEqual = isEqual && FontColor == innerCompareArgs.FontColor;
             isEqual = isEqual && LineWidth == innerCompareArgs.LineWidth;
             isEqual = isEqual && Transparency == innerCompareArgs.Transparency;
-            isEqual = isEqual && object.Equals(LineDash, innerCompareArgs.LineDash);
+            isEqual = isEqual && CheckDashEqual(LineDash, innerCompareArgs.LineDash);
             isEqual = isEqual && FontName == innerCompareArgs.FontName;
             isEqual = isEqual && FontSize == innerCompareArgs.FontSize;
             isEqual = isEqual && IsBold == innerCompareArgs.IsBold;
@@ -217,7 +217,7 @@ namespace MiveVo.AnnotEvent
             isEqual = isEqual && FontColor == innerCompareArgs.FontColor;
             isEqual = isEqual && LineWidth == innerCompareArgs.LineWidth;
             isEqual = isEqual && Transparency == innerCompareArgs.Transparency;
-            isEqual = isEqual && object.Equals(LineDash, innerCompareArgs.LineDash);
+            isEqual = isEqual && CheckDashEqual(LineDash, innerCompareArgs.LineDash);
             isEqual = isEqual && FontName == innerCompareArgs.FontName;
             isEqual = isEqual && FontSize == innerCompareArgs.FontSize;
             isEqual = isEqual && IsBold == innerCompareArgs.IsBold;
@@ -368,7 +368,7 @@ namespace MiveVo.AnnotEvent
             isEqual = isEqual && FontColor == innerCompareArgs.FontColor;
             isEqual = isEqual && LineWidth == innerCompareArgs.LineWidth;
             isEqual = isEqual && Transparency == innerCompareArgs.Transparency;
-            isEqual = isEqual && object.Equals(LineDash, innerCompareArgs.LineDash);
+            isEqual = isEqual && CheckDashEqual(LineDash, innerCompareArgs.LineDash);
             isEqual = isEqual && FontName == innerCompareArgs.FontName;
             isEqual = isEqual && FontSize == innerCompareArgs.FontSize;
             isEqual = isEqual && IsBold == innerCompareArgs.IsBold;

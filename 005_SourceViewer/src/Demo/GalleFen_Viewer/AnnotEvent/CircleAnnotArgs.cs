@@ -68,7 +68,7 @@ namespace MiveVo.AnnotEvent
             bRet &= BgColor == args.BgColor;
             bRet &= LineWidth == args.LineWidth;
             bRet &= Transparency == args.Transparency;
-            bRet &= object.Equals(LineDash, args.LineDash);
+            bRet &= CheckDashEqual(LineDash, args.LineDash);
             bRet &= Content == args.Content;
             bRet &= Locked == args.Locked;
             bRet &= Author == args.Author;
