@@ -211,6 +211,7 @@ namespace MiveVo
         private bool SaveAsStamp()
         {
             DrawingVisual MyDrawingVisual = new DrawingVisual();
+            ClientRect = Rect.Inflate(ClientRect, DrawPen.Thickness / 2, DrawPen.Thickness / 2);
 
             DrawingContext aContext = MyDrawingVisual.RenderOpen();
             PathGeometry Path = new PathGeometry();
@@ -225,7 +226,7 @@ namespace MiveVo
             }
             aContext?.DrawGeometry(null, DrawPen, Path);
             aContext.Close();
-            RenderTargetBitmap bitmap = new RenderTargetBitmap((int)ClientRect.Width, (int)ClientRect.Height, 96, 96, PixelFormats.Pbgra32);
+            RenderTargetBitmap bitmap = new RenderTargetBitmap((int)Math.Ceiling(ClientRect.Width), (int)Math.Ceiling(ClientRect.Height), 96, 96, PixelFormats.Pbgra32);
             bitmap.Render(MyDrawingVisual);
             byte[] bin = new byte[bitmap.PixelWidth * bitmap.PixelHeight * 4];
             bitmap.CopyPixels(new Int32Rect(0, 0, bitmap.PixelWidth, bitmap.PixelHeight), bin, bitmap.PixelWidth * 4, 0);
@@ -258,6 +259,7 @@ namespace MiveVo
             }
             AnnotIndex = aPage.GetAnnotCount() - 1;
             (AnnotArgs as FreehandAnnotArgs).AnnotIndex = AnnotIndex;
+            CreatedArgs = FreeHandArgs;
             return true;
         }
 
