@@ -33,7 +33,7 @@ namespace MiveVo
             FillBrush = new SolidColorBrush(Color.FromArgb(noteAnnot.Transparency, noteAnnot.Color[0], noteAnnot.Color[1], noteAnnot.Color[2]));
             if (FillBrush.Color == Colors.Transparent)
             {
-                FillBrush = Brushes.Yellow;
+                FillBrush = new SolidColorBrush(Colors.Yellow);
             }
            
             TypeConverter converter = TypeDescriptor.GetConverter(typeof(Geometry));
