@@ -1466,7 +1466,7 @@ namespace MiveVo.PdfViewer
 
         private void PdfViewer_InfoChanged(object sender, KeyValuePair<string, object> e)
         {
-            if (InfoChanged != null)
+            if (InfoChanged != null || RenderCompleted != null)
             {
                 if (e.Key == "RenderNum")
                 {
@@ -1485,7 +1485,7 @@ namespace MiveVo.PdfViewer
                 }
                 else
                 {
-                    InfoChanged(sender, e);
+                    InfoChanged?.Invoke(sender, e);
                 }
             }
         }
