@@ -54,7 +54,7 @@ namespace MiveVo
             {
                 DrawContext?.DrawEllipse(null, DrawPen, new Point(centerX, centerY), radiusX,radiusY);
                 if ((int)(rect.Width / 2 - penThick) > 0 && (int)(rect.Height / 2 - penThick) > 0)
-                    DrawContext?.DrawEllipse(FillBrush, null, new Point(centerX, centerY), rect.Width / 2-penThick / 2, rect.Height / 2-penThick / 2);
+                    DrawContext?.DrawEllipse(FillBrush, null, new Point(centerX, centerY), rect.Width / 2 - penThick, rect.Height / 2 - penThick);
             }
             else
             {
