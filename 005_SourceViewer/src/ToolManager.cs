@@ -235,6 +235,9 @@ namespace MiveVo
             var item = new UndoHistoryItem();
 
             item.Action = Action;
+            item.EditPage = EditPage;
+            item.PageIndex = PageIndex;
+            item.IsReplaceText = IsReplaceText;
             if (DataPrev != null)
             {
                 item.DataPrev = DataPrev.Clone();
