@@ -656,10 +656,11 @@ namespace MiveVo
             {
                 this.Dispatcher.Invoke(() =>
                 {
-                    this.DelaySetText(this.DelayTextBuilder.ToString());
+                    string delayText = this.DelayTextBuilder.ToString();
+                    this.DelayTextBuilder.Clear();
+                    this.DelaySetText(delayText);
                 }
                 );
-                DelayTextBuilder.Clear();
             }
         }
         public void SetText(string content, bool isDelay = false)
