@@ -80,8 +80,8 @@ namespace MiveVo
                 //根据视图尺寸对批注进行图像大小限制，这里不一定是完全正确的，但是可以比较大4減少所分配的内存。
                 double maxScale = Math.Min(Math.Min(max / (double)width, maxh / (double)height), 1);
 
-                width = (int)(maxScale * width);
-                height = (int)(maxScale * height);
+                width = Math.Max(1, (int)(maxScale * width));
+                height = Math.Max(1, (int)(maxScale * height));
 
                 Rect cRect = new Rect(0, 0, width, height);
 
