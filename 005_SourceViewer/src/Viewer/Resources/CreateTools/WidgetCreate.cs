@@ -717,7 +717,7 @@ namespace MiveVo
                 eventArgs.AnnotIndex = pdfPage.GetAnnotCount() - 1;
 
                 AnnotIndex = eventArgs.AnnotIndex;
-                CreatedArgs = eventArgs;
+                CreatedArgs = eventArgs.Clone();
                 if (string.IsNullOrEmpty(eventArgs.FieldName))
                 {
                     (CreatedArgs as WidgetPushButtonArgs).FieldName = fieldName;
