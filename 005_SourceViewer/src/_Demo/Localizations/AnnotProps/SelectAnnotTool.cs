@@ -167,7 +167,7 @@ namespace MiveVo
                             }
 
                             // 不允许两个连续绘制注释框的Page进行操作
-                            if (this.PageView.MultiSelectAnnotList.Select(x => x.PageIndex).Distinct().ToList().Count > 1)
+                            if (this.PageView.MultiSelectAnnotList.Select(x => x.PageIndex).Concat(new[] { _visualIns.PageIndex }).Distinct().ToList().Count > 1)
                             {
                                 this.PageView.ClearSelectAnnots(true);
                             }
