@@ -270,7 +270,7 @@ namespace MiveVo
                 p.BgColor = subj.BgColor;
                 p.LineWidth = subj.LineWidth;
                 p.Transparency = subj.Transparency;
-                p.LineDash = subj.LineDash.CloneCurrentValue();
+                p.LineDash = subj.LineDash?.CloneCurrentValue();
                 p.ClientRect = ClientRect;
                 p.AnnotIndex = AnnotIndex;
                 p.PageIndex = PageIndex;
