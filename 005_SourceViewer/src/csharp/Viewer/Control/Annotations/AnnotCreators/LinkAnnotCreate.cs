@@ -61,7 +61,7 @@ namespace MiveVo
                     if (args is AnnotHandlerEventArgs)
                     {
                         var eventargs = args as AnnotHandlerEventArgs;
-                        if (eventargs != null)
+                        if (eventargs != null && view.UndoManager != null)
                         {
                             UndoHistoryItem item = new UndoHistoryItem();
                             item.Action = ActionType.Add;
