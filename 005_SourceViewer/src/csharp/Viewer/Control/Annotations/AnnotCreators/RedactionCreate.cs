@@ -169,7 +169,7 @@ namespace MiveVo
                     redaction.UpdateAp();
                     redaction.ReleaseAnnot();
 
-                    redactionSubject.ClientRect = new Rect(textFilterLeft, textFilterTop, textFilterRight - textFilterLeft, textFilterBottom - textFilterTop);
+                    redactionSubject.ClientRect = new Rect(textFilterLeft, textFilterBottom, textFilterRight - textFilterLeft, textFilterTop - textFilterBottom);
                     redactionSubject.PageIndex = PageIndex;
                     redactionSubject.AnnotIndex = page.GetAnnotCount() - 1;
                     AnnotIndex = redactionSubject.AnnotIndex;
