@@ -546,20 +546,8 @@ namespace GalleFen.PDFPage
             {
                 return null;
             }
-            string tmppath = System.IO.Path.GetTempPath();
-            string uniqueName = Guid.NewGuid().ToString("N");
-            string file_path = System.IO.Path.Combine(tmppath, uniqueName + ".tmp");
-            try
-            {
-                //不能生成缩略图，否则和图片选择区域不匹配
-                if (!CPDFNative.ExtractImageArea(imgPtrList[index], file_path))
-                    return null;
-                return new System.Drawing.Bitmap(new System.IO.MemoryStream(System.IO.File.ReadAllBytes(file_path)));
-            }
-            finally
-            {
-                System.IO.File.Delete(file_path);
-            }
+            //不能生成缩略图，否则和图片选择区域不匹配
+            return CPDFEditImageArea.ExtractBitmap(imgPtrList[index]);
         }
 
         internal void Release()

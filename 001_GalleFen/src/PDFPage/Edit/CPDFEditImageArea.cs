@@ -145,12 +145,20 @@ namespace GalleFen.PDFPage.Edit
         {
             if (!IsValid())
                 return null;
+            return ExtractBitmap(EditAreaPtr);
+        }
+
+        /// <summary>
+        /// Extracts the image of an image area through a temporary file, which is deleted; null when extraction fails.
+        /// </summary>
+        internal static Bitmap ExtractBitmap(IntPtr editAreaPtr)
+        {
             String tempDirPath = Path.GetTempPath();
             String tempFileName = Guid.NewGuid().ToString("N");
             String tempFile = Path.Combine(tempDirPath, tempFileName + ".tmp");
             try
             {
-                if (!ExtractImage(tempFile))
+                if (!CPDFNative.ExtractImageArea(editAreaPtr, tempFile))
                     return null;
 
                 return new Bitmap(new MemoryStream(File.ReadAllBytes(tempFile)));
