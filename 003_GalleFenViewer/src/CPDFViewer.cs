@@ -1100,7 +1100,7 @@ namespace MiveVo
             {
                 view.Draw();
             }
-            RenderTargetBitmap bmpscreen = new RenderTargetBitmap((int)ActualWidth, (int)ActualHeight, 96d, 96d, PixelFormats.Pbgra32);
+            RenderTargetBitmap bmpscreen = new RenderTargetBitmap(Math.Max(1, (int)ActualWidth), Math.Max(1, (int)ActualHeight), 96d, 96d, PixelFormats.Pbgra32);
             bmpscreen.Render(this);
             foreach (BaseLayer view in RenderObjectList)
             {

@@ -416,6 +416,7 @@ namespace MiveVo
                 else
                 {
                     FillBrush = new SolidColorBrush(Colors.Transparent);
+                    if (annotArgs.IsNeedSave) AnnotCoreRedact.ClearFillColor();
                 }
             }
 

@@ -282,6 +282,18 @@ namespace GalleFen.PDFAnnotation
         }
 
         /// <summary>
+        /// 清除标记背景色
+        /// </summary>
+        /// <returns></returns>
+        public bool ClearFillColor()
+        {
+            if (!IsValid()) { return false; }
+            if (!ClearFilledRGBColor()) { return false; }
+            this.FillColor = new byte[3];
+            return true;
+        }
+
+        /// <summary>
         /// 设置overlayText
         /// </summary>
         /// <param name="text"></param>

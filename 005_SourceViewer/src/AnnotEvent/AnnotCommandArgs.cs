@@ -104,11 +104,10 @@ namespace MiveVo.AnnotEvent
                         {
                             var editEventList = new List<AnnotEditEvent>();
                             var group = new UndoHistoryItemGroup();
+                            var startPoint = pageViewer.rightPressPoint;
+                            pageViewer.rightPressPoint = new Point(-1, -1);
                             foreach (var item in PdfViewer.PagesViewer.lastCommandArgs.AnnotEventArgsList)
                             {
-                                var startPoint = pageViewer.rightPressPoint;
-                                pageViewer.rightPressPoint = new Point(-1, -1);
-
                                 PageElement element = pageViewer.ConvertPointToPage(startPoint, out Point point);
                                 int offsetX = 25, offsetY = 25;
                                 int pageIndex = pageViewer.PageIndex;

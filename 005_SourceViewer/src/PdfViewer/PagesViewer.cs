@@ -383,7 +383,7 @@ namespace MiveVo.PdfViewer
             }
 
                 Document = CPDFDocument.InitWithFilePath(path);
-            if (Document.IsEncrypted)
+            if (Document.IsEncrypted && !Document.UnlockWithPassword(password))
             {
                 NeedPassword?.Invoke(this, null);
                 return;
