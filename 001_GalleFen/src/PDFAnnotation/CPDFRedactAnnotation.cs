@@ -287,7 +287,6 @@ namespace GalleFen.PDFAnnotation
         /// <returns></returns>
         public bool ClearFillColor()
         {
-            if (!IsValid()) { return false; }
             if (!ClearFilledRGBColor()) { return false; }
             this.FillColor = new byte[3];
             return true;
